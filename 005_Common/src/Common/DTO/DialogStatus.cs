@@ -1,0 +1,9 @@
+namespace MID.RevitAddin.Common.DTO
+{
+    public enum DialogStatus
+    {
+        Success,
+        Cancel,
+        Error
+    }
+}

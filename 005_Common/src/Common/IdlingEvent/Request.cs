@@ -1,0 +1,35 @@
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace MID.RevitAddin.Common.IdlingEvent
+{
+    public class Request : IRequest
+    {
+        private ConcurrentDictionary<string, object> requestData = new ConcurrentDictionary<string, object>();
+        private int requestType = 0;
+
+        public RequestType Take()
+        {
+            return (RequestType)Interlocked.Exchange(ref requestType, 0);
+        }
+
+        public void Make(RequestType requestType, Dictionary<string, object> requestData)
+        {
+            Interlocked.Exchange(ref this.requestType, (int)requestType);
+            this.requestData = new ConcurrentDictionary<string, object>(requestData);
+        }
+
+        public T GetRequestDataItem<T>(string key)
+        {
+            if (requestData.ContainsKey(key))
+            {
+                return (T)requestData[key];
+            }
+            else
+            {
+                return default;
+            }
+        }
+    }
+}

@@ -1,0 +1,58 @@
+using Autodesk.BIMContent.Revit.Core;
+using Autodesk.Revit.UI;
+using Microsoft.Web.WebView2.Core;
+using MIDRevitAddin;
+using MIDRevitAddinCore.Common.WebMessage;
+using MIDRevitAddinCore.Common.WebView;
+using MIDRevitAddin.UI;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+using SSONET;
+using System;
+using MIDRevitAddinCore.Common.Utils;
+
+namespace MIDRevitAddinCore.Common.Panes
+{
+    internal class EditTypePane : DockPane, IMidWebMessenger
+    {
+        public MessengerStatus Status { get; set; }
+        public EditTypePane(string baseUrl, MidApplicationUI applicationUi, bool enableCDP) : base(DockPaneService.EditTypePaneId, DockPaneService.EditTypePaneName, baseUrl, MID.RevitAddin.Common.WebView.BrowserHostWindowType.ModelRevitProductBrowser, DockPosition.Right, enableCDP)
+        {
+            this.Register(applicationUi);
+            this.WebView2Created += EditTypePane_WebView2Created;
+        }
+
+        private void EditTypePane_WebView2Created(object sender, EventArgs e)
+        {
+            WebView2.WebMessageReceived += WebView2_WebMessageReceived;
+        }
+
+        public new void Show()
+        {
+            Reload();
+            base.Show();
+        }
+
+        private async void WebView2_WebMessageReceived(object sender, CoreWebView2WebMessageReceivedEventArgs e)
+        {
+            var webMessage = JsonConvert.DeserializeObject<MIDRevitAddinCore.Common.WebMessage.WebMessage>(e.WebMessageAsJson);
+            await MidApplication.Instance.HandleMidWebMessages(this.GetMessageRegisterName(), webMessage);
+        }
+        public void PostWebMessageAsJson(object message)
+        {
+            var web2= WebView2.CoreWebView2;
+            if (web2 != null )
+            {
+                web2.PostWebMessageAsJson(JsonConvert.SerializeObject(message, new JsonSerializerSettings
+                {
+                    ContractResolver = new CamelCasePropertyNamesContractResolver()
+                }));
+            }
+        }
+
+        public string GetMessageRegisterName()
+        {
+            return "EDIT_TYPE";
+        }
+    }
+}

@@ -1,0 +1,778 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.BIMContent.Revit.Core.Analytics;
+using Autodesk.Revit.UI;
+using MID.AddIn.Common.Logger;
+using MIDRevitAddin.Analytics;
+/// <summary>
+///     Command to Place the Family
+/// </summary>
+namespace MIDRevitAddin
+{
+    [Transaction(TransactionMode.Manual)]
+    public class PlaceRFACommand : IExternalCommand
+    {
+        private Category GetCategoryByName(Document doc, string categoryName)
+        {
+            try
+            {
+                // First try direct lookup
+                Category category = doc.Settings.Categories[categoryName];
+                if (category != null)
+                {
+                    Logger.Info($"Found category '{categoryName}' using direct lookup");
+                    return category;
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Info($"Direct category lookup failed for '{categoryName}', trying fallback method. Error: {ex.Message}");
+            }
+
+            // Fallback to BuiltInCategory mapping
+            if (CategoryMappings.CategoryMapping.TryGetValue(categoryName, out BuiltInCategory builtInCategory))
+            {
+                try
+                {
+                    Category category = Category.GetCategory(doc, builtInCategory);
+                    if (category != null)
+                    {
+                        Logger.Info($"Found category '{categoryName}' using BuiltInCategory.{builtInCategory}");
+                        return category;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error($"Error getting category for {categoryName} using BuiltInCategory.{builtInCategory}", ex);
+                }
+            }
+
+            Logger.Warn($"Could not find category '{categoryName}' using any method");
+            return null;
+        }
+
+        /// <summary>
+        ///     Execute method which calls the respective events
+        /// </summary>
+        /// <param name="commandData"></param>
+        /// <param name="message"></param>
+        /// <param name="elements"></param>
+        /// <returns>Return the status of external command</returns>
+        public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+        {
+            return Execute(commandData.Application);
+        }
+
+        public Result Execute(UIApplication uiapp)
+        {
+            return Result.Succeeded;
+        }
+
+        public FamilySymbol AddFamilySymbol(UIApplication uiapp, string rfaFilePath, string familyName, string category, string tenancyId, string contentId, string variantId, RFAFilePathChangeDelegate onRFAFilePathChange, string engineVersion, int productReleaseNumber, string modelState, string inputParameters, string folderUrn, string targetTenancyId)
+        {
+            return AddFamilySymbolToDocument(uiapp, rfaFilePath, familyName, category, tenancyId, contentId, variantId, onRFAFilePathChange, engineVersion, productReleaseNumber, modelState, inputParameters, folderUrn, targetTenancyId);
+        }
+
+        public FamilySymbol AddFamilySymbolV2(UIApplication uiapp, string rfaFilePath, string familyName, string category, int metadataVersion, string accessType, string accessId, string publisherAccessType, string publisherAccessId, string publisherName, string productId, string releaseId, string variantId, string productName, int releaseNumber, string releaseCreationDate, string variantCreationDate, string assemblyName, string authoringApp, string authoringAppVersion, string revitVersion, bool isConfigurable, string representation, string inputsBase64Encoded, string thumbnail, string behavior, RFAFilePathChangeDelegate onRFAFilePathChange, MID.RevitAddin.Common.DTO.InsertRFAMetadataV2 analyticsMetadata = null)
+        {
+            return AddFamilySymbolToDocumentV2(uiapp, rfaFilePath, familyName, category, metadataVersion, accessType, accessId, publisherAccessType, publisherAccessId, publisherName, productId, releaseId, variantId, productName, releaseNumber, releaseCreationDate, variantCreationDate, assemblyName, authoringApp, authoringAppVersion, revitVersion, isConfigurable, representation, inputsBase64Encoded, thumbnail, behavior, onRFAFilePathChange, analyticsMetadata);
+        }
+
+        public Result PlaceFamilyInstance(UIApplication uiapp, FamilySymbol symbol)
+        {
+            PlaceFamilyInstanceToDocument(uiapp, symbol);
+            return Result.Succeeded;
+        }
+
+
+        public FamilySymbol AddFamilySymbolToDocument(UIApplication uiapp, string rfaFilePath, string familyName, string category, string tenancyId, string contentId, string variantId, RFAFilePathChangeDelegate onRFAFilePathChange, string engineVersion, int productReleaseNumber, string modelState, string inputParameters, string folderUrn, string targetTenancyId)
+        {
+            Logger.Info($"Start AddFamilySymbolToDocument, rfaFilePath: {rfaFilePath}, familyName: {familyName}, category: {category}");
+            UIDocument uiDocument = uiapp.ActiveUIDocument;
+            if (uiDocument == null)
+            {
+                Logger.Error("No active document in AddFamilySymbolToDocument.");
+                return null;
+            }
+            Autodesk.Revit.DB.Document doc = uiDocument.Document;
+
+            FilteredElementCollector familyCollector = new FilteredElementCollector(doc).OfClass(typeof(Family));
+            Family family = FindExistingFamily(uiapp, familyCollector, variantId, familyName, modelState);
+
+            if (family == null)
+            {
+                Logger.Info("No matching family with variantId, ensure no family exists with conflicting names");
+                var directoryName = Path.GetDirectoryName(rfaFilePath);
+                GetUniqueFamilyName(doc, familyName, out string uniqueFamilyName);
+                Logger.Info("Get new family name, " + uniqueFamilyName);
+                uniqueFamilyName += ".rfa";
+                string updatedRFAFilePath = Path.Combine(directoryName, uniqueFamilyName);
+                if (!File.Exists(updatedRFAFilePath))
+                {
+                    try
+                    {
+                        File.Move(rfaFilePath, updatedRFAFilePath);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Error("Failed to rename RFA file from '" + rfaFilePath + "' to '" + updatedRFAFilePath + "'.", ex);
+                        return null;
+                    }
+                }
+
+                if (onRFAFilePathChange != null)
+                {
+                    onRFAFilePathChange(variantId, updatedRFAFilePath, modelState);
+                }
+
+                rfaFilePath = updatedRFAFilePath;
+                if (!File.Exists(rfaFilePath))
+                {
+                    Logger.Info($"Unable to find .rfa file '{rfaFilePath}' for family '{familyName}'");
+                    TaskDialog taskDialog = new TaskDialog("Insert RFA")
+                    {
+                        MainIcon = TaskDialogIcon.TaskDialogIconNone,
+                        MainInstruction = string.Format("Unable to find .rfa file '{0}' for family '{1}'.", rfaFilePath, familyName)
+                    };
+                    taskDialog.Show();
+                    return null;
+                }
+                else
+                {
+                    using (Transaction tr = new Transaction(doc))
+                    {
+                        tr.Start("Load Family");
+                        doc.LoadFamily(rfaFilePath, out family);
+                        tr.Commit();
+                    }
+
+                    if (family == null)
+                    {
+                        // Family load failed (e.g., RFA corrupt or not a real family). Abort before metadata step.
+                        Logger.Error("LoadFamily returned null for '" + rfaFilePath + "'. Aborting metadata step.");
+                        return null;
+                    }
+
+                    family = AddMetaDataToFamily(uiapp, family, category, tenancyId, contentId, variantId, engineVersion, productReleaseNumber, modelState, inputParameters, folderUrn, targetTenancyId);
+                }
+            }
+            FamilySymbol symbol = null;
+            if (family != null)
+            {
+                foreach (ElementId eid in family.GetFamilySymbolIds())
+                {
+                    symbol = doc.GetElement(eid) as FamilySymbol;
+                    break;
+                }
+            }
+            Logger.Info("End AddFamilySymbolToDocument");
+            return symbol;
+        }
+        public FamilySymbol AddFamilySymbolToDocumentV2(UIApplication uiapp, string rfaFilePath, string familyName, string category, int metadataVersion, string accessType, string accessId, string publisherAccessType, string publisherAccessId, string publisherName, string productId, string releaseId, string variantId, string productName, int releaseNumber, string releaseCreationDate, string variantCreationDate, string assemblyName, string authoringApp, string authoringAppVersion, string revitVersion, bool isConfigurable, string representation, string inputsBase64Encoded, string thumbnail, string behavior, RFAFilePathChangeDelegate onRFAFilePathChange, MID.RevitAddin.Common.DTO.InsertRFAMetadataV2 analyticsMetadata = null)
+        {
+            Logger.Info($"Start AddFamilySymbolToDocumentV2, rfaFilePath: {rfaFilePath}, familyName: {familyName}, category: {category}");
+
+            UIDocument uiDocument = uiapp.ActiveUIDocument;
+            if (uiDocument == null)
+            {
+                Logger.Error("No active document in AddFamilySymbolToDocumentV2.");
+                return null;
+            }
+            Autodesk.Revit.DB.Document doc = uiDocument.Document;
+
+            FilteredElementCollector familyCollector = new FilteredElementCollector(doc).OfClass(typeof(Family));
+            Family family = FindExistingFamily(uiapp, familyCollector, variantId, familyName, representation);
+            if (family == null)
+            {
+                Logger.Info("No matching family with variantId, ensure no family exists with conflicting names");
+                var directoryName = Path.GetDirectoryName(rfaFilePath);
+                GetUniqueFamilyName(doc, familyName, out string uniqueFamilyName);
+                Logger.Info("Get new family name, " + uniqueFamilyName);
+                uniqueFamilyName += ".rfa";
+                string updatedRFAFilePath = Path.Combine(directoryName, uniqueFamilyName);
+                if (!File.Exists(updatedRFAFilePath))
+                {
+                    try
+                    {
+                        File.Move(rfaFilePath, updatedRFAFilePath);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Error("Failed to rename RFA file from '" + rfaFilePath + "' to '" + updatedRFAFilePath + "'.", ex);
+                        return null;
+                    }
+                }
+
+                if (onRFAFilePathChange != null)
+                {
+                    onRFAFilePathChange(variantId, updatedRFAFilePath, representation);
+                }
+
+                rfaFilePath = updatedRFAFilePath;
+                if (!File.Exists(rfaFilePath))
+                {
+                    Logger.Info($"Unable to find .rfa file '{rfaFilePath}' for family '{familyName}'");
+                    TaskDialog taskDialog = new TaskDialog("Insert RFA")
+                    {
+                        MainIcon = TaskDialogIcon.TaskDialogIconNone,
+                        MainInstruction = string.Format("Unable to find .rfa file '{0}' for family '{1}'.", rfaFilePath, familyName)
+                    };
+                    taskDialog.Show();
+                    return null;
+                }
+                else
+                {
+                    using (Transaction tr = new Transaction(doc))
+                    {
+                        tr.Start("Load Family");
+                        doc.LoadFamily(rfaFilePath, out family);
+                        tr.Commit();
+                    }
+
+                    if (family == null)
+                    {
+                        // Family load failed (e.g., RFA corrupt or not a real family). Abort before metadata step.
+                        Logger.Error("LoadFamily returned null for '" + rfaFilePath + "'. Aborting metadata step.");
+                        return null;
+                    }
+
+                    family = AddMetaDataToFamilyV2(uiapp, family, category, metadataVersion, accessType, accessId, publisherAccessType, publisherAccessId, publisherName, productId, releaseId, variantId, productName, releaseNumber, releaseCreationDate, variantCreationDate, assemblyName, authoringApp, authoringAppVersion, revitVersion, isConfigurable, representation, inputsBase64Encoded, thumbnail, behavior);
+                }
+            }
+            else if (string.Compare(accessType, "PUBLIC", true) == 0 || string.Compare(accessType, "BRIDGE", true) == 0)
+            {
+                Logger.Info("Family already exists");
+                family = UpdateAccessMetaDataToFamily(uiapp, family, category, metadataVersion, accessType, accessId);
+            }
+
+            // Read model-intrinsic metadata from the family (if present)
+            RFAAnalyticsData modelMetadata = ReadModelIntrinsicMetadataFromFamily(family, doc);
+
+            // Get FamilySymbol before generating analytics
+            FamilySymbol symbol = null;
+
+            if (family != null)
+            {
+                foreach (ElementId eid in family.GetFamilySymbolIds())
+                {
+                    symbol = doc.GetElement(eid) as FamilySymbol;
+                    break;
+                }
+            }
+
+            // Generate analytics events for variants insert with model metadata
+            if (analyticsMetadata != null)
+            {
+                AnalyticsEvents.TrackVariantsInsert(analyticsMetadata, modelMetadata);
+            }
+
+            Logger.Info("End AddFamilySymbolToDocumentV2");
+            return symbol;
+        }
+
+        /// <summary>
+        /// Reads model-intrinsic analytics metadata from a family document
+        /// </summary>
+        /// <param name="family">The family to read metadata from</param>
+        /// <param name="projectDoc">Reference to the current project document</param>
+        /// <returns>RFAAnalyticsData if found, null otherwise</returns>
+        private static RFAAnalyticsData ReadModelIntrinsicMetadataFromFamily(Family family, Autodesk.Revit.DB.Document projectDoc)
+        {
+            if (family == null || projectDoc == null)
+                return null;
+
+            Autodesk.Revit.DB.Document famDoc = null;
+            try
+            {
+                Logger.Info("Reading metadata from family: " + family.Name);
+
+                // Open family document
+                famDoc = projectDoc.EditFamily(family);
+                if (famDoc == null)
+                {
+                    Logger.Warn("Unable to open family document");
+                    return null;
+                }
+
+                // Read metadata from the family document
+                RFAAnalyticsData metadata = RFAAnalyticsSchema.ReadFromDocument(famDoc);
+
+                if (metadata != null)
+                {
+                    Logger.Info($"Successfully read model-intrinsic metadata from the family document: {metadata}");
+                }
+                else
+                {
+                    Logger.Info("No model-intrinsic metadata found (may be older RFA without embedded data)");
+                }
+
+                return metadata;
+            }
+            catch (Exception ex)
+            {
+                Logger.Error($"Error reading model-intrinsic metadata from family", ex);
+                return null;
+            }
+            finally
+            {
+                // Always close the family document without saving
+                if (famDoc != null)
+                {
+                    try
+                    {
+                        famDoc.Close(false);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Warn($"Error closing family document: {ex.Message}");
+                    }
+                }
+            }
+        }
+
+        private Family UpdateAccessMetaDataToFamily(UIApplication uiapp, Family family, string category, int metadataVersion, string accessType, string accessId)
+        {
+            Logger.Info("Update Access Metadata Parameters");
+            if (uiapp.ActiveUIDocument == null)
+            {
+                Logger.Error("No active document in UpdateAccessMetaDataToFamily.");
+                return null;
+            }
+            Autodesk.Revit.DB.Document doc = uiapp.ActiveUIDocument.Document;
+
+            try
+            {
+                using Autodesk.Revit.DB.Document familyDoc = doc.EditFamily(family);
+                if (familyDoc.IsReadOnly || familyDoc.IsReadOnlyFile)
+                    return family;
+
+                FamilyManager familyManager = familyDoc.FamilyManager;
+                using (Transaction tr = new Transaction(familyDoc))
+                {
+                    tr.Start("Update Params");
+                    foreach (FamilyParameter familyParameter in familyManager.GetParameters().Where(param => param.Definition.Name.StartsWith("MID/access")))
+                    {
+                        try
+                        {
+                            familyManager.RemoveParameter(familyParameter);
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger.Error("Error in removing existing access parameters", ex);
+                        }
+                    }
+
+                    FamilyParameter familyParam3 = familyManager.AddParameter("MID/accessType", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(familyParam3, "\"" + accessType + "\"");
+                    FamilyParameter familyParam4 = familyManager.AddParameter("MID/accessId", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(familyParam4, "\"" + accessId + "\"");
+                    tr.Commit();
+                }
+
+                familyDoc.Save();
+                family = familyDoc.LoadFamily(uiapp.ActiveUIDocument.Document, new FamilyOption());
+
+                Logger.Info("End AddMetaDataToFamily");
+                return family;
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Error in updating access metadata to family", ex);
+                return family;
+            }
+        }
+
+        public void PlaceFamilyInstanceToDocument(UIApplication uiapp, FamilySymbol symbol)
+        {
+            Logger.Info("Start PlaceFamilyInstanceToDocument");
+            UIDocument uiDocument = uiapp.ActiveUIDocument;
+            if (uiDocument == null)
+            {
+                Logger.Error("No active document in PlaceFamilyInstanceToDocument.");
+                return;
+            }
+
+            try
+            {
+                uiDocument.PromptForFamilyInstancePlacement(symbol);
+                Logger.Info("End PlaceFamilyInstanceToDocument");
+            }
+            catch (Autodesk.Revit.Exceptions.OperationCanceledException)
+            {
+                Logger.Info("End PlaceFamilyInstanceToDocument, operation canceled");
+            }
+        }
+
+        public void EditFamilyInstance(UIApplication uiapp, List<FamilyInstance> familyInstances, string rfaFilePath, string familyName, string category, string tenancyId, string contentId, string variantId, RFAFilePathChangeDelegate onRFAFilePathChange, string engineVersion, int productReleaseNumber, string modelState, string inputparameters, string folderUrn, string targetTenancyId)
+        {
+            if (uiapp.ActiveUIDocument == null)
+            {
+                Logger.Error("No active document in EditFamilyInstance.");
+                return;
+            }
+            Autodesk.Revit.DB.Document doc = uiapp.ActiveUIDocument.Document;
+            FamilySymbol symbol = AddFamilySymbol(uiapp, rfaFilePath, familyName, category, tenancyId, contentId, variantId, onRFAFilePathChange, engineVersion, productReleaseNumber, modelState, inputparameters, folderUrn, targetTenancyId);
+            if (familyInstances != null && familyInstances.Count > 0 && symbol != null)
+            {
+                using (Transaction tr = new Transaction(doc))
+                {
+                    tr.Start("Change Family symbol");
+                    foreach (FamilyInstance familyInstance in familyInstances)
+                    {
+                        familyInstance.Symbol = symbol;
+                    }
+                    tr.Commit();
+                }
+            }
+        }
+
+        public void EditFamilyInstanceV2(UIApplication uiapp, List<FamilyInstance> familyInstances, string rfaFilePath, string familyName, string category, int metadataVersion, string accessType, string accessId, string publisherAccessType, string publisherAccessId, string publisherName, string productId, string releaseId, string variantId, string productName, int releaseNumber, string releaseCreationDate, string variantCreationDate, string assemblyName, string authoringApp, string authoringAppVersion, string revitVersion, bool isConfigurable, string representation, string inputsBase64Encoded, string thumbnail, string behavior, RFAFilePathChangeDelegate onRFAFilePathChange)
+        {
+            if (uiapp.ActiveUIDocument == null)
+            {
+                Logger.Error("No active document in EditFamilyInstanceV2.");
+                return;
+            }
+            Autodesk.Revit.DB.Document doc = uiapp.ActiveUIDocument.Document;
+            FamilySymbol symbol = AddFamilySymbolV2(uiapp, rfaFilePath, familyName, category, metadataVersion, accessType, accessId, publisherAccessType, publisherAccessId, publisherName, productId, releaseId, variantId, productName, releaseNumber, releaseCreationDate, variantCreationDate, assemblyName, authoringApp, authoringAppVersion, revitVersion, isConfigurable, representation, inputsBase64Encoded, thumbnail, behavior, onRFAFilePathChange);
+            if (familyInstances != null && familyInstances.Count > 0 && symbol != null)
+            {
+                using (Transaction tr = new Transaction(doc))
+                {
+                    tr.Start("Change Family symbol");
+                    foreach (FamilyInstance familyInstance in familyInstances)
+                    {
+                        familyInstance.Symbol = symbol;
+                    }
+                    tr.Commit();
+                }
+            }
+        }
+
+        private Family FindExistingFamily(UIApplication uiapp, FilteredElementCollector familyCollector, string variantId, string familyName, string modelState)
+        {
+            foreach (Family family in familyCollector.Cast<Family>().Where(a => a.Name.StartsWith(familyName)).Distinct(new FamilyNameEqualityComparer()))
+            {
+                if (uiapp.ActiveUIDocument?.Document != null)
+                {
+                    using Autodesk.Revit.DB.Document familyDoc = uiapp.ActiveUIDocument.Document.EditFamily(family);
+                    if (familyDoc != null)
+                    {
+                        FamilyManager familyManager = familyDoc.FamilyManager;
+                        if (familyManager.GetParameters().Any(param => param.Definition.Name == "MID/variantId" && param.Formula == "\"" + variantId + "\"")
+                            && (familyManager.GetParameters().Any(param => param.Definition.Name == "MID/modelState" && param.Formula == "\"" + modelState + "\"")
+                            || familyManager.GetParameters().Any(param => param.Definition.Name == "MID/representation" && param.Formula == "\"" + modelState + "\"")))
+                        {
+                            return family;
+                        }
+                    }
+                }
+            }
+            return null;
+        }
+
+        private void GetUniqueFamilyName(Autodesk.Revit.DB.Document doc, string familyName, out string newFamilyName)
+        {
+            IEnumerable<string> existingFamilyNames = new FilteredElementCollector(doc)
+                .OfClass(typeof(ElementType)).Cast<ElementType>()
+                .Where(a => a.FamilyName.StartsWith(familyName))
+                .Select(a => a.FamilyName).Distinct();
+
+            newFamilyName = familyName;
+            for (uint i = 1; i < uint.MaxValue; i++)
+            {
+                if (!existingFamilyNames.Contains(newFamilyName))
+                    break;
+                newFamilyName = familyName + "_" + i;
+            }
+        }
+
+        private Family AddMetaDataToFamily(UIApplication uiapp, Family family, string category, string tenancyId, string contentId, string variantId, string engineVersion, int productReleaseNumber, string modelState, string inputParameters, string folderUrn, string targetTenancyId)
+        {
+            Logger.Info("Start AddMetaDataToFamily, category: " + category + ", engineVersion: " + engineVersion);
+            Autodesk.Revit.DB.Document doc = uiapp.ActiveUIDocument.Document;
+
+            using (Autodesk.Revit.DB.Document familyDoc = doc.EditFamily(family))
+            {
+                FamilyManager familyManager = familyDoc.FamilyManager;
+                if (familyManager.GetParameters().Any(param => param.Definition.Name == "MID/isMIDElement"))
+                {
+                    if (familyManager.GetParameters().Any(param => param.Definition.Name == "MID/tenancyId"))
+                    {
+                        Logger.Info("End AddMetaDataToFamily, already added the shared parameters to the family");
+                        Category categoryObj = GetCategoryByName(doc, category);
+                        if (categoryObj != null)
+                        {
+                            if (family.FamilyCategory.Name != categoryObj.Name)
+                            {
+                                //change the category default is generic
+                                using (Transaction tr = new Transaction(familyDoc))
+                                {
+                                    tr.Start("Change Category");
+                                    familyDoc.OwnerFamily.FamilyCategory = categoryObj;
+                                    tr.Commit();
+                                }
+                            }
+                        }
+                        else
+                        {
+                            Logger.Warn($"Could not find category '{category}'.");
+                        }
+                        family = familyDoc.LoadFamily(uiapp.ActiveUIDocument.Document, new FamilyOption());
+                        return family;
+                    }
+                }
+
+                var uiApplicationVersion = uiapp.Application.VersionNumber;
+                Family ownerFamily = familyDoc.OwnerFamily;
+
+                // Validate and set category
+                Category categoryObj2 = GetCategoryByName(uiapp.ActiveUIDocument.Document, category);
+                if (categoryObj2 != null && !ownerFamily.IsAppropriateCategoryId(categoryObj2.Id))
+                {
+                    Logger.Warn($"Category '{category}' is not appropriate for this family type");
+                    categoryObj2 = null;
+                }
+
+                if (categoryObj2 != null)
+                {
+                    using (Transaction tr = new Transaction(uiapp.ActiveUIDocument.Document))
+                    {
+                        tr.Start("Change Category");
+                        ownerFamily.FamilyCategory = categoryObj2;
+                        tr.Commit();
+                    }
+                }
+                else
+                {
+                    Logger.Warn($"Could not find or set category '{category}'");
+                }
+
+                using (Transaction tr = new Transaction(familyDoc))
+                {
+                    tr.Start("Add Metadata Parameters");
+                    foreach (FamilyParameter familyParameter in familyManager.GetParameters().Where(param => param.Definition.Name.StartsWith("MID/")))
+                    {
+                        try
+                        {
+                            familyManager.RemoveParameter(familyParameter);
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger.Error("Error in removing existing meta-data parameters", ex);
+                        }
+                    }
+
+                    Logger.Info("Start add Metadata Parameters");
+                    FamilyParameter familyParam = familyManager.AddParameter("MID/isMIDElement", GroupTypeId.Data, SpecTypeId.Boolean.YesNo, false);
+                    familyManager.SetFormula(familyParam, "1 > 0");
+                    FamilyParameter familyParam1 = familyManager.AddParameter("MID/tenancyId", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(familyParam1, "\"" + tenancyId + "\"");
+                    FamilyParameter familyParam2 = familyManager.AddParameter("MID/contentId", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(familyParam2, "\"" + contentId + "\"");
+                    FamilyParameter familyParam11 = familyManager.AddParameter("MID/variantId", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(familyParam11, "\"" + variantId + "\"");
+                    FamilyParameter familyParam3 = familyManager.AddParameter("MID/engineVersion", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(familyParam3, "\"" + engineVersion + "\"");
+                    FamilyParameter familyParam4 = familyManager.AddParameter("MID/revitVersion", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(familyParam4, "\"" + uiApplicationVersion + "\"");
+                    FamilyParameter familyParam5 = familyManager.AddParameter("MID/release", GroupTypeId.Data, SpecTypeId.Int.Integer, false);
+                    familyManager.SetFormula(familyParam5, Convert.ToString(productReleaseNumber));
+                    FamilyParameter familyParam6 = familyManager.AddParameter("MID/modelState", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(familyParam6, "\"" + modelState + "\"");
+                    try
+                    {
+                        FamilyParameter familyParam7 = familyManager.AddParameter("MID/inputParameters", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                        familyManager.SetFormula(familyParam7, "\"" + inputParameters + "\"");
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Error("Error in Adding inputParams MetaData To Family", ex);
+                    }
+
+                    FamilyParameter familyParam8 = familyManager.AddParameter("MID/folderUrn", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(familyParam8, "\"" + folderUrn + "\"");
+
+                    FamilyParameter familyParam9 = familyManager.AddParameter("MID/targetTenancyId", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(familyParam9, "\"" + targetTenancyId + "\"");
+                    tr.Commit();
+
+                    Logger.Info("End add Metadata Parameters");
+                }
+
+                familyDoc.Save();
+                family = familyDoc.LoadFamily(uiapp.ActiveUIDocument.Document, new FamilyOption());
+
+                Logger.Info("End AddMetaDataToFamily");
+                return family;
+            }
+        }
+
+        private Family AddMetaDataToFamilyV2(UIApplication uiapp, Family family, string category, int metadataVersion, string accessType, string accessId, string publisherAccessType, string publisherAccessId, string publisherName, string productId, string releaseId, string variantId, string productName, int releaseNumber, string releaseCreationDate, string variantCreationDate, string assemblyName, string authoringApp, string authoringAppVersion, string revitVersion, bool isConfigurable, string representation, string inputsBase64Encoded, string thumbnail, string behavior)
+        {
+            Logger.Info($"Start AddMetaDataToFamilyV2, category: {category}, family: {family}");
+            Autodesk.Revit.DB.Document doc = uiapp.ActiveUIDocument.Document;
+
+            using (Autodesk.Revit.DB.Document familyDoc = doc.EditFamily(family))
+            {
+                FamilyManager familyManager = familyDoc.FamilyManager;
+                if (familyManager.GetParameters().Any(param => param.Definition.Name == "MID/isMIDElement"))
+                {
+                    Logger.Info("End AddMetaDataToFamily, already added the shared parameters to the family");
+                    Category categoryObj = GetCategoryByName(doc, category);
+                    if (categoryObj != null)
+                    {
+                        if (family.FamilyCategory.Name != categoryObj.Name)
+                        {
+                            //change the category default is generic
+                            using (Transaction tr = new Transaction(familyDoc))
+                            {
+                                tr.Start("Change Category");
+                                familyDoc.OwnerFamily.FamilyCategory = categoryObj;
+                                tr.Commit();
+                            }
+                        }
+                    }
+                    else
+                    {
+                        Logger.Warn($"Could not find category '{category}'.");
+                    }
+                    family = familyDoc.LoadFamily(uiapp.ActiveUIDocument.Document, new FamilyOption());
+                    if (string.Compare(accessType, "PUBLIC", true) == 0 || string.Compare(accessType, "BRIDGE", true) == 0)
+                    {
+                        Logger.Info("Update meta data for public and bridge access type");
+                        family = UpdateAccessMetaDataToFamily(uiapp, family, category, metadataVersion, accessType, accessId);
+                    }
+                    return family;
+                }
+
+                Family ownerFamily = familyDoc.OwnerFamily;
+
+                // Validate and set category
+                Category categoryObj2 = GetCategoryByName(uiapp.ActiveUIDocument.Document, category);
+                if (categoryObj2 != null && !ownerFamily.IsAppropriateCategoryId(categoryObj2.Id))
+                {
+                    Logger.Warn($"Category '{category}' is not appropriate for this family type");
+                    categoryObj2 = null;
+                }
+
+                if (categoryObj2 != null)
+                {
+                    using (Transaction tr = new Transaction(uiapp.ActiveUIDocument.Document))
+                    {
+                        tr.Start("Change Category");
+                        ownerFamily.FamilyCategory = categoryObj2;
+                        tr.Commit();
+                    }
+                }
+                else
+                {
+                    Logger.Warn($"Could not find or set category '{category}'");
+                }
+
+                using (Transaction tr = new Transaction(familyDoc))
+                {
+                    Logger.Info("Start add Metadata Parameters");
+                    tr.Start("Add Metadata Parameters");
+                    FamilyParameter familyParam = familyManager.AddParameter("MID/isMIDElement", GroupTypeId.Data, SpecTypeId.Boolean.YesNo, false);
+                    familyManager.SetFormula(familyParam, "1 > 0");
+                    FamilyParameter familyParam01 = familyManager.AddParameter("MID/metadataVersion", GroupTypeId.Data, SpecTypeId.Int.Integer, false);
+                    familyManager.SetFormula(familyParam01, Convert.ToString(metadataVersion));
+                    FamilyParameter familyParam02 = familyManager.AddParameter("MID/accessType", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(familyParam02, "\"" + accessType + "\"");
+                    FamilyParameter familyParam03 = familyManager.AddParameter("MID/accessId", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(familyParam03, "\"" + accessId + "\"");
+
+                    if (!string.IsNullOrEmpty(publisherAccessType))
+                    {
+                        FamilyParameter familyParam04 = familyManager.AddParameter("MID/publisherAccessType", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                        familyManager.SetFormula(familyParam04, "\"" + publisherAccessType + "\"");
+                    }
+
+                    if (!string.IsNullOrEmpty(publisherAccessId))
+                    {
+                        FamilyParameter familyParam05 = familyManager.AddParameter("MID/publisherAccessId", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                        familyManager.SetFormula(familyParam05, "\"" + publisherAccessId + "\"");
+                    }
+
+                    if (!string.IsNullOrEmpty(publisherName))
+                    {
+                        FamilyParameter familyParam06 = familyManager.AddParameter("MID/publisherName", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                        familyManager.SetFormula(familyParam06, "\"" + publisherName + "\"");
+                    }
+
+                    FamilyParameter familyParam07 = familyManager.AddParameter("MID/productId", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(familyParam07, "\"" + productId + "\"");
+                    FamilyParameter familyParam08 = familyManager.AddParameter("MID/releaseId", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(familyParam08, "\"" + releaseId + "\"");
+                    FamilyParameter familyParam09 = familyManager.AddParameter("MID/variantId", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(familyParam09, "\"" + variantId + "\"");
+
+                    FamilyParameter familyParam010 = familyManager.AddParameter("MID/productName", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(familyParam010, "\"" + productName + "\"");
+                    FamilyParameter familyParam011 = familyManager.AddParameter("MID/releaseNumber", GroupTypeId.Data, SpecTypeId.Int.Integer, false);
+                    familyManager.SetFormula(familyParam011, Convert.ToString(releaseNumber));
+                    if (!string.IsNullOrEmpty(releaseCreationDate))
+                    {
+                        FamilyParameter familyParam012 = familyManager.AddParameter("MID/releaseCreationDate", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                        familyManager.SetFormula(familyParam012, "\"" + releaseCreationDate + "\"");
+                    }
+                    if (!string.IsNullOrEmpty(variantCreationDate))
+                    {
+                        FamilyParameter familyParam013 = familyManager.AddParameter("MID/variantCreationDate", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                        familyManager.SetFormula(familyParam013, "\"" + variantCreationDate + "\"");
+                    }
+                    FamilyParameter familyParam014 = familyManager.AddParameter("MID/assemblyName", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(familyParam014, "\"" + assemblyName + "\"");
+                    FamilyParameter familyParam015 = familyManager.AddParameter("MID/authoringApp", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(familyParam015, "\"" + authoringApp + "\"");
+                    FamilyParameter familyParam016 = familyManager.AddParameter("MID/authoringAppVersion", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(familyParam016, "\"" + authoringAppVersion + "\"");
+                    FamilyParameter familyParam017 = familyManager.AddParameter("MID/revitVersion", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(familyParam017, "\"" + revitVersion + "\"");
+                    FamilyParameter familyParam018 = familyManager.AddParameter("MID/isConfigurable", GroupTypeId.Data, SpecTypeId.Boolean.YesNo, false);
+                    familyManager.SetFormula(familyParam018, isConfigurable ? "1 > 0" : "0 > 1");
+                    if (!string.IsNullOrEmpty(representation))
+                    {
+                        FamilyParameter familyParam019 = familyManager.AddParameter("MID/representation", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                        familyManager.SetFormula(familyParam019, "\"" + representation + "\"");
+                    }
+                    if (!string.IsNullOrEmpty(thumbnail))
+                    {
+                        FamilyParameter familyParam020 = familyManager.AddParameter("MID/thumbnail", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                        familyManager.SetFormula(familyParam020, "\"" + thumbnail + "\"");
+                    }
+                    if (!string.IsNullOrEmpty(behavior))
+                    {
+                        FamilyParameter familyParam021 = familyManager.AddParameter("MID/behavior", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                        familyManager.SetFormula(familyParam021, "\"" + behavior + "\"");
+                    }
+
+                    try
+                    {
+                        FamilyParameter familyParam022 = familyManager.AddParameter("MID/inputsBase64Encoded", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                        familyManager.SetFormula(familyParam022, "\"" + inputsBase64Encoded + "\"");
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Error("Error in Adding inputsBase64Encoded MetaData To Family", ex);
+                    }
+
+                    tr.Commit();
+
+                    Logger.Info("End add Metadata Parameters");
+                }
+
+                familyDoc.Save();
+                family = familyDoc.LoadFamily(uiapp.ActiveUIDocument.Document, new FamilyOption());
+
+                Logger.Info("End AddMetaDataToFamily");
+                return family;
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace MIDRevitAddin.Windows
+{
+    internal interface IHostWindow : IDisposable
+    {
+        event EventHandler Closed;
+    }
+}

@@ -1,0 +1,358 @@
+using MID.AddIn.Common.Analytics;
+using MID.AddIn.Common.Logger;
+using MIDRevitAddin.Utils;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+
+namespace MIDRevitAddin.Analytics
+{
+    /// <summary>
+    /// Defines all analytics events for Revit MID with their structures and helper methods for tracking
+    /// </summary>
+    public static class AnalyticsEvents
+    {
+        #region Event Definitions
+        /// <summary>
+        ///     Revit project or
+        ///     Revit family document has been saved
+        /// </summary>
+        public static readonly string RevitFamilySave = "rvta.revitFamily.save";
+
+        /// <summary>
+        ///     Rules editor for a project or
+        ///     family document has been closed 
+        /// </summary>
+        public static readonly string INDRFARulesClose = "rvta.indrfaRules.close";
+
+        /// <summary>
+        ///     Variant family or
+        ///     embeded family in project has been loaded into the model
+        /// </summary>
+        public static readonly string INDRFALoad = "rvta.indrfa.load";
+        #endregion
+
+        #region LOAD INDRFA members
+        /// <summary>
+        ///     Variants is sending Inser message to ModelBuilder
+        /// </summary>
+        public static readonly string VariantsInsert = "rvta.variants.insert";
+        #endregion
+
+        /// <summary>
+        /// Creates the analytics configuration with all event signatures
+        /// </summary>
+        public static AnalyticsConfiguration CreateConfiguration()
+        {
+            return new AnalyticsConfiguration()
+                .AddEventSignature(RevitFamilySave,
+                    "category",
+                    "creationGUID",
+                    "cloudModelUrn",
+                    "indrfaId")
+                .AddEventSignature(INDRFARulesClose,
+                    "category",
+                    "indrfaId")
+                .AddEventSignature(INDRFALoad,
+                    "designerCompanyName",
+                    "category",
+                    "loadFromCreationGUID",
+                    "loadFromCloudModelURN",
+                    "loadTo",
+                    "loadToCreationGUID",
+                    "loadToCloudModelURN",
+                    "indrfaId",
+                    "indrfaTypeCount")
+                .AddEventSignature(VariantsInsert);
+        }
+
+        #region Event Tracking Methods
+
+        /// <summary>
+        /// Track when a Revit family document is saved
+        /// </summary>
+        /// <param name="document">The document being saved</param>
+        public static void TrackRevitFamilySave(Autodesk.Revit.DB.Document document)
+        {
+            if (document == null || !document.IsFamilyDocument)
+                return;
+
+            if (!FamilyRulesStorage.HasFamilyRulesData(document))
+                return;
+
+            try
+            {
+                Logger.Info($"Tracking RevitFamilySave event for family: {document.Title}");
+
+                var category = document.OwnerFamily?.FamilyCategory?.Name;
+                var creationGuid = document.CreationGUID.ToString();
+                var cloudModelUrn = document.GetCloudModelUrn();
+                var indrfaId = GetINDRFA_Id(document);
+
+                AnalyticsManager.Instance()?
+                    .BuildEvent(RevitFamilySave)
+                    .WithProperty("category", category)
+                    .WithProperty("creationGUID", creationGuid)
+                    .WithProperty("cloudModelUrn", cloudModelUrn)
+                    .WithProperty("indrfaId", indrfaId);
+
+                Logger.Info($"RevitFamilySave event tracked successfully");
+            }
+            catch (Exception ex)
+            {
+                Logger.Error($"Error tracking RevitFamilySave analytics event", ex);
+            }
+        }
+
+        /// <summary>
+        /// Track when rules editor is closed for a family document
+        /// </summary>
+        /// <param name="document">The document being closed</param>
+        public static void TrackINDRFARulesClose(Autodesk.Revit.DB.Document document)
+        {
+            if (document == null || !document.IsFamilyDocument)
+                return;
+
+            try
+            {
+                Logger.Info($"Tracking INDRFARulesClose event for family: {document.Title}");
+
+                var category = document.OwnerFamily?.FamilyCategory?.Name;
+                var indrfaId = FamilyRulesStorage.HasFamilyRulesData(document) ? GetINDRFA_Id(document) : null;
+
+                AnalyticsManager.Instance()?
+                    .BuildEvent(INDRFARulesClose)
+                    .WithProperty("category", category)
+                    .WithProperty("indrfaId", indrfaId);
+
+                Logger.Info($"INDRFARulesClose event tracked successfully");
+            }
+            catch (Exception ex)
+            {
+                Logger.Error($"Error tracking INDRFARulesClose analytics event", ex);
+            }
+        }
+
+        /// <summary>
+        /// Track when a family or project with embeded family is loaded into a project or family
+        /// </summary>
+        /// <param name="targetDoc">The document where family is being inserted</param>
+        /// <param name="familyDoc">The family document being inserted</param>
+        public static void TrackINDRFALoad(Autodesk.Revit.DB.Document targetDoc, Autodesk.Revit.DB.Document familyDoc)
+        {
+            if (targetDoc == null || familyDoc == null)
+                return;
+
+            if (!FamilyRulesStorage.HasFamilyRulesData(familyDoc))
+                return;
+
+            _ = Task.Run(async () =>
+            {
+                try
+                {
+                    Logger.Info($"Tracking INDRFALoad event for document: {familyDoc.Title}");
+
+                    var designerCompanyName = await GetDesignerCompanyNameAsync();
+                    var category = familyDoc.OwnerFamily?.FamilyCategory?.Name;
+                    var loadFromCreationGuid = familyDoc.CreationGUID.ToString();
+                    var loadFromCloudModelUrn = familyDoc.GetCloudModelUrn();
+                    var loadTo = targetDoc.IsFamilyDocument ? "family" : "project";
+                    var loadToCreationGuid = targetDoc.CreationGUID.ToString();
+                    var loadToCloudModelUrn = targetDoc.GetCloudModelUrn();
+                    var indrfaId = GetINDRFA_Id(familyDoc);
+                    int indrfaTypeCount = familyDoc.FamilyManager?.Types?.Size ?? 0;
+
+                    AnalyticsManager.Instance()?
+                        .BuildEvent(INDRFALoad)
+                        .WithProperty("designerCompanyName", designerCompanyName)
+                        .WithProperty("category", category)
+                        .WithProperty("loadFromCreationGUID", loadFromCreationGuid)
+                        .WithProperty("loadFromCloudModelURN", loadFromCloudModelUrn)
+                        .WithProperty("loadTo", loadTo)
+                        .WithProperty("loadToCreationGUID", loadToCreationGuid)
+                        .WithProperty("loadToCloudModelURN", loadToCloudModelUrn)
+                        .WithProperty("indrfaId", indrfaId)
+                        .WithProperty("indrfaTypeCount", indrfaTypeCount);
+
+                    Logger.Info($"INDRFALoad event tracked successfully");
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error($"Error tracking INDRFALoad analytics event", ex);
+                }
+            });
+        }
+
+        /// <summary>
+        ///     Track when Variants sends the insert message
+        /// </summary>
+        /// <param name="apiMetadata">Metadata of the inserted variant</param>
+        /// <param name="rfaMetadata">Analytics data stored in the RFA, if any</param>
+        public static void TrackVariantsInsert(
+            MID.RevitAddin.Common.DTO.InsertRFAMetadataV2 apiMetadata,
+            Autodesk.BIMContent.Revit.Core.Analytics.RFAAnalyticsData rfaMetadata)
+        {
+            if (apiMetadata == null)
+            {
+                Logger.Warn("TrackVariantsInsert: apiMetadata is null, cannot send analytics");
+                return;
+            }
+
+            try
+            {
+                Logger.Info("TrackVariantsInsert: Starting analytics send");
+
+                if (AnalyticsManager.Instance() == null)
+                {
+                    Logger.Error("TrackVariantsInsert: AnalyticsManager.Instance() is null - analytics not initialized");
+                    return;
+                }
+
+                var eventAggregator = AnalyticsManager.Instance();
+                var eventName = VariantsInsert;
+
+                eventAggregator.EventAgregator.StartNewEvent(eventName);
+
+                // API metadata
+                eventAggregator.EventAgregator.AddProperty(eventName, "productId", apiMetadata.ProductId);
+                eventAggregator.EventAgregator.AddProperty(eventName, "releaseId", apiMetadata.ReleaseId);
+                eventAggregator.EventAgregator.AddProperty(eventName, "variantId", apiMetadata.VariantId);
+                eventAggregator.EventAgregator.AddProperty(eventName, "productName", apiMetadata.ProductName);
+                eventAggregator.EventAgregator.AddProperty(eventName, "releaseNumber", apiMetadata.ReleaseNumber);
+                eventAggregator.EventAgregator.AddProperty(eventName, "selectedRepresentation", apiMetadata.Representation);
+                eventAggregator.EventAgregator.AddProperty(eventName, "session_id", apiMetadata.SessionId);
+                eventAggregator.EventAgregator.AddProperty(eventName, "selectedAccountId", apiMetadata.SelectedAccountId);
+                eventAggregator.EventAgregator.AddProperty(eventName, "accRegion", apiMetadata.AccRegion);
+                eventAggregator.EventAgregator.AddProperty(eventName, "variantName", apiMetadata.VariantName);
+                eventAggregator.EventAgregator.AddProperty(eventName, "numberOfInputs", apiMetadata.NumberOfInputs);
+                eventAggregator.EventAgregator.AddProperty(eventName, "category", apiMetadata.Category);
+                eventAggregator.EventAgregator.AddProperty(eventName, "useLocalRfaGeneration", apiMetadata.UseLocalRfaGeneration);
+                eventAggregator.EventAgregator.AddProperty(eventName, "hasRules", apiMetadata.HasRules);
+                eventAggregator.EventAgregator.AddProperty(eventName, "hasInputRules", apiMetadata.HasInputRules);
+                eventAggregator.EventAgregator.AddProperty(eventName, "designerCompanyName", apiMetadata.DesignerCompanyName);
+                eventAggregator.EventAgregator.AddProperty(eventName, "isModelInCloud", apiMetadata.IsModelInCloud);
+                eventAggregator.EventAgregator.AddProperty(eventName, "cloudModelUrn", apiMetadata.CloudModelUrn);
+                eventAggregator.EventAgregator.AddProperty(eventName, "revitProjectId", apiMetadata.RevitProjectId);
+                eventAggregator.EventAgregator.AddProperty(eventName, "isSampleProject", apiMetadata.IsSampleProject);
+                eventAggregator.EventAgregator.AddProperty(eventName, "behaviorType", apiMetadata.BehaviorType);
+                eventAggregator.EventAgregator.AddProperty(eventName, "publishDestinationType", apiMetadata.PublishDestinationType);
+                eventAggregator.EventAgregator.AddProperty(eventName, "supplierId", apiMetadata.SupplierId);
+                eventAggregator.EventAgregator.AddProperty(eventName, "supplierName", apiMetadata.SupplierName);
+                eventAggregator.EventAgregator.AddProperty(eventName, "accessKey", apiMetadata.AccessKey);
+                eventAggregator.EventAgregator.AddProperty(eventName, "accessValue", apiMetadata.AccessValue);
+
+                // RFA analytics extensible storage metadata (optional - older RFAs may not have this)
+                if (rfaMetadata != null)
+                {
+                    eventAggregator.EventAgregator.AddProperty(eventName, "hasSubcategory", rfaMetadata.HasSubcategory);
+                    eventAggregator.EventAgregator.AddProperty(eventName, "builtInSubcategoriesUsed", rfaMetadata.BuiltInSubcategoriesUsed);
+                    eventAggregator.EventAgregator.AddProperty(eventName, "customSubcategoriesUsed", rfaMetadata.CustomSubcategoriesUsed);
+                    eventAggregator.EventAgregator.AddProperty(eventName, "partElementCount", rfaMetadata.SolidGeometryWithSubcategoryCount);
+                    eventAggregator.EventAgregator.AddProperty(eventName, "planarSketchElementCount", rfaMetadata.SketchGeometryWithSubcategoryCount);
+
+                    var subcategoryElements = BuildSubcategoryElementsUsed(rfaMetadata);
+                    var subcategoryElementsJson = subcategoryElements != null ? JsonConvert.SerializeObject(subcategoryElements) : null;
+                    eventAggregator.EventAgregator.AddProperty(eventName, "subcategoryElementsUsed", subcategoryElementsJson);
+
+                    Logger.Info($"TrackVariantsInsert: RFA metadata included - hasSubcategory: {rfaMetadata.HasSubcategory}");
+                }
+                else
+                {
+                    Logger.Info("TrackVariantsInsert: No RFA metadata available (may be older RFA)");
+                }
+
+                Logger.Info($"TrackVariantsInsert: Flushing event with variantId={apiMetadata.VariantId}, category={apiMetadata.Category}");
+                eventAggregator.EventAgregator.TryFlush(eventName);
+
+                Logger.Info($"TrackVariantsInsert: Analytics event sent successfully");
+            }
+            catch (Exception ex)
+            {
+                Logger.Error($"TrackVariantsInsert failed with exception: {ex.Message}", ex);
+            }
+        }
+
+        private static List<string> BuildSubcategoryElementsUsed(Autodesk.BIMContent.Revit.Core.Analytics.RFAAnalyticsData rfaMetadata)
+        {
+            if (!rfaMetadata.HasSubcategory) return null;
+
+            var elementsUsed = new List<string>();
+
+            if (rfaMetadata.SolidGeometryWithSubcategoryCount > 0)
+                elementsUsed.Add("part");
+
+            if (rfaMetadata.SketchGeometryWithSubcategoryCount > 0)
+                elementsUsed.Add("planar sketch");
+
+            return elementsUsed.Count > 0 ? elementsUsed : null;
+        }
+
+        #endregion
+
+        #region Helper Methods
+
+        /// <summary>
+        /// Extract INDRFA_Id from document's metadata
+        /// </summary>
+        /// <param name="document">The document to extract INDRFA_Id from</param>
+        /// <returns>The INDRFA_Id or null if not found</returns>
+        private static string GetINDRFA_Id(Autodesk.Revit.DB.Document document)
+        {
+            var jsonData = FamilyRulesStorage.ReadFamilyRulesData(document);
+            var jObject = JObject.Parse(jsonData);
+            return jObject["indrfaId"]?.ToString();
+        }
+
+        private static async Task<string> GetDesignerCompanyNameAsync()
+        {
+            try
+            {
+                var adSvc = Autodesk.Revit.AdWebServicesBase.GetInstance();
+                if (adSvc == null || !adSvc.IsLoggedIn())
+                {
+                    return null;
+                }
+
+                var accessToken = adSvc.GetOAuth2AccessToken();
+                var endpoint = adSvc.IsUsingStagingServer() ?
+                    "https://api.userprofile-stg.autodesk.com" : "https://api.userprofile.autodesk.com";
+
+                using var httpClient = new HttpClient();
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
+
+                var response = await httpClient.GetAsync($"{endpoint}/userinfo");
+                response.EnsureSuccessStatusCode();
+
+                var jsonString = await response.Content.ReadAsStringAsync();
+                var jsonObj = JObject.Parse(jsonString);
+
+                var email = jsonObj["email"]?.ToString();
+                return GetDomainFromEmail(email);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Failed to get designer company name", ex);
+                return null;
+            }
+        }
+
+        private static string GetDomainFromEmail(string email)
+        {
+            if (string.IsNullOrEmpty(email))
+            {
+                return string.Empty;
+            }
+
+            // Extract domain from email (e.g., "username@autodesk.com" -> "autodesk")
+            var match = Regex.Match(email, @"(?<=@)[^.]+(?=\.)|(?<=@)\w+\.\w+");
+            return match.Success ? match.Value : string.Empty;
+        }
+
+        #endregion
+    }
+}
