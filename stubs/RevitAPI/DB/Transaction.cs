@@ -1,0 +1,83 @@
+// Stand-in for Revit's transactions: start/commit/rollback state on a stand-in document, no undo.
+namespace Autodesk.Revit.DB
+{
+    public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed, Pending, Error, Proceed }
+
+    public partial class Transaction : IDisposable
+    {
+        private readonly Document m_document;
+        private TransactionStatus m_status = TransactionStatus.Uninitialized;
+
+        public Transaction(Document document) : this(document, string.Empty) { }
+        public Transaction(Document document, string name) { m_document = document; Name = name; }
+
+        public string Name { get; }
+
+        public TransactionStatus Start()
+        {
+            if (m_status == TransactionStatus.Started)
+                throw new Autodesk.Revit.Exceptions.InvalidOperationException("The transaction has already started.");
+            m_document.ActiveTransactions++;
+            return m_status = TransactionStatus.Started;
+        }
+
+        public TransactionStatus Start(string name) => Start();
+
+        public TransactionStatus Commit() => End(TransactionStatus.Committed);
+        public TransactionStatus RollBack() => End(TransactionStatus.RolledBack);
+        public TransactionStatus GetStatus() => m_status;
+        public bool HasStarted() => m_status != TransactionStatus.Uninitialized;
+        public bool HasEnded() => m_status == TransactionStatus.Committed || m_status == TransactionStatus.RolledBack;
+
+        private TransactionStatus End(TransactionStatus status)
+        {
+            if (m_status != TransactionStatus.Started)
+                throw new Autodesk.Revit.Exceptions.InvalidOperationException("The transaction has not been started.");
+            m_document.ActiveTransactions--;
+            return m_status = status;
+        }
+
+        public void Dispose()
+        {
+            if (m_status == TransactionStatus.Started)
+                RollBack();
+        }
+    }
+
+    public partial class SubTransaction : IDisposable
+    {
+        private TransactionStatus m_status = TransactionStatus.Uninitialized;
+
+        public SubTransaction(Document document) { }
+
+        public TransactionStatus Start() => m_status = TransactionStatus.Started;
+        public TransactionStatus Commit() => m_status = TransactionStatus.Committed;
+        public TransactionStatus RollBack() => m_status = TransactionStatus.RolledBack;
+        public bool HasStarted() => m_status != TransactionStatus.Uninitialized;
+        public bool HasEnded() => m_status == TransactionStatus.Committed || m_status == TransactionStatus.RolledBack;
+        public void Dispose() { }
+    }
+}
+
+namespace Autodesk.Revit.Exceptions
+{
+    public class ApplicationException : System.ApplicationException
+    {
+        public ApplicationException(string message) : base(message) { }
+    }
+
+    public class InvalidOperationException : ApplicationException
+    {
+        public InvalidOperationException(string message) : base(message) { }
+    }
+
+    public class ArgumentException : ApplicationException
+    {
+        public ArgumentException(string message) : base(message) { }
+    }
+
+    public class OperationCanceledException : ApplicationException
+    {
+        public OperationCanceledException(string message) : base(message) { }
+    }
+}
