@@ -196,7 +196,7 @@ namespace MIDRevitAddin
             {
                 productBrowserDockPane =
                         new ProductBrowserPane(WebAppConfiguration.GetWebAppUrl(
-                            loginService.IsUsingStagingServer(), BrowserHostWindowType.INFORMED_DESIGN_SHELL), AddinUi, m_enableCDP);
+                            loginService.IsUsingStagingServer(), BrowserHostWindowType.ProductBrowser), AddinUi, m_enableCDP);
                 RegisterAsMidMessenger(productBrowserDockPane);
             }
 
@@ -204,7 +204,7 @@ namespace MIDRevitAddin
             {
                 detailsDockPane =
                         new SelectedItemDetailPane(WebAppConfiguration.GetWebAppUrl(
-                            loginService.IsUsingStagingServer(), BrowserHostWindowType.SELECTED_ITEM_DETAIL), AddinUi, m_enableCDP);
+                            loginService.IsUsingStagingServer(), BrowserHostWindowType.Details), AddinUi, m_enableCDP);
                 RegisterAsMidMessenger(detailsDockPane);
             }
 
@@ -212,7 +212,7 @@ namespace MIDRevitAddin
             {
                 EditTypeDockPane =
                     new EditTypePane(WebAppConfiguration.GetWebAppUrl(
-                        loginService.IsUsingStagingServer(), BrowserHostWindowType.EDIT_TYPE), AddinUi, m_enableCDP);
+                        loginService.IsUsingStagingServer(), BrowserHostWindowType.EditType), AddinUi, m_enableCDP);
                 RegisterAsMidMessenger(EditTypeDockPane);
             }
         }

@@ -1,6 +1,5 @@
 using Autodesk.Revit.UI;
 using MIDRevitAddin.ExternalEventHandlers;
-using MIDRevitAddin.Services;
 using MIDRevitAddin.Utils;
 using Newtonsoft.Json;
 using System.Windows;
@@ -13,17 +12,12 @@ using MIDRevitAddinCore.Common.Utils;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Threading;
-using MID.RevitAddin.MidUI;
 using System.Threading.Tasks;
-using MID.AddIn.Common.AzCopy;
 using MID.AddIn.Common;
 using MID.AddIn.Common.Logger;
-using MID.AddIn.Common.Tracking;
 
 using Task = System.Threading.Tasks.Task;
 using MID.RevitAddin.Common.DTO;
-using static MID.AddIn.Common.MidCLI.MidCLIConstants;
-using MID.RevitAddin.Services;
 using MID.RevitAddin.Common.IdlingEvent;
 
 namespace MIDRevitAddin
@@ -57,7 +51,7 @@ namespace MIDRevitAddin
                     { "startTime", startTime }
                 };
                 Logger.Info("Make a request to insert RFA generated from BCD");
-                InsertHostWindow?.MakeRequest(RequestType.InsertRFAFromBCD, data);
+                InsertHostWindow?.MakeRequest(RequestType.PlaceRFAFamilyInstanceFromBCD, data);
             });
 
             Logger.Info("End InsertRFAInstanceFromBCDAsync");
@@ -134,7 +128,7 @@ namespace MIDRevitAddin
                 }
 
                 Logger.Info("Make a request to insert RFA generated from BCD");
-                InsertHostWindow?.MakeRequest(RequestType.InsertRFAFromBCD, data);
+                InsertHostWindow?.MakeRequest(RequestType.PlaceRFAFamilyInstanceFromBCD, data);
             });
 
             Logger.Info("End InsertRFAInstanceFromBCDAsyncV2");
@@ -229,7 +223,7 @@ namespace MIDRevitAddin
                     { "targetTenancyId", targetTenancyId }
                 };
                 Logger.Info("Make a request to insert RFA");
-                InsertHostWindow?.MakeRequest(RequestType.InsertRFA, data);
+                InsertHostWindow?.MakeRequest(RequestType.PlaceRFAFamilyInstance, data);
             });
 
             Logger.Info("End PlaceRevitFamilyToProject");
@@ -294,7 +288,7 @@ namespace MIDRevitAddin
                 };
 
                 Logger.Info("Make a request to insert RFA");
-                InsertHostWindow?.MakeRequest(RequestType.InsertRFA, data);
+                InsertHostWindow?.MakeRequest(RequestType.PlaceRFAFamilyInstance, data);
             });
 
             Logger.Info("End PlaceRevitFamilyToProjectV2");
@@ -310,7 +304,7 @@ namespace MIDRevitAddin
                 FamilyTypeInfoScanner utility = new FamilyTypeInfoScanner();
                 var paramter = utility.getFamilyParameterValues(m_UIApplication.ActiveUIDocument.Document, familyName);
 
-                EditInPlaceHostWindow.LoadRFAData(rfaFilePath, familyName, category, tenancyId, contentId, variantId, paramter.parameter, productReleaseNumber, modelState, inputParameters, folderUrn, targetTenancyId);
+                EditInPlaceHostWindow.LoadRFAData(rfaFilePath, familyName, category, tenancyId, contentId, variantId, paramter.parameter, productReleaseNumber, modelState, inputParameters, folderUrn, targetTenancyId, engineVersion);
                 Logger.Info("Load data into edit hosting window");
 
             EditInPlaceHostWindow.Activate();

@@ -8,6 +8,7 @@ using Autodesk.Revit.DB;
 using Autodesk.BIMContent.BCD.Model;
 using Autodesk.BIMContent.Revit.Core.Utils;
 using Newtonsoft.Json.Linq;
+using Document = Autodesk.Revit.DB.Document;
 
 namespace Autodesk.BIMContent.Revit.Core.Commands
 {

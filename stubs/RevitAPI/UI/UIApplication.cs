@@ -10,8 +10,8 @@ namespace Autodesk.Revit.UI
 
         public Autodesk.Revit.ApplicationServices.Application Application { get; }
 
-        /// <summary>The active document's UI; the host sets it when it opens or activates a document.</summary>
-        public UIDocument ActiveUIDocument { get; set; }
+        /// <summary>The active document's UI; the host sets it when it opens or activates a document (one per session).</summary>
+        public UIDocument ActiveUIDocument { get => Application.SessionActiveUIDocument; set => Application.SessionActiveUIDocument = value; }
 
         public event EventHandler<IdlingEventArgs> Idling
         {

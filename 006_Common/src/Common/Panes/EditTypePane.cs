@@ -7,7 +7,6 @@ using MIDRevitAddinCore.Common.WebView;
 using MIDRevitAddin.UI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using SSONET;
 using System;
 using MIDRevitAddinCore.Common.Utils;
 
@@ -16,7 +15,7 @@ namespace MIDRevitAddinCore.Common.Panes
     internal class EditTypePane : DockPane, IMidWebMessenger
     {
         public MessengerStatus Status { get; set; }
-        public EditTypePane(string baseUrl, MidApplicationUI applicationUi, bool enableCDP) : base(DockPaneService.EditTypePaneId, DockPaneService.EditTypePaneName, baseUrl, MID.RevitAddin.Common.WebView.BrowserHostWindowType.ModelRevitProductBrowser, DockPosition.Right, enableCDP)
+        public EditTypePane(string baseUrl, MidApplicationUI applicationUi, bool enableCDP) : base(DockPaneService.EditTypePaneId, DockPaneService.EditTypePaneName, baseUrl, MID.RevitAddin.Common.WebView.BrowserHostWindowType.EditType, DockPosition.Right, enableCDP)
         {
             this.Register(applicationUi);
             this.WebView2Created += EditTypePane_WebView2Created;

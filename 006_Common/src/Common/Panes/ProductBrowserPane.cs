@@ -8,7 +8,6 @@ using MIDRevitAddinCore.Common.WebView;
 using MIDRevitAddin.UI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using SSONET;
 using System;
 
 namespace MIDRevitAddinCore.Common.Panes
@@ -17,7 +16,7 @@ namespace MIDRevitAddinCore.Common.Panes
     {
         public MessengerStatus Status { get; set; }
 
-        public ProductBrowserPane(string webUrl, MidApplicationUI applicationUi, bool enableCDP) : base(DockPaneService.ProductBrowserPaneId, DockPaneService.ProductBrowserPaneName, webUrl, MID.RevitAddin.Common.WebView.BrowserHostWindowType.ModelContent, DockPosition.Left, enableCDP)
+        public ProductBrowserPane(string webUrl, MidApplicationUI applicationUi, bool enableCDP) : base(DockPaneService.ProductBrowserPaneId, DockPaneService.ProductBrowserPaneName, webUrl, MID.RevitAddin.Common.WebView.BrowserHostWindowType.ProductBrowser, DockPosition.Left, enableCDP)
         {
             this.Register(applicationUi);
             this.WebView2Created += ProductBrowserPane_WebView2Created;

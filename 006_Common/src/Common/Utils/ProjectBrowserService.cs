@@ -96,8 +96,8 @@ namespace MIDRevitAddinCore.Common.Utils
                 parentIndex = ac;
             }
 
-            ProjectBrowserTreeStatus treeStatus = JsonConvert.DeserializeObject<ProjectBrowserTreeStatus>(ts);
-            treeStatus.Selections = new List<int>() { foundIndexes.Last() };
+            ProjectBrowser.TreeStatus treeStatus = JsonConvert.DeserializeObject<ProjectBrowser.TreeStatus>(ts);
+            treeStatus.selections = new List<int>() { foundIndexes.Last() };
 
             treeStatus.ActiveItems = new List<int>() { foundIndexes.Last() };
             treeStatus.ShouldScroll = true;

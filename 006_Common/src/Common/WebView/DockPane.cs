@@ -8,7 +8,6 @@ using MID.RevitAddin.Common.DTO;
 using MID.RevitAddin.Common.WebView;
 using MIDRevitAddin.UI;
 using MIDRevitAddin.WebView;
-using SSONET;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -7,7 +7,6 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI.Events;
-using Autodesk.Revit.ProjectBrowser;
 
 using Newtonsoft.Json.Linq;
 using Microsoft.Web.WebView2.Core;
@@ -15,27 +14,13 @@ using System.Windows;
 
 using MID.AddIn.Common.Logger;
 using MIDRevitAddinCore.Common.WebMessage;
-using MIDRevitAddinCore.Common.Interfaces;
 using MIDRevitAddin.Utils;
-using MIDRevitAddin.Forms;
-using MIDRevitAddinCore.Common.Forms;
-using MIDRevitAddinCore.Common.DTO;
 using MID.RevitAddin.Common.IdlingEvent;
-using MIDRevitAddinCore.RevitAddIn.Common.Utils;
-using MIDRevitAddin.Utils.IdlingEvent;
-using MIDRevitAddinCore.Common.Services;
-using MIDRevitAddin.Utils.Helpers;
 using MID.AddIn.Common;
 using MIDRevitAddinCore.Common.Utils;
-using SSOCore;
-using SSONET;
-using MID.RevitAddin.Common.IdlingEvent.Events;
 using System.Windows.Threading;
-using MIDRevitAddin.Services;
 using System.Runtime.InteropServices;
-using MIDRevitAddin.Views;
 using Autodesk.Revit.UI.Selection;
-using MIDRevitAddin.Views.EditTypeParameters;
 using System.IO.Compression;
 
 namespace MIDRevitAddin
@@ -52,7 +37,7 @@ namespace MIDRevitAddin
         {
             var payload = webMessage.Payload;
 
-            dynamic? dto = payload.ToObject<OpenReplaceWindowWithPayloadDto>();
+            dynamic? dto = JsonConvert.DeserializeObject<OpenReplaceWindowWithPayloadDto>(JsonConvert.SerializeObject(payload));
             if (dto?.ElementIds != null && dto.ElementIds.Count > 0)
             {
                 ExternalEventsService.RaiseShowReplaceWindowEvent(dto.ElementIds, dto.PbActionLevel, dto.PbActionScope, dto.DetailsAnchorScope, dto.DetailsAnchorLevel);

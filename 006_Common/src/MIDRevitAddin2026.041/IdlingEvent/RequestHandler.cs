@@ -26,22 +26,22 @@ namespace MIDRevitAddin.IdlingEvent
                     {
                         return;
                     }
-                case RequestType.Place:
+                case RequestType.PlaceRFAFamilyInstance:
                     {
                         PlaceFamilyInstance(request, uiApp);
                         break;
                     }
-                case RequestType.Edit:
+                case RequestType.EditRFAFamilyInstance:
                     {
                         EditFamilyInstance(request, uiApp);
                         break;
                     }
-                case RequestType.RFAPlace:
+                case RequestType.PlaceRFAFamilyInstanceFromBCD:
                     {
                         PlaceRFAFamilyInstanceFromBCD(request, uiApp);
                         break;
                     }
-                case RequestType.RFAEdit:
+                case RequestType.EditRFAFamilyInstanceFromBCD:
                     {
                         EditRFAFamilyInstanceFromBCD(request, uiApp);
                         break;

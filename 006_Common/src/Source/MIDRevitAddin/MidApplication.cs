@@ -312,7 +312,7 @@ namespace MIDRevitAddin
                 }
             }
             
-            var baseUrl = WebAppConfiguration.GetWebAppUrl(AdWebServicesBase.GetInstance().IsUsingStagingServer(), BrowserHostWindowType.EditInPlace);
+            var baseUrl = WebAppConfiguration.GetWebAppUrl(AdWebServicesBase.GetInstance().IsUsingStagingServer(), BrowserHostWindowType.Edit);
             UIDocument uiDocument = m_UIApplication.ActiveUIDocument;
             string launchMethodValue = launchMethod ?? Properties.Resources.ReplaceLaunchMethodRibbon;
             List<ElementId> selectedIds = elementIds ?? uiDocument.Selection.GetElementIds().ToList();
@@ -393,7 +393,7 @@ namespace MIDRevitAddin
                 }
             }
             
-            var baseUrl = WebAppConfiguration.GetWebAppUrl(AdWebServicesBase.GetInstance().IsUsingStagingServer(), BrowserHostWindowType.GenerateOutputs);
+            var baseUrl = WebAppConfiguration.GetWebAppUrl(AdWebServicesBase.GetInstance().IsUsingStagingServer(), BrowserHostWindowType.GenerateOutput);
             if (GenerateOutputHostWindow == null)
             {
                 GenerateOutputHostWindow = new GenerateOutputHostWindow(AddinUi, baseUrl, m_enableCDP);
@@ -417,7 +417,7 @@ namespace MIDRevitAddin
                 }
             }
 
-            var baseUrl = WebAppConfiguration.GetWebAppUrl(AdWebServicesBase.GetInstance().IsUsingStagingServer(), BrowserHostWindowType.IndrFamilyAuthoringRules);
+            var baseUrl = WebAppConfiguration.GetWebAppUrl(AdWebServicesBase.GetInstance().IsUsingStagingServer(), BrowserHostWindowType.FamilyRules);
             if (FamilyRulesHostWindow == null)
             {
                 AddinUi.Application.Idling -= IdlingHandler;
@@ -504,7 +504,7 @@ namespace MIDRevitAddin
 
             if (EditTypeDockPane != null)
             {
-                var editTypeBaseUrl = WebAppConfiguration.GetWebAppUrl(useStaging, BrowserHostWindowType.EditProperties);
+                var editTypeBaseUrl = WebAppConfiguration.GetWebAppUrl(useStaging, BrowserHostWindowType.EditType);
                 EditTypeDockPane.SetBaseUrl(editTypeBaseUrl);
             }
         }

@@ -7,6 +7,8 @@ using Autodesk.Revit.DB.Electrical;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Document = Autodesk.Revit.DB.Document;
+using GeometryElement = Autodesk.Revit.DB.GeometryElement;
 
 namespace Autodesk.BIMContent.Revit.Core.Commands
 {
@@ -21,8 +23,8 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
         private const string defaultInBCD = "defaultInBCD";
         private const string genericFile = "Generic Model.rft";
         private const string ceilFile = "Generic Model ceiling based.rft";
-        private const string floorFile = "Generic Model face based.rft";
-        private const string faceFile = "Generic Model floor based.rft";
+        private const string floorFile = "Generic Model floor based.rft";
+        private const string faceFile = "Generic Model face based.rft";
         private const string wallFile = "Generic Model wall based.rft";
 
         private readonly List<string> specialFamiliesTypeIds;

@@ -13,7 +13,7 @@ using System.Windows.Forms;
 
 namespace MIDRevitAddin.Windows
 {
-    internal class EditInPlaceHostWindow : IHostWindow, IDisposable, IMidWebMessenger
+    internal partial class EditInPlaceHostWindow : IHostWindow, IDisposable, IMidWebMessenger
     {
         #region Private Fields
 
@@ -50,7 +50,7 @@ namespace MIDRevitAddin.Windows
         {
             if (browserHostWindow == null)
             {
-                browserHostWindow = new BrowserHostWindow(addinUi.Application, webAppUrl, BrowserHostWindowType.EditElement, enableCDP)
+                browserHostWindow = new BrowserHostWindow(addinUi.Application, webAppUrl, BrowserHostWindowType.Edit, enableCDP)
                 {
                     Text = Properties.Resources.InformedDesignEditDialogTitleText
                 };

@@ -40,7 +40,7 @@ namespace MIDRevitAddin.Windows
         {
             if (browserHostWindow == null)
             {
-                browserHostWindow = new BrowserHostWindow(addinUi.Application, webAppUrl, BrowserHostWindowType.PlaceElement, enableCDP)
+                browserHostWindow = new BrowserHostWindow(addinUi.Application, webAppUrl, BrowserHostWindowType.Insert, enableCDP)
                 {
                     Text = Properties.Resources.InformedDesignInsertDialogTitleText
                 };

@@ -16,7 +16,7 @@ namespace MIDRevitAddinCore.Common.Panes
     internal class SelectedItemDetailPane : DockPane, IMidWebMessenger
     {
         public MessengerStatus Status { get; set; }
-        public SelectedItemDetailPane(string baseUrl, MIDRevitAddin.UI.MidApplicationUI applicationUi, bool enableCDP) : base(DockPaneService.DetailPaneId, DockPaneService.DetailPaneName, baseUrl, MID.RevitAddin.Common.WebView.BrowserHostWindowType.SelectedItemDetailPane, DockPosition.Top, enableCDP)
+        public SelectedItemDetailPane(string baseUrl, MIDRevitAddin.UI.MidApplicationUI applicationUi, bool enableCDP) : base(DockPaneService.DetailPaneId, DockPaneService.DetailPaneName, baseUrl, MID.RevitAddin.Common.WebView.BrowserHostWindowType.Details, DockPosition.Top, enableCDP)
         {
             Register(applicationUi);
 

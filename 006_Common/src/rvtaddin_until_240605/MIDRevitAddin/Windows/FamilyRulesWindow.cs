@@ -3,7 +3,6 @@ using Autodesk.Revit.UI.Selection;
 using Microsoft.Web.WebView2.Core;
 using MID.RevitAddin.Common.IdlingEvent;
 using MID.RevitAddin.Common.WebView;
-using MIDRevitAddin.Common.WebMessageHandlers;
 using MIDRevitAddin.Properties;
 using MIDRevitAddin.UI;
 using MIDRevitAddin.WebView;
@@ -87,7 +86,7 @@ namespace MIDRevitAddin.Windows
         {
             var webMessage = JsonConvert.DeserializeObject<WebMessage>(e.WebMessageAsJson);
 
-            await MidApplication.Instance.HandleMidWebMessages(MessageRegisterName.FAMILY_RULES_WINDOW, webMessage);
+            await MidApplication.Instance.HandleMidWebMessages(WebMessageRegister.FAMILY_RULES_WINDOW, webMessage);
         }
 
         public void Dispose()
@@ -120,7 +119,7 @@ namespace MIDRevitAddin.Windows
 
         public string GetMessageRegisterName()
         {
-            return MessageRegisterName.FAMILY_RULES_WINDOW;
+            return WebMessageRegister.FAMILY_RULES_WINDOW;
         }
         #endregion
     }

@@ -2,7 +2,6 @@ using Autodesk.Revit.UI;
 using Microsoft.Web.WebView2.Core;
 using MID.RevitAddin.Common.IdlingEvent;
 using MID.RevitAddin.Common.WebView;
-using MIDRevitAddin.Common.WebMessageHandlers;
 using MIDRevitAddin.Properties;
 using MIDRevitAddin.UI;
 using MIDRevitAddin.WebView;
@@ -73,7 +72,7 @@ namespace MIDRevitAddin.Windows
         {
             var webMessage = JsonConvert.DeserializeObject<WebMessage>(e.WebMessageAsJson);
 
-            await MidApplication.Instance.HandleMidWebMessages(MessageRegisterName.PARAMETER_STANDARDS_WINDOW, webMessage);
+            await MidApplication.Instance.HandleMidWebMessages(WebMessageRegister.PARAMETER_STANDARDS_WINDOW, webMessage);
         }
 
         public void Dispose()
@@ -106,7 +105,7 @@ namespace MIDRevitAddin.Windows
 
         public string GetMessageRegisterName()
         {
-            return MessageRegisterName.PARAMETER_STANDARDS_WINDOW;
+            return WebMessageRegister.PARAMETER_STANDARDS_WINDOW;
         }
         #endregion
     }

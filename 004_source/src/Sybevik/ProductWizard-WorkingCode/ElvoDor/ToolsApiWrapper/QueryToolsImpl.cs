@@ -7,7 +7,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using AcceleratorOutcomeBasedMCP;
 
 namespace ElvoDor.ToolsApiWrapper
 {

@@ -1,0 +1,152 @@
+using System.IO.Compression;
+using Autodesk.BIMContent.Revit.Core;
+using Autodesk.BIMContent.Revit.Core.Analytics;
+using Autodesk.BIMContent.Revit.Core.Utils;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Structure;
+using Newtonsoft.Json.Linq;
+
+namespace MIDRevitAddin.Tests.Core007;
+
+public class FamilyGeneratorTests
+{
+    private const string Identity = "[1,0,0,0, 0,1,0,0, 0,0,1,0, 0,0,0,1]";
+
+    // A metric Furniture family: two solids (the seat moved 2 ft along X, with a user-defined subcategory), a sketch
+    // with a built-in subcategory, a built-in and two user-defined parameters, and a pipe connector on the seat.
+    private static string BcdJson(string familyName) => $$"""
+        {
+          "family": {
+            "familyName": "{{familyName}}", "familyTypeName": "Type A", "familyTemplateName": "Generic Model.rft",
+            "categoryName": "Furniture", "unitSystem": "Metric",
+            "parameters": [
+              { "typeId": "autodesk.revit.parameter:allModelManufacturer-1.0.0", "parameterValue": { "value": "Acme", "dataType": "Text" } },
+              { "userDefined": true, "typeId": "custom:seatWidth-1.0.0", "name": "Seat Width", "association": "Type", "groupId": "",
+                "parameterValue": { "value": 0.45, "dataType": "Double" } },
+              { "userDefined": true, "typeId": "custom:finish-1.0.0", "name": "Finish", "association": "Instance",
+                "parameterValue": { "value": "Oak", "dataType": "Text" } }
+            ]
+          },
+          "subcategories": {
+            "glass": { "userDefined": true, "name": "Glass" },
+            "hidden": { "userDefined": false, "typeId": "autodesk.revit.category.local:genericModelHiddenLines-1.0.0" }
+          },
+          "geometries": [
+            { "displayName": "Seat", "transformation": [1,0,0,2, 0,1,0,0, 0,0,1,0, 0,0,0,1], "geometryAssetId": "seat", "subcategoryId": "glass" },
+            { "displayName": "Back", "transformation": {{Identity}}, "geometryAssetId": "back" },
+            { "displayName": "Outline", "transformation": {{Identity}}, "geometryAssetId": "outline", "subcategoryId": "hidden" }
+          ],
+          "geometryAssets": {
+            "seat": { "sourceFilePath": "geometry/seat.stp" },
+            "back": { "sourceFilePath": "geometry/back.step", "geometryType": "Solid" },
+            "outline": { "sourceFilePath": "geometry/outline.dwg" }
+          },
+          "connectors": [
+            { "connectorType": "PipeConnector", "connectorName": "Drain", "connectorReferenceName": "Seat",
+              "transformation": [1,0,0,2.5, 0,1,0,0.5, 0,0,1,0, 0,0,0,1],
+              "parameters": [ { "typeId": "autodesk.revit.parameter:connectorDiameter-1.0.0",
+                                "parameterValue": { "value": 50, "unit": "autodesk.unit.unit:millimeters-1.0.1", "dataType": "Double" } } ] }
+          ]
+        }
+        """;
+
+    private static string MakeZip(IDictionary<string, string> entries)
+    {
+        var path = Path.Combine(Path.GetTempPath(), $"bcd-{Guid.NewGuid():N}.zip");
+        using var zip = ZipFile.Open(path, ZipArchiveMode.Create);
+        foreach (var (name, text) in entries)
+        {
+            using var writer = new StreamWriter(zip.CreateEntry(name).Open());
+            writer.Write(text);
+        }
+        return path;
+    }
+
+    [Fact]
+    public void CreateFamily_WritesAnRfaThatLoadsWithItsTypeParametersSubcategoriesAndAnalytics()
+    {
+        var familyName = $"Chair {Guid.NewGuid():N}";
+        var zip = MakeZip(new Dictionary<string, string>
+        {
+            ["bcd.json"] = BcdJson(familyName),
+            ["geometry/seat.stp"] = "ISO-10303-21;", ["geometry/back.step"] = "ISO-10303-21;", ["geometry/outline.dwg"] = "AC1032",
+        });
+        var app = new Application();
+        var mid = new[]
+        {
+            new MIDParameter { Name = "releaseNumber", Value = "3" },
+            new MIDParameter { Name = "isConfigurable", Value = "true" },
+            new MIDParameter { Name = "productName", Value = "Chair" },
+        };
+
+        string rfa;
+        using (var generator = new FamilyGenerator(app, zip, false, true))
+            rfa = generator.CreateFamily(mid);
+
+        Assert.Equal(Path.Combine(Path.GetTempPath(), familyName + ".rfa"), rfa);
+        var project = app.NewProjectDocument(string.Empty);
+        Family family;
+        using (var t = new Transaction(project, "Load"))
+        {
+            t.Start();
+            Assert.True(project.LoadFamily(rfa, out family));
+            t.Commit();
+        }
+
+        Assert.Equal("Furniture", family.FamilyCategory.Name);
+        var symbol = (FamilySymbol)project.GetElement(Assert.Single(family.GetFamilySymbolIds()));
+        Assert.Equal("Type A", symbol.Name);
+        Assert.Equal("Acme", symbol.LookupParameter("Manufacturer").AsString());
+        Assert.Equal(0.45, symbol.LookupParameter("Seat Width").AsDouble());
+        Assert.Equal(1, symbol.LookupParameter("MID/isMIDElement").AsInteger());
+        Assert.Equal(3, symbol.LookupParameter("MID/releaseNumber").AsInteger());
+        Assert.Equal(1, symbol.LookupParameter("MID/isConfigurable").AsInteger());
+        Assert.Equal("Chair", symbol.LookupParameter("MID/productName").AsString());
+        symbol.Activate();
+        var instance = project.Create.NewFamilyInstance(XYZ.Zero, symbol, StructuralType.NonStructural);
+        Assert.Equal("Oak", instance.LookupParameter("Finish").AsString());
+
+        var familyDoc = project.EditFamily(family);
+        // The seat (moved to x = 2) is on the user-defined subcategory; the built-in "<Hidden Lines>" is not
+        // available in a family, so the sketch stays on the family's category.
+        var forms = new FilteredElementCollector(familyDoc).OfClass(typeof(FreeFormElement)).ToList();
+        Assert.Equal(2, forms.Count);
+        var seat = Assert.Single(forms, f => f.get_BoundingBox(null).Min.X > 1);
+        Assert.Equal("Glass", seat.Category.Name);
+        Assert.Equal("Furniture", forms.Single(f => f != seat).Category.Name);
+        var sketch = (ImportInstance)Assert.Single(new FilteredElementCollector(familyDoc).OfClass(typeof(ImportInstance)));
+        Assert.Equal("Furniture", sketch.Category.Name);
+        var connector = (ConnectorElement)Assert.Single(new FilteredElementCollector(familyDoc).OfClass(typeof(ConnectorElement)));
+        Assert.Equal(seat.Id, connector.HostReference.ElementId);
+        Assert.Equal(50, UnitUtils.ConvertFromInternalUnits(connector.get_Parameter(BuiltInParameter.CONNECTOR_DIAMETER).AsDouble(), UnitTypeId.Millimeters), 6);
+        Assert.Equal(6, new FilteredElementCollector(familyDoc).OfClass(typeof(ReferencePlane)).Count(r => r.Name.StartsWith("IND_")));
+
+        var analytics = RFAAnalyticsSchema.ReadFromDocument(familyDoc);
+        Assert.True(analytics.HasSubcategory);
+        Assert.Equal((1, 1, 3, 2, 1, 1, 1),
+            (analytics.CustomSubcategoriesUsed, analytics.BuiltInSubcategoriesUsed, analytics.TotalGeometryElements,
+             analytics.SolidGeometryCount, analytics.SketchGeometryCount, analytics.SolidGeometryWithSubcategoryCount,
+             analytics.SketchGeometryWithSubcategoryCount));
+    }
+
+    [Fact]
+    public void ABcdWithoutBcdJson_IsRefused()
+    {
+        var zip = MakeZip(new Dictionary<string, string> { ["model.json"] = "{}" });
+        var error = Assert.Throws<FileNotFoundException>(() => new FamilyGenerator(new Application(), zip, false, false));
+        Assert.StartsWith("No bcd.json file found", error.Message);
+    }
+
+    [Fact]
+    public void UnitMaps_NameAUnitOfEachSpec()
+    {
+        foreach (var (resource, length) in new[] { (Resources.measurableSpecsUnitsMetric_json, UnitTypeId.Millimeters), (Resources.measurableSpecsUnitsImperial_json, UnitTypeId.Feet) })
+        {
+            using var reader = new StreamReader(FileUtils.GetResStream(resource));
+            var map = JObject.Parse(reader.ReadToEnd());
+            Assert.Equal(length.TypeId, (string)map[SpecTypeId.Length.TypeId]);
+            Assert.All(map.Properties(), p => Assert.True(UnitUtils.IsValidUnit(new ForgeTypeId(p.Name), new ForgeTypeId((string)p.Value)), p.Name));
+        }
+    }
+}
