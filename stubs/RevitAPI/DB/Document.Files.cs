@@ -113,13 +113,18 @@ namespace Autodesk.Revit.DB
             var document = FromFamilyFile(Application, loadedFamily.Definition.Clone());
             document.Title = loadedFamily.Name + ".rfa";
             document.OwnerFamily.Name = loadedFamily.Name;
+            document.PathName = loadedFamily.SourcePath ?? string.Empty;
             return Application.Open(document);
         }
 
         public bool LoadFamily(string filename, out Family family) => LoadFamily(filename, null, out family);
 
-        public bool LoadFamily(string filename, IFamilyLoadOptions familyLoadOptions, out Family family) =>
-            Load(FamilyFile.Read(filename), System.IO.Path.GetFileNameWithoutExtension(filename), familyLoadOptions, out family);
+        public bool LoadFamily(string filename, IFamilyLoadOptions familyLoadOptions, out Family family)
+        {
+            var loaded = Load(FamilyFile.Read(filename), System.IO.Path.GetFileNameWithoutExtension(filename), familyLoadOptions, out family);
+            if (loaded) family.SourcePath = System.IO.Path.GetFullPath(filename);
+            return loaded;
+        }
 
         /// <summary>Loads this family document into another document.</summary>
         public Family LoadFamily(Document targetDocument, IFamilyLoadOptions familyLoadOptions)
@@ -127,6 +132,7 @@ namespace Autodesk.Revit.DB
             if (!IsFamilyDocument)
                 throw new Autodesk.Revit.Exceptions.InvalidOperationException("Only a family document can be loaded into another document.");
             targetDocument.Load(ToFamilyFile(), System.IO.Path.GetFileNameWithoutExtension(Title), familyLoadOptions, out var family);
+            if (family != null && !string.IsNullOrEmpty(PathName)) family.SourcePath = PathName;
             return family;
         }
 
@@ -145,6 +151,8 @@ namespace Autodesk.Revit.DB
                 var inUse = AllElements.OfType<FamilyInstance>().Any(i => i.Symbol?.Family == family);
                 if (options == null || !options.OnFamilyFound(inUse, out overwrite))
                     return false;
+                if (Enum.TryParse(file.Category, out BuiltInCategory category))
+                    family.FamilyCategory = Settings.Categories[category]; // a reloaded family takes the file's category
             }
             else
             {
@@ -260,7 +268,7 @@ namespace Autodesk.Revit.DB
             }
 
             if (Enum.TryParse(file.Category, out BuiltInCategory bic))
-                document.OwnerFamily.FamilyCategory = document.Settings.Categories[bic];
+                document.OwnerFamily.Category = document.Settings.Categories[bic];
             foreach (var sub in file.Subcategories)
                 ids[sub.Id] = document.Settings.Categories.NewSubcategory(document.OwnerFamily.FamilyCategory, sub.Name).Id;
 

@@ -9,7 +9,7 @@ namespace Autodesk.Revit.DB
         public Category FamilyCategory
         {
             get => m_familyCategory;
-            set => m_familyCategory = value;
+            set { CheckModifiable(); m_familyCategory = value; }
         }
 
         public ElementId FamilyCategoryId
@@ -20,6 +20,7 @@ namespace Autodesk.Revit.DB
                 var category = Document == null ? null : Category.GetCategory(Document, value);
                 if (category == null || category.Parent != null)
                     throw new Autodesk.Revit.Exceptions.ArgumentException("The category id is not a valid family category.");
+                CheckModifiable();
                 m_familyCategory = category;
             }
         }

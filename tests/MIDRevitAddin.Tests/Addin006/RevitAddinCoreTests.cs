@@ -6,6 +6,7 @@ using Newtonsoft.Json.Linq;
 
 namespace MIDRevitAddin.Tests.Addin006;
 
+[Collection(RevitSessionCollection.Name)]
 public class RevitAddinCoreTests
 {
     [Fact]

@@ -10,6 +10,7 @@ using Newtonsoft.Json.Linq;
 namespace MIDRevitAddin.Tests.Common005;
 
 /// <summary>The V2 JavaScript API as the web page drives it: files from a local HTTP server into the local cache.</summary>
+[Collection(RevitSessionCollection.Name)]
 public class JavaScriptApiCacheTests : IAsyncLifetime
 {
     private static readonly byte[] RfaBytes = { 0x52, 0x46, 0x41, 0x01, 0x02 };

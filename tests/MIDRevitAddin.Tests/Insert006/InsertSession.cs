@@ -15,7 +15,7 @@ namespace MIDRevitAddin.Tests.Insert006;
 /// Revit with a project open and the add-in started as far as it runs without WPF (OnStartup builds the ribbon, so the
 /// add-in's UI object gets only the UIControlledApplication Revit hands it); the add-in's cache in a temp folder.
 /// Requests are made with the data dictionaries of MidApplication (PlaceRevitFamilyToProject(V2),
-/// InsertRFAInstanceFromBCDAsync) and the Replace window (LoadRFAData), whose Dispatcher/WinForms parts can't run here.
+/// InsertRFAInstanceFromBCDAsyncV2) and the Replace window (LoadRFADataV2), whose Dispatcher/WinForms parts can't run here.
 /// </summary>
 internal sealed class InsertSession : IDisposable
 {
@@ -91,6 +91,16 @@ internal sealed class InsertSession : IDisposable
         { "representation", m.Representation }, { "inputsBase64Encoded", m.InputsBase64Encoded }, { "thumbnail", m.Thumbnail },
         { "behavior", m.Behavior }, { "analyticsMetadata", m }
     };
+
+    /// <summary>The data of MidApplication.InsertRFAInstanceFromBCDAsyncV2 as RevitAddinCore calls it with the web app's metadata.</summary>
+    public static Dictionary<string, object> V2FromBcd(InsertRFAMetadataV2 m, DateTime startTime)
+    {
+        var data = V2(null, m);
+        data.Remove("rfaFilePath");
+        data["signedBCDUrl"] = m.SignedUrl;
+        data["startTime"] = startTime;
+        return data;
+    }
 
     public static InsertRFAMetadataV2 Metadata(string familyName, string variantId, string accessType = "PRIVATE") => new()
     {

@@ -540,7 +540,7 @@ namespace MIDRevitAddin
 
                 if (categoryObj2 != null)
                 {
-                    using (Transaction tr = new Transaction(uiapp.ActiveUIDocument.Document))
+                    using (Transaction tr = new Transaction(familyDoc))
                     {
                         tr.Start("Change Category");
                         ownerFamily.FamilyCategory = categoryObj2;
@@ -662,7 +662,7 @@ namespace MIDRevitAddin
 
                 if (categoryObj2 != null)
                 {
-                    using (Transaction tr = new Transaction(uiapp.ActiveUIDocument.Document))
+                    using (Transaction tr = new Transaction(familyDoc))
                     {
                         tr.Start("Change Category");
                         ownerFamily.FamilyCategory = categoryObj2;
