@@ -37,7 +37,7 @@ namespace MIDRevitAddin
         {
             var payload = webMessage.Payload;
 
-            dynamic? dto = JsonConvert.DeserializeObject<OpenReplaceWindowWithPayloadDto>(JsonConvert.SerializeObject(payload));
+            dynamic? dto = payload.ToObject<OpenReplaceWindowWithPayloadDto>();
             if (dto?.ElementIds != null && dto.ElementIds.Count > 0)
             {
                 ExternalEventsService.RaiseShowReplaceWindowEvent(dto.ElementIds, dto.PbActionLevel, dto.PbActionScope, dto.DetailsAnchorScope, dto.DetailsAnchorLevel);

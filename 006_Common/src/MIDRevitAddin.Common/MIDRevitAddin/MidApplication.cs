@@ -35,7 +35,7 @@ namespace MIDRevitAddin
                 },
             ["SELECT_INSTANCE"] = (messengerName, webMessage) =>
                 {
-                    var instanceIds = Newtonsoft.Json.JsonConvert.DeserializeObject<List<string>>(Newtonsoft.Json.JsonConvert.SerializeObject(webMessage.Payload));
+                    var instanceIds = webMessage.Payload.ToObject<List<string>>();
                     if (instanceIds != null)
                     {
                         SelectRevitInstances(instanceIds);
@@ -44,7 +44,7 @@ namespace MIDRevitAddin
                 },
             ["DELETE_INSTANCE"] = (messengerName, webMessage) =>
                 {
-                    var instanceIds = Newtonsoft.Json.JsonConvert.DeserializeObject<List<string>>(Newtonsoft.Json.JsonConvert.SerializeObject(webMessage.Payload));
+                    var instanceIds = webMessage.Payload.ToObject<List<string>>();
                     if(instanceIds != null)
                     {
                         ExternalEventsService.RaiseDeleteRevitElementsEvent(instanceIds);
