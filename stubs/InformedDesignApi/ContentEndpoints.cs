@@ -15,18 +15,18 @@ public static class ContentEndpoints
 	public static IEndpointRouteBuilder MapContentEndpoints(this IEndpointRouteBuilder app)
 	{
 		app.MapGet("/publishers", (HttpRequest http, ApiState state) =>
-			Refuse(http) ?? ResultsOf(Items(state, "publishers")));
+			UploadEndpoints.Refuse(http) ?? ResultsOf(Items(state, "publishers")));
 
 		app.MapGet("/products", (HttpRequest http, ApiState state, string? accessType, string? accessId) =>
-			Refuse(http, accessType, accessId)
+			UploadEndpoints.Refuse(http, accessId, accessType)
 			?? ResultsOf(Items(state, "products").Where(p => Str(p, "accessId") == accessId)));
 
 		app.MapGet("/releases", (HttpRequest http, ApiState state, string? accessType, string? accessId, string? productId) =>
-			Refuse(http, accessType, accessId)
+			UploadEndpoints.Refuse(http, accessId, accessType)
 			?? ResultsOf(Items(state, "releases").Where(r => Str(r, "productId") == productId && ProductAccessId(state, productId) == accessId)));
 
 		app.MapGet("/variants", (HttpRequest http, ApiState state, string? accessType, string? accessId, string? releaseId) =>
-			Refuse(http, accessType, accessId)
+			UploadEndpoints.Refuse(http, accessId, accessType)
 			?? ResultsOf(Items(state, "variants").Where(v => Str(v, "releaseId") == releaseId && ProductAccessId(state, Str(v, "productId")) == accessId)));
 
 		return app;
@@ -42,16 +42,4 @@ public static class ContentEndpoints
 
 	private static IResult ResultsOf(IEnumerable<JsonObject> items) =>
 		Results.Json(new JsonObject { ["results"] = new JsonArray(items.Select(i => i.DeepClone()).ToArray()) });
-
-	/// <summary>The service needs a signed-in user's token.</summary>
-	private static IResult? Refuse(HttpRequest http) =>
-		http.Headers.Authorization.ToString().StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase)
-			? null
-			: Results.Json(new { error = "A bearer token is required" }, statusCode: StatusCodes.Status401Unauthorized);
-
-	/// <summary>Content also needs the access (accessType, accessId) it is under.</summary>
-	private static IResult? Refuse(HttpRequest http, string? accessType, string? accessId) =>
-		Refuse(http) ?? (string.IsNullOrWhiteSpace(accessType) || string.IsNullOrWhiteSpace(accessId)
-			? Results.Json(new { error = "accessType and accessId are required" }, statusCode: StatusCodes.Status400BadRequest)
-			: null);
 }

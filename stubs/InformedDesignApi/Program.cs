@@ -25,11 +25,9 @@ public sealed class ApiState
 {
 	public ApiState(string? dataFile)
 	{
-		DataFile = dataFile;
 		Data = dataFile is null ? new JsonObject() : JsonNode.Parse(File.ReadAllText(dataFile))!.AsObject();
 	}
 
-	public string? DataFile { get; }
 	public JsonObject Data { get; }
 }
 

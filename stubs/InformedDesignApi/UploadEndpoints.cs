@@ -94,11 +94,17 @@ public static class UploadEndpoints
 		return app;
 	}
 
-	/// <summary>The service needs a signed-in user's token and the access (accessId, accessType) the product is under.</summary>
-	private static IResult? Refuse(HttpRequest http, string? accessId, string? accessType)
+	/// <summary>The service needs a signed-in user's token.</summary>
+	internal static IResult? Refuse(HttpRequest http) =>
+		http.Headers.Authorization.ToString().StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase)
+			? null
+			: Error("A bearer token is required", StatusCodes.Status401Unauthorized);
+
+	/// <summary>Products and content also need the access (accessId, accessType) they are under.</summary>
+	internal static IResult? Refuse(HttpRequest http, string? accessId, string? accessType)
 	{
-		if (!http.Headers.Authorization.ToString().StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
-			return Error("A bearer token is required", StatusCodes.Status401Unauthorized);
+		if (Refuse(http) is { } refused)
+			return refused;
 		if (string.IsNullOrWhiteSpace(accessId) || string.IsNullOrWhiteSpace(accessType))
 			return Error("accessId and accessType are required");
 		return null;

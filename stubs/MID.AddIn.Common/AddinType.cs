@@ -3,8 +3,6 @@ namespace MID.AddIn.Common
 {
     public enum AddinType
     {
-        Revit,
-        Inventor,
-        AutoCAD
+        Revit
     }
 }

@@ -5,19 +5,12 @@ namespace Autodesk.Extensions;
 
 public sealed class CallerLocation
 {
-	private CallerLocation(string member, string file, int line)
-	{
-		Member = member;
-		File = file;
-		Line = line;
-	}
+	private readonly string _text;
 
-	public string Member { get; }
-	public string File { get; }
-	public int Line { get; }
+	private CallerLocation(string text) => _text = text;
 
 	public static CallerLocation Current([CallerMemberName] string member = "", [CallerFilePath] string file = "", [CallerLineNumber] int line = 0)
-		=> new CallerLocation(member, file, line);
+		=> new CallerLocation($"{member} ({Path.GetFileName(file)}:{line})");
 
-	public override string ToString() => $"{Member} ({Path.GetFileName(File)}:{Line})";
+	public override string ToString() => _text;
 }

@@ -32,14 +32,9 @@ namespace MIDAddins.CacheDBUtils
             }
         }
 
-        public string AddFromUrl(string key, string signedUrl, string fileName, string type, string modelState)
-        {
-            return AddFromUrl(key, signedUrl, fileName, type, modelState, null);
-        }
-
         /// <summary>Downloads the URL into the cache and records (or replaces) the entry of key, type and model state.</summary>
         public string AddFromUrl(string key, string signedUrl, string fileName, string type, string modelState,
-            Dictionary<string, string> metaData)
+            Dictionary<string, string> metaData = null)
         {
             var filePath = Path.Combine(cacheDir, SafeName(key), SafeName(modelState ?? string.Empty), SafeName(fileName));
             new WebFileUtils().DownloadFileFromSignedUrl(signedUrl, filePath).ConfigureAwait(false).GetAwaiter().GetResult();

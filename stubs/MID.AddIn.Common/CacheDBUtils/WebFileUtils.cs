@@ -9,11 +9,6 @@ namespace MIDAddins.CacheDBUtils
         public Task<string> DownloadFileFromSignedUrl(string url)
         {
             var fileName = Path.GetFileName(new Uri(url).AbsolutePath);
-            if (string.IsNullOrEmpty(fileName))
-            {
-                fileName = Guid.NewGuid().ToString("N");
-            }
-
             return DownloadFileFromSignedUrl(url, Path.Combine(Constants.AppDownloadDir, Uri.UnescapeDataString(fileName)));
         }
 

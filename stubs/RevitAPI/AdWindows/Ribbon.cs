@@ -93,9 +93,6 @@ namespace Autodesk.Windows
         public List<RibbonItem> Items { get; } = new List<RibbonItem>();
 
         public event EventHandler DropDownOpened;
-
-        /// <summary>The user opens the list (the host says so): raises DropDownOpened.</summary>
-        public void OpenDropDown() => DropDownOpened?.Invoke(this, EventArgs.Empty);
     }
 
     public class RibbonChecklistButton : RibbonListButton

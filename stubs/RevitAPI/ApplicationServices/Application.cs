@@ -6,8 +6,6 @@ namespace Autodesk.Revit.ApplicationServices
     public partial class Application
     {
         public string VersionNumber => "2026";
-        public string VersionName => "Autodesk Revit 2026";
-        public string VersionBuild => "26.0.0.0";
         public string Language => "English_USA";
 
         /// <summary>The documents open in this session.</summary>
@@ -23,7 +21,5 @@ namespace Autodesk.Revit.ApplicationServices
         public ControlledApplication(Application application) { Application = application; }
         internal Application Application { get; }
         public string VersionNumber => Application.VersionNumber;
-        public string VersionName => Application.VersionName;
-        public string VersionBuild => Application.VersionBuild;
     }
 }

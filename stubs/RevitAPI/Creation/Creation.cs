@@ -55,12 +55,5 @@ namespace Autodesk.Revit.Creation
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The symbol is not active.");
             return Document.AddElement(new FamilyInstance(symbol, location) { LevelId = level?.Id ?? ElementId.InvalidElementId });
         }
-
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, StructuralType structuralType)
-        {
-            if (symbol == null || symbol.Document != Document)
-                throw new Autodesk.Revit.Exceptions.ArgumentException("The symbol is not in this document.");
-            return Document.AddElement(new FamilyInstance(symbol, location, host));
-        }
     }
 }

@@ -3,7 +3,7 @@ using System.Collections;
 
 namespace Autodesk.Revit.DB
 {
-    public enum CategoryType { Invalid = 0, Model = 1, Annotation = 2, Internal = 4, AnalyticalModel = 5 }
+    public enum CategoryType { Invalid = 0, Model = 1, Annotation = 2 }
 
     public partial class Category
     {
@@ -16,16 +16,12 @@ namespace Autodesk.Revit.DB
             [BuiltInCategory.OST_Floors] = ("Floors", "local"),
             [BuiltInCategory.OST_Roofs] = ("Roofs", "local"),
             [BuiltInCategory.OST_Ceilings] = ("Ceilings", "local"),
-            [BuiltInCategory.OST_CLines] = ("Reference Planes", "local"),
             [BuiltInCategory.OST_Furniture] = ("Furniture", "family"),
             [BuiltInCategory.OST_Columns] = ("Columns", "family"),
             [BuiltInCategory.OST_Stairs] = ("Stairs", "local"),
             [BuiltInCategory.OST_StairsRailing] = ("Railings", "family"),
             [BuiltInCategory.OST_GenericAnnotation] = ("Generic Annotations", "family"),
             [BuiltInCategory.OST_GenericModel] = ("Generic Models", "family"),
-            [BuiltInCategory.OST_Levels] = ("Levels", "local"),
-            [BuiltInCategory.OST_Views] = ("Views", "local"),
-            [BuiltInCategory.OST_Materials] = ("Materials", "local"),
             [BuiltInCategory.OST_Casework] = ("Casework", "family"),
             [BuiltInCategory.OST_ElectricalEquipment] = ("Electrical Equipment", "family"),
             [BuiltInCategory.OST_ElectricalFixtures] = ("Electrical Fixtures", "family"),
@@ -40,7 +36,6 @@ namespace Autodesk.Revit.DB
             [BuiltInCategory.OST_SpecialityEquipment] = ("Specialty Equipment", "family"),
             [BuiltInCategory.OST_Planting] = ("Planting", "family"),
             [BuiltInCategory.OST_Entourage] = ("Entourage", "family"),
-            [BuiltInCategory.OST_DetailComponents] = ("Detail Items", "family"),
             [BuiltInCategory.OST_Mass] = ("Mass", "family"),
             [BuiltInCategory.OST_DuctTerminal] = ("Air Terminals", "family"),
             [BuiltInCategory.OST_PipeAccessory] = ("Pipe Accessories", "family"),
@@ -100,10 +95,7 @@ namespace Autodesk.Revit.DB
     public partial class CategoryNameMap : IEnumerable
     {
         private readonly Dictionary<string, Category> m_map = new Dictionary<string, Category>(StringComparer.OrdinalIgnoreCase);
-        public int Size => m_map.Count;
-        public bool IsEmpty => m_map.Count == 0;
         public bool Contains(string name) => m_map.ContainsKey(name);
-        public Category this[string name] => m_map.TryGetValue(name, out var c) ? c : null;
         internal void Insert(Category category) => m_map[category.Name] = category;
         public IEnumerator GetEnumerator() => m_map.Values.ToList().GetEnumerator();
     }
@@ -115,9 +107,6 @@ namespace Autodesk.Revit.DB
         private readonly Dictionary<ElementId, Category> m_byId = new Dictionary<ElementId, Category>();
 
         internal Categories(Document document) { m_document = document; }
-
-        public int Size => this.Cast<Category>().Count();
-        public bool IsEmpty => false;
 
         public Category this[BuiltInCategory categoryId] => Get(categoryId);
 
@@ -133,8 +122,6 @@ namespace Autodesk.Revit.DB
 
         public Category this[string name] =>
             this.Cast<Category>().FirstOrDefault(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase));
-
-        public bool Contains(string name) => this[name] != null;
 
         /// <summary>A category or subcategory by id (built-in ids included).</summary>
         internal Category Find(ElementId id)

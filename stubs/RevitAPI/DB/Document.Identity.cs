@@ -1,7 +1,7 @@
 // Stand-in for Revit's document identity and cloud-model members (CreationGUID, IsModelInCloud, GetCloudModelPath,
 // GetCloudModelUrn, IsReadOnlyFile), the Project Information element, model groups, the document-level DocumentClosing
 // event and Application.Documents. A stand-in document is a local one unless the host marks it as a cloud model
-// (SetCloudModel); its DocumentClosing is raised when the session closes it (Application.RaiseDocumentClosing).
+// (SetCloudModel); its DocumentClosing passes on the application's DocumentClosing for this document.
 using Autodesk.Revit.DB.Events;
 
 namespace Autodesk.Revit.DB
@@ -94,7 +94,6 @@ namespace Autodesk.Revit.DB
         internal DocumentSet(IEnumerable<Document> documents) { m_documents = documents.ToList(); }
 
         public bool IsEmpty => m_documents.Count == 0;
-        public int Size => m_documents.Count;
         public System.Collections.IEnumerator GetEnumerator() => m_documents.GetEnumerator();
     }
 }

@@ -35,8 +35,6 @@ namespace Autodesk.Revit.DB
 
         public Element GetElement(ElementId id) => id != null && m_elements.TryGetValue(id, out var e) ? e : null;
 
-        public Element GetElement(string uniqueId) => m_elements.Values.FirstOrDefault(e => e.UniqueId == uniqueId);
-
         public ICollection<ElementId> Delete(ElementId id) => Delete(new List<ElementId> { id });
 
         public ICollection<ElementId> Delete(ICollection<ElementId> ids)

@@ -21,9 +21,6 @@ namespace Autodesk.Revit.DB
         public bool Pinned { get; set; }
         public ElementId LevelId { get; set; } = ElementId.InvalidElementId;
 
-        /// <summary>The id of the element's type (FamilySymbol, WallType, ...).</summary>
-        public virtual ElementId GetTypeId() => ElementId.InvalidElementId;
-
         /// <summary>Stand-in only: gives the element a parameter (what Revit's schema would give it).</summary>
         public Parameter AddParameter(Parameter parameter)
         {
@@ -55,11 +52,6 @@ namespace Autodesk.Revit.DB
         public Parameter get_Parameter(BuiltInParameter parameterId) =>
             parameterId == BuiltInParameter.INVALID ? null
                 : AllParameters.FirstOrDefault(p => p.Definition is InternalDefinition d && d.BuiltInParameter == parameterId);
-
-        public Parameter get_Parameter(Definition definition) => AllParameters.FirstOrDefault(p => p.Definition == definition);
-
-        public Parameter get_Parameter(ForgeTypeId parameterTypeId) =>
-            get_Parameter(ParameterUtils.GetBuiltInParameter(parameterTypeId));
 
         public Parameter LookupParameter(string name) => AllParameters.FirstOrDefault(p => p.Definition?.Name == name);
 

@@ -9,7 +9,6 @@ namespace Autodesk.Revit.DB
         public Document Document { get; internal set; }
         public string UniqueId { get; internal set; } = Guid.NewGuid().ToString();
         public virtual string Name { get => m_name; set => m_name = value ?? string.Empty; }
-        public bool IsValidObject => Document != null && Document.Contains(Id);
         public void Dispose() { }
     }
 }

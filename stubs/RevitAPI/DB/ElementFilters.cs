@@ -29,7 +29,6 @@ namespace Autodesk.Revit.DB
         private readonly IList<FilterRule> m_rules;
 
         public ElementParameterFilter(FilterRule rule) : this(new List<FilterRule> { rule }, false) { }
-        public ElementParameterFilter(FilterRule rule, bool inverted) : this(new List<FilterRule> { rule }, inverted) { }
 
         public ElementParameterFilter(IList<FilterRule> rules, bool inverted)
         {

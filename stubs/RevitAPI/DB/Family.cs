@@ -57,7 +57,6 @@ namespace Autodesk.Revit.DB
 
     public abstract partial class Location
     {
-        public virtual bool Move(XYZ translation) => false;
     }
 
     public partial class LocationPoint : Location
@@ -65,7 +64,6 @@ namespace Autodesk.Revit.DB
         public LocationPoint(XYZ point, double rotation = 0) { Point = point; Rotation = rotation; }
         public XYZ Point { get; set; }
         public double Rotation { get; internal set; }
-        public override bool Move(XYZ translation) { Point += translation; return true; }
     }
 
     public partial class Instance : Element { }
@@ -89,7 +87,6 @@ namespace Autodesk.Revit.DB
         public FamilySymbol Symbol { get; set; }
         public Element Host { get; }
         public override Category Category { get => Symbol?.Category; internal set { } }
-        public override ElementId GetTypeId() => Symbol?.Id ?? ElementId.InvalidElementId;
         public override string Name { get => Symbol?.Name ?? base.Name; set => base.Name = value; }
     }
 

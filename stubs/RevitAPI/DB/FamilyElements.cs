@@ -30,10 +30,7 @@ namespace Autodesk.Revit.DB
     public partial class ReferenceArray : System.Collections.IEnumerable
     {
         private readonly List<Reference> m_items = new List<Reference>();
-        public int Size => m_items.Count;
-        public bool IsEmpty => m_items.Count == 0;
         public void Append(Reference reference) => m_items.Add(reference);
-        public Reference this[int index] => m_items[index];
         public System.Collections.IEnumerator GetEnumerator() => m_items.GetEnumerator();
     }
 
@@ -77,7 +74,6 @@ namespace Autodesk.Revit.DB
             set => SetParameterValue(BuiltInParameter.IS_VOID_IN_PLACE_FORM, "Solid/Void", StorageType.Integer, value ? 0 : 1);
         }
 
-        public bool Visible { get; set; } = true;
 
         /// <summary>The parameters every form in a family has (solid/void, material, subcategory, host).</summary>
         internal void AddFormParameters()
@@ -129,17 +125,14 @@ namespace Autodesk.Revit.DB
     public partial class CombinableElementArray : IEnumerable<CombinableElement>
     {
         private readonly List<CombinableElement> m_items = new List<CombinableElement>();
-        public int Size => m_items.Count;
-        public void Append(CombinableElement element) => m_items.Add(element);
         public IEnumerator<CombinableElement> GetEnumerator() => m_items.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public partial class DirectShape : Element { }
 
-    public partial class HostObject : Element { }
-    public partial class Wall : HostObject { }
-    public partial class Floor : HostObject { }
-    public partial class Ceiling : HostObject { }
-    public partial class RoofBase : HostObject { }
+    public partial class Wall : Element { }
+    public partial class Floor : Element { }
+    public partial class Ceiling : Element { }
+    public partial class RoofBase : Element { }
 }

@@ -44,17 +44,6 @@ namespace Autodesk.Revit.DB
         public double? AsDouble(FamilyParameter parameter) => parameter?.StorageType == StorageType.Double && Get(parameter) is object v ? Convert.ToDouble(v) : null;
         public ElementId AsElementId(FamilyParameter parameter) => parameter?.StorageType == StorageType.ElementId ? Get(parameter) as ElementId : null;
 
-        public string AsValueString(FamilyParameter parameter)
-        {
-            var value = Get(parameter);
-            if (value == null) return null;
-            if (parameter.StorageType == StorageType.Integer && parameter.Definition.GetDataType() == SpecTypeId.Boolean.YesNo)
-                return Convert.ToInt32(value) != 0 ? "Yes" : "No";
-            if (parameter.StorageType == StorageType.Double)
-                return UnitUtils.FormatValue(null, parameter.Definition.GetDataType(), Convert.ToDouble(value));
-            return Convert.ToString(value, CultureInfo.InvariantCulture);
-        }
-
         private object Get(FamilyParameter parameter) => parameter != null && Values.TryGetValue(parameter, out var v) ? v : null;
     }
 
@@ -63,8 +52,6 @@ namespace Autodesk.Revit.DB
         private readonly List<FamilyType> m_types;
         internal FamilyTypeSet(IEnumerable<FamilyType> types) { m_types = types.ToList(); }
         public int Size => m_types.Count;
-        public bool IsEmpty => m_types.Count == 0;
-        public bool Contains(FamilyType type) => m_types.Contains(type);
         public IEnumerator GetEnumerator() => m_types.GetEnumerator();
     }
 
@@ -72,8 +59,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<FamilyParameter> m_parameters;
         internal FamilyParameterSet(IEnumerable<FamilyParameter> parameters) { m_parameters = parameters.ToList(); }
-        public int Size => m_parameters.Count;
-        public bool IsEmpty => m_parameters.Count == 0;
         public IEnumerator GetEnumerator() => m_parameters.GetEnumerator();
     }
 
@@ -121,7 +106,6 @@ namespace Autodesk.Revit.DB
         }
 
         public FamilyParameter get_Parameter(string name) => ParameterList.FirstOrDefault(p => p.Definition.Name == name);
-        public FamilyParameter get_Parameter(Definition definition) => ParameterList.FirstOrDefault(p => p.Definition == definition);
         public FamilyParameter get_Parameter(BuiltInParameter parameterId) =>
             parameterId == BuiltInParameter.INVALID ? null : ParameterList.FirstOrDefault(p => p.BuiltInParameter == parameterId);
 
@@ -139,15 +123,6 @@ namespace Autodesk.Revit.DB
 
         public FamilyParameter AddParameter(string parameterName, ForgeTypeId groupTypeId, ForgeTypeId specTypeId, bool isInstance)
             => Add(new InternalDefinition(parameterName, specTypeId, groupTypeId), StorageTypeOf(specTypeId), isInstance);
-
-        /// <summary>A "&lt;Family Type&gt;" parameter of a category.</summary>
-        public FamilyParameter AddParameter(string parameterName, ForgeTypeId groupTypeId, Category familyCategory, bool isInstance)
-            => Add(new InternalDefinition(parameterName, Category.GetBuiltInCategoryTypeId(familyCategory.BuiltInCategory), groupTypeId),
-                   StorageType.ElementId, isInstance);
-
-        /// <summary>Stand-in only: a built-in family parameter (what a template brings).</summary>
-        internal FamilyParameter AddBuiltInParameter(BuiltInParameter parameterId, string name, ForgeTypeId specTypeId, bool isInstance, bool isReadOnly)
-            => Add(new InternalDefinition(name, specTypeId, null, parameterId), StorageTypeOf(specTypeId), isInstance, isReadOnly, new ElementId(parameterId));
 
         internal FamilyParameter Add(Definition definition, StorageType storageType, bool isInstance, bool isReadOnly = false, ElementId id = null)
         {

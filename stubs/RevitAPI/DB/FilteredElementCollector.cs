@@ -10,12 +10,6 @@ namespace Autodesk.Revit.DB
 
         public FilteredElementCollector(Document document) { m_document = document; }
 
-        public FilteredElementCollector(Document document, ICollection<ElementId> elementIds) : this(document)
-        {
-            var ids = new HashSet<ElementId>(elementIds);
-            m_filters.Add(e => ids.Contains(e.Id));
-        }
-
         /// <summary>Adds a predicate every element must pass.</summary>
         public FilteredElementCollector Where(Func<Element, bool> filter) { m_filters.Add(filter); return this; }
 
@@ -28,10 +22,6 @@ namespace Autodesk.Revit.DB
         }
 
         public IList<Element> ToElements() => this.ToList();
-        public ICollection<ElementId> ToElementIds() => this.Select(e => e.Id).ToList();
-        public Element FirstElement() => this.FirstOrDefault();
-        public ElementId FirstElementId() => FirstElement()?.Id ?? ElementId.InvalidElementId;
-        public int GetElementCount() => this.Count();
 
         public IEnumerator<Element> GetEnumerator() =>
             m_document.AllElements.Where(e => m_filters.All(f => f(e))).GetEnumerator();

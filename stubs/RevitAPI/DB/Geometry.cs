@@ -3,7 +3,7 @@ using System.Collections;
 
 namespace Autodesk.Revit.DB
 {
-    public enum ViewDetailLevel { Undefined, Coarse, Medium, Fine }
+    public enum ViewDetailLevel { Undefined, Medium, Fine }
 
     public partial class UV
     {
@@ -12,14 +12,12 @@ namespace Autodesk.Revit.DB
         public double U { get; }
         public double V { get; }
         public static UV operator +(UV a, UV b) => new UV(a.U + b.U, a.V + b.V);
-        public static UV operator -(UV a, UV b) => new UV(a.U - b.U, a.V - b.V);
         public static UV operator *(UV a, double d) => new UV(a.U * d, a.V * d);
         public override string ToString() => $"({U}, {V})";
     }
 
     public partial class BoundingBoxUV
     {
-        public BoundingBoxUV() { }
         public BoundingBoxUV(double minU, double minV, double maxU, double maxV) { Min = new UV(minU, minV); Max = new UV(maxU, maxV); }
         public UV Min { get; set; } = new UV();
         public UV Max { get; set; } = new UV();
@@ -30,7 +28,6 @@ namespace Autodesk.Revit.DB
         public XYZ Min { get; set; } = XYZ.Zero;
         public XYZ Max { get; set; } = XYZ.Zero;
         public Transform Transform { get; set; } = Transform.Identity;
-        public bool Enabled { get; set; } = true;
 
         /// <summary>The axis-aligned box around points (null for none).</summary>
         internal static BoundingBoxXYZ Around(IEnumerable<XYZ> points)
@@ -118,7 +115,6 @@ namespace Autodesk.Revit.DB
         public Transform Transform { get; }
         public GeometryElement GetSymbolGeometry() => m_symbol;
         public GeometryElement GetInstanceGeometry() => m_symbol.GetTransformed(Transform);
-        public GeometryElement GetInstanceGeometry(Transform transform) => m_symbol.GetTransformed(transform * Transform);
 
         internal override GeometryObject Transformed(Transform transform) => new GeometryInstance(m_symbol, transform * Transform);
         internal override IEnumerable<XYZ> Points => GetInstanceGeometry().Points;
@@ -126,9 +122,7 @@ namespace Autodesk.Revit.DB
 
     public abstract partial class Curve : GeometryObject
     {
-        public abstract XYZ GetEndPoint(int index);
         public abstract IList<XYZ> Tessellate();
-        public bool IsBound => true;
         internal override IEnumerable<XYZ> Points => Tessellate();
     }
 
@@ -146,7 +140,6 @@ namespace Autodesk.Revit.DB
 
         public XYZ Origin => m_start;
         public XYZ Direction => (m_end - m_start).Normalize();
-        public override XYZ GetEndPoint(int index) => index == 0 ? m_start : m_end;
         public override IList<XYZ> Tessellate() => new List<XYZ> { m_start, m_end };
         internal override GeometryObject Transformed(Transform t) => new Line(t.OfPoint(m_start), t.OfPoint(m_end));
     }
@@ -233,7 +226,6 @@ namespace Autodesk.Revit.DB
         public abstract int Id { get; }
         public abstract Reference Reference { get; }
         public abstract ElementId MaterialElementId { get; }
-        public abstract double Area { get; }
         public abstract EdgeArrayArray EdgeLoops { get; }
         public abstract XYZ Evaluate(UV params_);
         public abstract BoundingBoxUV GetBoundingBox();
@@ -264,7 +256,6 @@ namespace Autodesk.Revit.DB
         public override int Id => m_index;
         public override Reference Reference => m_solid.OwnerId == null ? null : new Reference(m_solid.OwnerId, m_index);
         public override ElementId MaterialElementId => m_solid.MaterialId;
-        public override double Area => m_width * m_height;
         public override XYZ Evaluate(UV p) => Origin + XVector * p.U + YVector * p.V;
         public override BoundingBoxUV GetBoundingBox() => new BoundingBoxUV(0, 0, m_width, m_height);
         public override EdgeArrayArray EdgeLoops =>
@@ -289,9 +280,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Face> m_items;
         internal FaceArray(IEnumerable<Face> items) { m_items = items.ToList(); }
-        public int Size => m_items.Count;
-        public bool IsEmpty => m_items.Count == 0;
-        public Face this[int index] => m_items[index];
         public IEnumerator GetEnumerator() => m_items.GetEnumerator();
     }
 
@@ -299,9 +287,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Edge> m_items;
         internal EdgeArray(IEnumerable<Edge> items) { m_items = items.ToList(); }
-        public int Size => m_items.Count;
-        public bool IsEmpty => m_items.Count == 0;
-        public Edge this[int index] => m_items[index];
         public IEnumerator GetEnumerator() => m_items.GetEnumerator();
     }
 
@@ -309,8 +294,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<EdgeArray> m_items;
         internal EdgeArrayArray(IEnumerable<EdgeArray> items) { m_items = items.ToList(); }
-        public int Size => m_items.Count;
-        public EdgeArray this[int index] => m_items[index];
         public IEnumerator GetEnumerator() => m_items.GetEnumerator();
     }
 

@@ -2,9 +2,9 @@
 // placeholder solid (STEP) or placeholder lines (DWG) - no CAD parsing.
 namespace Autodesk.Revit.DB
 {
-    public enum ImportColorMode { BlackAndWhite, Preserved, InvertColors }
-    public enum ImportUnit { Default, Foot, Inch, Meter, Decimeter, Centimeter, Millimeter }
-    public enum ImportPlacement { Centered, Origin, Shared, Site }
+    public enum ImportColorMode { BlackAndWhite, Preserved }
+    public enum ImportUnit { Default }
+    public enum ImportPlacement { Centered, Origin }
 
     public abstract partial class BaseImportOptions
     {

@@ -81,7 +81,7 @@ namespace Autodesk.Revit.DB
                     if (spec == SpecTypeId.Boolean.YesNo) return AsInteger() != 0 ? "Yes" : "No";
                     return AsInteger().ToString(CultureInfo.InvariantCulture);
                 case StorageType.Double:
-                    return UnitUtils.FormatValue(Element?.Document, spec, AsDouble());
+                    return UnitFormatUtils.Format(Element?.Document?.GetUnits() ?? new Units(UnitSystem.Metric), spec, AsDouble(), false, null);
                 case StorageType.ElementId:
                     var id = AsElementId();
                     var doc = Element?.Document;
@@ -119,12 +119,7 @@ namespace Autodesk.Revit.DB
     public partial class ParameterSet : IEnumerable
     {
         private readonly List<Parameter> m_parameters;
-        public ParameterSet() : this(new List<Parameter>()) { }
         internal ParameterSet(IEnumerable<Parameter> parameters) { m_parameters = parameters.ToList(); }
-        public int Size => m_parameters.Count;
-        public bool IsEmpty => m_parameters.Count == 0;
-        public bool Insert(Parameter parameter) { m_parameters.Add(parameter); return true; }
-        public bool Contains(Parameter parameter) => m_parameters.Contains(parameter);
         public IEnumerator GetEnumerator() => m_parameters.GetEnumerator();
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for Revit's transactions: start/commit/rollback state on a stand-in document, no undo.
 namespace Autodesk.Revit.DB
 {
-    public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed, Pending, Error, Proceed }
+    public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed }
 
     public partial class Transaction : IDisposable
     {
@@ -25,7 +25,6 @@ namespace Autodesk.Revit.DB
 
         public TransactionStatus Commit() => End(TransactionStatus.Committed);
         public TransactionStatus RollBack() => End(TransactionStatus.RolledBack);
-        public TransactionStatus GetStatus() => m_status;
         public bool HasStarted() => m_status != TransactionStatus.Uninitialized;
         public bool HasEnded() => m_status == TransactionStatus.Committed || m_status == TransactionStatus.RolledBack;
 
@@ -42,20 +41,6 @@ namespace Autodesk.Revit.DB
             if (m_status == TransactionStatus.Started)
                 RollBack();
         }
-    }
-
-    public partial class SubTransaction : IDisposable
-    {
-        private TransactionStatus m_status = TransactionStatus.Uninitialized;
-
-        public SubTransaction(Document document) { }
-
-        public TransactionStatus Start() => m_status = TransactionStatus.Started;
-        public TransactionStatus Commit() => m_status = TransactionStatus.Committed;
-        public TransactionStatus RollBack() => m_status = TransactionStatus.RolledBack;
-        public bool HasStarted() => m_status != TransactionStatus.Uninitialized;
-        public bool HasEnded() => m_status == TransactionStatus.Committed || m_status == TransactionStatus.RolledBack;
-        public void Dispose() { }
     }
 }
 

@@ -109,15 +109,6 @@ namespace Autodesk.Revit.DB
                 throw new Autodesk.Revit.Exceptions.InvalidOperationException($"'{specTypeId}' is not a measurable spec.");
             return system == UnitSystem.Metric ? s_specs[specTypeId].Metric : s_specs[specTypeId].Imperial;
         }
-
-        /// <summary>A value in internal units shown in the document's display unit for its spec.</summary>
-        internal static string FormatValue(Document document, ForgeTypeId specTypeId, double internalValue)
-        {
-            if (!IsMeasurableSpec(specTypeId))
-                return internalValue.ToString("0.######", CultureInfo.InvariantCulture);
-            var unit = (document?.GetUnits() ?? new Units(UnitSystem.Metric)).GetFormatOptions(specTypeId).GetUnitTypeId();
-            return ConvertFromInternalUnits(internalValue, unit).ToString("0.######", CultureInfo.InvariantCulture);
-        }
     }
 
     /// <summary>Built-in parameters and their Forge ids: "autodesk.revit.parameter:allModelManufacturer-1.0.0" is ALL_MODEL_MANUFACTURER.</summary>

@@ -1,9 +1,9 @@
 // Stand-in for Revit's views: View, View3D, ViewPlan, ViewFamilyType, and their type enums.
 namespace Autodesk.Revit.DB
 {
-    public enum ViewType { Undefined = 0, FloorPlan = 1, EngineeringPlan = 115, AreaPlan = 116, CeilingPlan = 2, Elevation = 3, Section = 117, Detail = 118, ThreeD = 4, Schedule = 5, DraftingView = 10, DrawingSheet = 6, Legend = 11, Report = 8, ProjectBrowser = 7, SystemBrowser = 12, Walkthrough = 125, Rendering = 121, Internal = 214 }
+    public enum ViewType { Undefined = 0, FloorPlan = 1, CeilingPlan = 2, Elevation = 3, ThreeD = 4 }
 
-    public enum ViewFamily { Invalid, ThreeDimensional, Walkthrough, ImageView, Schedule, CostReport, QuantityReport, Drafting, FloorPlan, CeilingPlan, AreaPlan, Elevation, Section, Detail, Legend, StructuralPlan, Sheet }
+    public enum ViewFamily { Invalid, FloorPlan, CeilingPlan }
 
     public partial class View : Element
     {

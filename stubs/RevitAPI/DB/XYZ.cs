@@ -8,7 +8,6 @@ namespace Autodesk.Revit.DB
         public static readonly XYZ BasisY = new XYZ(0, 1, 0);
         public static readonly XYZ BasisZ = new XYZ(0, 0, 1);
 
-        public XYZ() : this(0, 0, 0) { }
         public XYZ(double x, double y, double z) { X = x; Y = y; Z = z; }
 
         public double X { get; }
@@ -20,10 +19,6 @@ namespace Autodesk.Revit.DB
         public double DistanceTo(XYZ other) => (this - other).GetLength();
         public double DotProduct(XYZ other) => X * other.X + Y * other.Y + Z * other.Z;
         public XYZ CrossProduct(XYZ o) => new XYZ(Y * o.Z - Z * o.Y, Z * o.X - X * o.Z, X * o.Y - Y * o.X);
-        public XYZ Add(XYZ other) => this + other;
-        public XYZ Subtract(XYZ other) => this - other;
-        public XYZ Multiply(double value) => this * value;
-        public XYZ Negate() => -this;
         public bool IsAlmostEqualTo(XYZ other) => IsAlmostEqualTo(other, 1e-9);
         public bool IsAlmostEqualTo(XYZ other, double tolerance) => DistanceTo(other) <= tolerance;
 

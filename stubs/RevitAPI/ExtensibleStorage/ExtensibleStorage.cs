@@ -1,7 +1,7 @@
 // Stand-in for Revit's extensible storage: schemas (a session-wide registry), entities with simple fields, DataStorage elements.
 namespace Autodesk.Revit.DB.ExtensibleStorage
 {
-    public enum AccessLevel { Public, Vendor, Application }
+    public enum AccessLevel { Public }
 
     public partial class Field
     {

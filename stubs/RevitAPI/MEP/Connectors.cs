@@ -7,7 +7,7 @@ using Autodesk.Revit.DB.Plumbing;
 namespace Autodesk.Revit.DB
 {
     public enum Domain { DomainUndefined, DomainHvac, DomainElectrical, DomainPiping, DomainCableTrayConduit }
-    public enum ConnectorProfileType { Invalid = -1, Round = 0, Rectangular = 1, Oval = 2 }
+    public enum ConnectorProfileType { Invalid = -1, Round = 0, Rectangular = 1 }
 
     /// <summary>A connector placed on a face (or circular edge) of a family's geometry.</summary>
     public partial class ConnectorElement : Element
@@ -70,20 +70,20 @@ namespace Autodesk.Revit.DB
 
 namespace Autodesk.Revit.DB.Plumbing
 {
-    public enum PipeSystemType { UndefinedSystemType = 0, SupplyHydronic, ReturnHydronic, Sanitary, Vent, DomesticHotWater, DomesticColdWater, OtherPipe, FireProtectWet, FireProtectDry, FireProtectPreaction, FireProtectOther, Fitting, Global }
+    public enum PipeSystemType { UndefinedSystemType = 0, OtherPipe }
 }
 
 namespace Autodesk.Revit.DB.Mechanical
 {
-    public enum DuctSystemType { UndefinedSystemType = 0, SupplyAir, ReturnAir, ExhaustAir, OtherAir, Fitting, Global }
+    public enum DuctSystemType { UndefinedSystemType = 0, OtherAir }
 }
 
 namespace Autodesk.Revit.DB.Electrical
 {
-    public enum ElectricalSystemType { UndefinedSystemType = 0, Data, PowerCircuit, PowerBalanced, PowerUnBalanced, Telephone, Security, FireAlarm, NurseCall, Controls, Communication }
+    public enum ElectricalSystemType { UndefinedSystemType = 0, PowerBalanced }
 }
 
 namespace Autodesk.Revit.DB.Structure
 {
-    public enum StructuralType { NonStructural, Beam, Brace, Column, Footing, UnknownFraming }
+    public enum StructuralType { NonStructural }
 }

@@ -3,10 +3,6 @@ namespace Autodesk.Revit.SSONET
 {
     public interface IAdWebServicesObserver
     {
-        Guid GetId();
         void LoggedIn();
-        void LoggedOut();
-        void ServerChanged();
-        void TokenRefreshed();
     }
 }

@@ -82,7 +82,6 @@ namespace Autodesk.Revit.ApplicationServices
         }
 
         public event EventHandler<ApplicationInitializedEventArgs> ApplicationInitialized { add => Application.ApplicationInitialized += value; remove => Application.ApplicationInitialized -= value; }
-        public event EventHandler<DocumentOpenedEventArgs> DocumentOpened { add => Application.DocumentOpened += value; remove => Application.DocumentOpened -= value; }
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged { add => Application.DocumentChanged += value; remove => Application.DocumentChanged -= value; }
         public event EventHandler<DocumentSavedEventArgs> DocumentSaved { add => Application.DocumentSaved += value; remove => Application.DocumentSaved -= value; }
         public event EventHandler<DocumentSavedAsEventArgs> DocumentSavedAs { add => Application.DocumentSavedAs += value; remove => Application.DocumentSavedAs -= value; }
@@ -95,7 +94,7 @@ namespace Autodesk.Revit.ApplicationServices
 
 namespace Autodesk.Revit.DB.Events
 {
-    public enum RevitAPIEventStatus { Failed = -1, Succeeded = 0, Cancelled = 1 }
+    public enum RevitAPIEventStatus { Succeeded = 0 }
 
     public class RevitAPIEventArgs : EventArgs { }
 
@@ -126,7 +125,6 @@ namespace Autodesk.Revit.DB.Events
             m_modified = modified?.ToList() ?? new List<ElementId>();
         }
 
-        public Document GetDocument() => m_document;
         public ICollection<ElementId> GetAddedElementIds() => m_added.ToList();
         public ICollection<ElementId> GetDeletedElementIds() => m_deleted.ToList();
         public ICollection<ElementId> GetModifiedElementIds() => m_modified.ToList();

@@ -3,7 +3,7 @@
 // Show()/Hide() raise DockableFrameVisibilityChanged.
 namespace Autodesk.Revit.UI
 {
-    public enum DockPosition { Top = 0, Left = 1, Right = 2, Bottom = 3, Floating = 4, Tabbed = 5 }
+    public enum DockPosition { Top = 0, Left = 1, Right = 2, Tabbed = 5 }
 
     public partial class DockablePaneId
     {
@@ -62,7 +62,6 @@ namespace Autodesk.Revit.UI
         /// <summary>What the provider set up, when an add-in registered the pane.</summary>
         internal DockablePaneProviderData Data { get; set; }
 
-        public string GetTitle() => Title;
         public bool IsShown() => m_shown;
         public void Show() => SetShown(true);
         public void Hide() => SetShown(false);

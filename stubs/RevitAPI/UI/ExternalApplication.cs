@@ -20,7 +20,6 @@ namespace Autodesk.Revit.UI
     {
         public ExternalCommandData(UIApplication application) { Application = application; }
         public UIApplication Application { get; }
-        public View View => Application.ActiveUIDocument?.ActiveView;
     }
 }
 
@@ -29,9 +28,6 @@ namespace Autodesk.Revit.DB
     public partial class ElementSet : System.Collections.IEnumerable
     {
         private readonly List<Element> m_elements = new List<Element>();
-        public bool IsEmpty => m_elements.Count == 0;
-        public int Size => m_elements.Count;
-        public void Insert(Element element) => m_elements.Add(element);
         public System.Collections.IEnumerator GetEnumerator() => m_elements.GetEnumerator();
     }
 
@@ -40,9 +36,8 @@ namespace Autodesk.Revit.DB
 
 namespace Autodesk.Revit.Attributes
 {
-    public enum TransactionMode { Manual, ReadOnly }
+    public enum TransactionMode { Manual }
     public enum RegenerationOption { Manual }
-    public enum JournalingMode { UsingCommandData, NoCommandData }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class TransactionAttribute : Attribute
@@ -56,12 +51,5 @@ namespace Autodesk.Revit.Attributes
     {
         public RegenerationAttribute(RegenerationOption option) { Option = option; }
         public RegenerationOption Option { get; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public class JournalingAttribute : Attribute
-    {
-        public JournalingAttribute(JournalingMode mode) { Mode = mode; }
-        public JournalingMode Mode { get; }
     }
 }

@@ -6,10 +6,9 @@ namespace Autodesk.Revit.UI
     public interface IExternalEventHandler
     {
         void Execute(UIApplication app);
-        string GetName();
     }
 
-    public enum ExternalEventRequest { Accepted, Pending, Denied, TimedOut }
+    public enum ExternalEventRequest { Accepted, Pending, Denied }
 
     public partial class ExternalEvent : IDisposable
     {
@@ -19,8 +18,6 @@ namespace Autodesk.Revit.UI
         private ExternalEvent(IExternalEventHandler handler) { m_handler = handler; }
 
         public static ExternalEvent Create(IExternalEventHandler handler) => new ExternalEvent(handler);
-
-        public bool IsPending => StandInHost.IsQueued(m_handler);
 
         public ExternalEventRequest Raise()
         {
@@ -53,8 +50,6 @@ namespace Autodesk.Revit.UI
                 return true;
             }
         }
-
-        internal static bool IsQueued(IExternalEventHandler handler) { lock (s_lock) return s_queue.Contains(handler); }
 
         public static int QueuedCount { get { lock (s_lock) return s_queue.Count; } }
 

@@ -61,7 +61,6 @@ namespace Autodesk.Revit.UI
         internal string TabName { get; }
         public string Name { get; }
         public string Title { get; set; }
-        public bool Enabled { get; set; } = true;
 
         public bool Visible
         {

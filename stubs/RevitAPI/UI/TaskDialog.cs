@@ -1,7 +1,7 @@
 // Stand-in for Revit's TaskDialog: no window; it records what was shown, for the host to print.
 namespace Autodesk.Revit.UI
 {
-    public enum TaskDialogResult { None = 0, Ok = 1, Cancel = 2, Retry = 4, Yes = 6, No = 7, Close = 8 }
+    public enum TaskDialogResult { None = 0, Close = 8 }
 
     public partial class TaskDialog
     {

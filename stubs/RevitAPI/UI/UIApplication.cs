@@ -65,6 +65,5 @@ namespace Autodesk.Revit.UI.Events
 {
     public partial class IdlingEventArgs : EventArgs
     {
-        public void SetRaiseWithoutDelay() { }
     }
 }

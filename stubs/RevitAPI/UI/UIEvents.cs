@@ -33,8 +33,6 @@ namespace Autodesk.Revit.UI
 
         public DoubleClickAction GetAction(DoubleClickTarget target) =>
             m_actions.TryGetValue(target, out var action) ? action : DoubleClickAction.NoAction;
-
-        public void SetAction(DoubleClickTarget target, DoubleClickAction action) => m_actions[target] = action;
     }
 
     public partial class UIApplication
@@ -72,7 +70,6 @@ namespace Autodesk.Revit.UI
 
         public void RaiseDockableFrameVisibilityChanged(DockablePaneId paneId, bool shown) =>
             Application.DockableFrameVisibilityChangedHandlers?.Invoke(this, new DockableFrameVisibilityChangedEventArgs(paneId, shown));
-
         public void RaiseDockableFrameFocusChanged(DockablePaneId paneId, bool focusGained) =>
             Application.DockableFrameFocusChangedHandlers?.Invoke(this, new DockableFrameFocusChangedEventArgs(paneId, focusGained));
 

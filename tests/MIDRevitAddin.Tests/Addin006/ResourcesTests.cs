@@ -23,10 +23,9 @@ public class ResourcesTests
     }
 
     [Fact]
-    public void BuiltInParameterSchemas_ResolveEnumNames()
+    public void BuiltInParameterSchemas_ResolveEnumNamesWithAVersionFallback()
     {
-        // Through a spec (data -> value -> enum), and through the value directly with a version fallback (-1.0.0 -> -3.0.0).
-        Assert.Equal("Elbow", BuiltInParameterSchemaService.GetEnumValueAsString("autodesk.revit.parameter:familyContentPartType-1.0.0", 6));
+        // The family tests resolve Part Type's names; this one falls back from -1.0.0 to the shipped -3.0.0.
         Assert.Equal(1, BuiltInParameterSchemaService.GetEnumValueAsInt("autodesk.revit.parameter:functionParam-1.0.0", "exterior"));
     }
 

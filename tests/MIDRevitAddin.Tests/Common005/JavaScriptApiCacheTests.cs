@@ -1,49 +1,25 @@
 using System.Reflection;
 using MID.RevitAddin.Common.WebView;
 using MID.RevitAddin.Common.WebView.V2;
-using MIDAddins.CacheDBUtils;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
 
 namespace MIDRevitAddin.Tests.Common005;
 
 /// <summary>The V2 JavaScript API as the web page drives it: files from a local HTTP server into the local cache.</summary>
 [Collection(RevitSessionCollection.Name)]
-public class JavaScriptApiCacheTests : IAsyncLifetime
+public class JavaScriptApiCacheTests : RevitSession, IAsyncLifetime
 {
     private static readonly byte[] RfaBytes = { 0x52, 0x46, 0x41, 0x01, 0x02 };
-    private readonly string tempDir = Path.Combine(Path.GetTempPath(), "Common005-" + Guid.NewGuid().ToString("N"));
-    private readonly string previousAppDataDir = Constants.AppDataDir;
-    private WebApplication server;
+    private LocalHttpServer server;
     private string baseUrl;
-    private int downloads;
 
     public async Task InitializeAsync()
     {
-        Constants.AppDataDir = tempDir;
-        var builder = WebApplication.CreateSlimBuilder();
-        builder.WebHost.UseUrls("http://127.0.0.1:0");
-        server = builder.Build();
-        server.MapGet("/files/{name}", (string name) =>
-        {
-            Interlocked.Increment(ref downloads);
-            return Results.Bytes(RfaBytes, "application/octet-stream");
-        });
-        await server.StartAsync();
-        baseUrl = server.Urls.First();
+        server = await LocalHttpServer.StartAsync(RfaBytes);
+        baseUrl = server.BaseUrl;
     }
 
-    public async Task DisposeAsync()
-    {
-        await server.DisposeAsync();
-        Constants.AppDataDir = previousAppDataDir;
-        if (Directory.Exists(tempDir))
-        {
-            Directory.Delete(tempDir, true);
-        }
-    }
+    public async Task DisposeAsync() => await server.DisposeAsync();
 
     [Fact]
     public void DownloadFileToLocalCache_ThenGetLocallyCached_ListsTheFile()
@@ -56,7 +32,7 @@ public class JavaScriptApiCacheTests : IAsyncLifetime
         Assert.Equal("RFA", (string)entry["type"]);
         Assert.Equal("Door", (string)entry["metaData"]!["productName"]);
         var filePath = (string)entry["filePath"];
-        Assert.StartsWith(tempDir, filePath);
+        Assert.StartsWith(TempDir, filePath);
         Assert.Equal(RfaBytes, File.ReadAllBytes(filePath));
         Assert.Empty(JArray.Parse(api.GetLocallyCached("variant-2")));
     }
@@ -73,7 +49,7 @@ public class JavaScriptApiCacheTests : IAsyncLifetime
                 "1.0", 3, "Default", "{}", "urn:folder", "target");
         }
 
-        Assert.Equal(1, downloads);
+        Assert.Equal(1, server.Requests);
         var placed = ((FakeCore)(object)core).Calls.Where(c => c.Method == nameof(IRevitAddinCore.PlaceRevitFamilyToProject)).ToList();
         Assert.Equal(2, placed.Count);
         var rfaPath = (string)placed[0].Args[0];
@@ -86,7 +62,7 @@ public class JavaScriptApiCacheTests : IAsyncLifetime
     public void FileToBase64String_MissingFile_AnswersWithError()
     {
         var api = JavaScriptApiFactory.CreateJavaScriptApiV2(FakeCore.Create());
-        var missing = Path.Combine(tempDir, "missing.rfa");
+        var missing = Path.Combine(TempDir, "missing.rfa");
 
         var result = api.FileToBase64String(missing);
 

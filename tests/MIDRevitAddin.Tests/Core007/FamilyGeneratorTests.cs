@@ -1,4 +1,3 @@
-using System.IO.Compression;
 using Autodesk.BIMContent.Revit.Core;
 using Autodesk.BIMContent.Revit.Core.Analytics;
 using Autodesk.BIMContent.Revit.Core.Utils;
@@ -9,8 +8,10 @@ using Newtonsoft.Json.Linq;
 
 namespace MIDRevitAddin.Tests.Core007;
 
-public class FamilyGeneratorTests
+public class FamilyGeneratorTests : IDisposable
 {
+    private readonly List<string> leftovers = new();
+
     private const string Identity = "[1,0,0,0, 0,1,0,0, 0,0,1,0, 0,0,0,1]";
 
     // A metric Furniture family: two solids (the seat moved 2 ft along X, with a user-defined subcategory), a sketch
@@ -51,27 +52,31 @@ public class FamilyGeneratorTests
         }
         """;
 
-    private static string MakeZip(IDictionary<string, string> entries)
+    private string MakeZip(params (string Name, string Text)[] entries)
     {
         var path = Path.Combine(Path.GetTempPath(), $"bcd-{Guid.NewGuid():N}.zip");
-        using var zip = ZipFile.Open(path, ZipArchiveMode.Create);
-        foreach (var (name, text) in entries)
-        {
-            using var writer = new StreamWriter(zip.CreateEntry(name).Open());
-            writer.Write(text);
-        }
+        File.WriteAllBytes(path, LocalHttpServer.Zip(entries));
+        leftovers.Add(path);
         return path;
+    }
+
+    /// <summary>The generator extracts the zip into a new temp folder and, disposed, deletes only the extracted folder.</summary>
+    private void AddExtractionFolder(string zip) => leftovers.Add(Directory.GetDirectories(Path.GetTempPath())
+        .Single(d => Directory.Exists(Path.Combine(d, Path.GetFileNameWithoutExtension(zip)))));
+
+    public void Dispose()
+    {
+        foreach (var path in leftovers)
+            if (Directory.Exists(path)) Directory.Delete(path, true);
+            else File.Delete(path);
     }
 
     [Fact]
     public void CreateFamily_WritesAnRfaThatLoadsWithItsTypeParametersSubcategoriesAndAnalytics()
     {
         var familyName = $"Chair {Guid.NewGuid():N}";
-        var zip = MakeZip(new Dictionary<string, string>
-        {
-            ["bcd.json"] = BcdJson(familyName),
-            ["geometry/seat.stp"] = "ISO-10303-21;", ["geometry/back.step"] = "ISO-10303-21;", ["geometry/outline.dwg"] = "AC1032",
-        });
+        var zip = MakeZip(("bcd.json", BcdJson(familyName)),
+            ("geometry/seat.stp", "ISO-10303-21;"), ("geometry/back.step", "ISO-10303-21;"), ("geometry/outline.dwg", "AC1032"));
         var app = new Application();
         var mid = new[]
         {
@@ -82,7 +87,11 @@ public class FamilyGeneratorTests
 
         string rfa;
         using (var generator = new FamilyGenerator(app, zip, false, true))
+        {
+            AddExtractionFolder(zip);
             rfa = generator.CreateFamily(mid);
+        }
+        leftovers.Add(rfa);
 
         Assert.Equal(Path.Combine(Path.GetTempPath(), familyName + ".rfa"), rfa);
         var project = app.NewProjectDocument(string.Empty);
@@ -133,8 +142,9 @@ public class FamilyGeneratorTests
     [Fact]
     public void ABcdWithoutBcdJson_IsRefused()
     {
-        var zip = MakeZip(new Dictionary<string, string> { ["model.json"] = "{}" });
+        var zip = MakeZip(("model.json", "{}"));
         var error = Assert.Throws<FileNotFoundException>(() => new FamilyGenerator(new Application(), zip, false, false));
+        AddExtractionFolder(zip);
         Assert.StartsWith("No bcd.json file found", error.Message);
     }
 

@@ -1,15 +1,9 @@
-using System.IO.Compression;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Autodesk.UI.Windows.WebOnDesktop.Controls;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.Http;
 using MIDRevitAddin.Utils;
 using MIDRevitAddinCore.Common.Utils;
 using MIDRevitAddinCore.Common.WebMessage;
 using Newtonsoft.Json.Linq;
-using ProjectBrowser;
 
 namespace MIDRevitAddin.Tests.Family006;
 
@@ -80,37 +74,29 @@ public class ProjectTests : RevitSession
     [Fact]
     public async Task BimProperties_OfARelease_AreReadFromItsBcd_DownloadedOnceOverHttp()
     {
-        var zip = new MemoryStream();
-        using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, leaveOpen: true))
-        using (var writer = new StreamWriter(archive.CreateEntry("bcd.json").Open()))
-            writer.Write("""{"family":{"parameters":[{"name":"Width","typeId":"autodesk.spec.aec:length-2.0.0"},{"typeId":"autodesk.revit.parameter:allModelManufacturer-1.0.0"}]}}""");
-        var downloads = 0;
-        var builder = WebApplication.CreateSlimBuilder();
-        builder.WebHost.UseUrls("http://127.0.0.1:0");
-        await using var server = builder.Build();
-        server.MapGet("/signed/bcd.zip", () => { downloads++; return Results.Bytes(zip.ToArray(), "application/zip"); });
-        await server.StartAsync();
-
-        var releaseId = "Family006-" + Guid.NewGuid().ToString("N");
-        var cache = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Autodesk", "MID", "Revit", "BCD", releaseId);
-        WebMessage Request(string id) => new() { Command = "GET_BIM_PROPERTIES", Payload = new { releaseId = id, signedUrl = server.Urls.First() + "/signed/bcd.zip" } };
+        await using var server = await LocalHttpServer.StartAsync(LocalHttpServer.Zip(("bcd.json",
+            """{"family":{"parameters":[{"name":"Width","typeId":"autodesk.spec.aec:length-2.0.0"},{"typeId":"autodesk.revit.parameter:allModelManufacturer-1.0.0"}]}}""")));
+        WebMessage Request(string id) => new() { Command = "GET_BIM_PROPERTIES", Payload = new { releaseId = id, signedUrl = server.BaseUrl + "/signed/bcd.zip" } };
         var service = new BIMPropertyService();
+        // The service keeps BCDs under LocalApplicationData, which is $XDG_DATA_HOME here: the session's temp folder.
+        var previousDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", TempDir);
         try
         {
-            var properties = await service.GetBIMPropertiesWebMessage(Request(releaseId));
-            var again = await service.GetBIMPropertiesWebMessage(Request(releaseId));
+            var properties = await service.GetBIMPropertiesWebMessage(Request("rel-1"));
+            var again = await service.GetBIMPropertiesWebMessage(Request("rel-1"));
 
             var expected = new[] { "Width|autodesk.spec.aec:length-2.0.0", "All Model Manufacturer|autodesk.revit.parameter:allModelManufacturer-1.0.0" };
             Assert.Equal(expected, properties.Select(b => $"{b.Name}|{b.TypeId}"));
             Assert.Equal(expected, again.Select(b => $"{b.Name}|{b.TypeId}"));
-            Assert.Equal(1, downloads);
-            Assert.Empty(await service.GetBIMPropertiesWebMessage(Request("../" + releaseId)));
-            Assert.Equal(1, downloads);
+            Assert.Equal(1, server.Requests);
+            Assert.True(File.Exists(Path.Combine(TempDir, "Autodesk", "MID", "Revit", "BCD", "rel-1", "bcd.json")));
+            Assert.Empty(await service.GetBIMPropertiesWebMessage(Request("../rel-2")));
+            Assert.Equal(1, server.Requests);
         }
         finally
         {
-            if (Directory.Exists(cache)) Directory.Delete(cache, true);
-            File.Delete(cache + ".zip");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", previousDataHome);
         }
     }
 
@@ -135,41 +121,26 @@ public class ProjectTests : RevitSession
     [Fact]
     public void FindInProjectBrowser_SelectsTheFamilyAndExpandsItsParentsInTheBrowsersTree()
     {
-        // Revit's Project Browser add-in (003) as its page runs it: its observer of the document and its transmitter.
-        var uiCtrl = new UIControlledApplication(StandInHost.UIApplication);
-        var documentObserver = new DocumentEventObserver(EventDispatcher.Instance);
-        documentObserver.RegisterEventHandlers(uiCtrl);
-        var browser = new WebBrowserControl();
-        var transmitter = new DataTransmitter();
-        transmitter.SetBrowser(browser);
-        EventDispatcher.Instance.AddObserver(transmitter);
-        try
-        {
-            StandInHost.UIApplication.ActivateView(p.Doc.AddElement(new View { Name = "Level 1" }));
-            var service = ProjectBrowserService.Instance;
-            Assert.True(service.IsProjectBrowserAddinEnabled());
+        using var pane = new ProjectBrowserPane(StandInHost.UIApplication);
+        StandInHost.UIApplication.ActivateView(p.Doc.AddElement(new View { Name = "Level 1" }));
+        var service = ProjectBrowserService.Instance;
+        Assert.True(service.IsProjectBrowserAddinEnabled());
 
-            service.FindAndSelect(new FindInProjectBrowserPayload { Category = "Casework", FamilyName = "Shelf_2" }, p.Doc);
+        service.FindAndSelect(new FindInProjectBrowserPayload { Category = "Casework", FamilyName = "Shelf_2" }, p.Doc);
 
-            var items = JArray.Parse(transmitter.getAllTreeItemData());
-            int Node(string title, string parent = null) => items.Single(i => (string)i["title"] == title
-                && (parent == null || i.Value<int>("data") == Node(parent))).Value<int>("id");
-            var shelf2 = Node("Shelf_2", "Casework"); // the family, not its type of the same name
-            var status = JObject.Parse(transmitter.getTreeStatusData());
-            Assert.Equal(new[] { shelf2 }, status["Selections"]!.ToObject<int[]>());
-            Assert.Equal(new[] { shelf2 }, status["ActiveItems"]!.ToObject<int[]>());
-            Assert.Equal(new[] { Node("Families"), Node("Casework") }, status["ExpandedItems"]!.ToObject<int[]>());
-            Assert.Equal(9, (int)JObject.Parse(transmitter.getTabInfo())["activeTabType"]!);
-            Assert.Equal(new[] { "ProjectBrowserChanged", "ProjectBrowserChanged", "FocusChanged" },
-                browser.PostedWebMessages.Select(m => (string)JObject.Parse(m)["EventType"]));
+        var items = JArray.Parse(pane.Transmitter.getAllTreeItemData());
+        int Node(string title, string parent = null) => items.Single(i => (string)i["title"] == title
+            && (parent == null || i.Value<int>("data") == Node(parent))).Value<int>("id");
+        var shelf2 = Node("Shelf_2", "Casework"); // the family, not its type of the same name
+        var status = JObject.Parse(pane.Transmitter.getTreeStatusData());
+        Assert.Equal(new[] { shelf2 }, status["Selections"]!.ToObject<int[]>());
+        Assert.Equal(new[] { shelf2 }, status["ActiveItems"]!.ToObject<int[]>());
+        Assert.Equal(new[] { Node("Families"), Node("Casework") }, status["ExpandedItems"]!.ToObject<int[]>());
+        Assert.Equal(9, (int)JObject.Parse(pane.Transmitter.getTabInfo())["activeTabType"]!);
+        Assert.Equal(new[] { "ProjectBrowserChanged", "ProjectBrowserChanged", "FocusChanged" },
+            pane.Browser.PostedWebMessages.Select(m => (string)JObject.Parse(m)["EventType"]));
 
-            service.FindAndSelect(new FindInProjectBrowserPayload { Category = "Casework", FamilyName = "Sofa" }, p.Doc);
-            Assert.Equal(3, browser.PostedWebMessages.Count);
-        }
-        finally
-        {
-            EventDispatcher.Instance.RemoveObserver(transmitter);
-            documentObserver.UnRegisterEventHandlers(uiCtrl);
-        }
+        service.FindAndSelect(new FindInProjectBrowserPayload { Category = "Casework", FamilyName = "Sofa" }, p.Doc);
+        Assert.Equal(3, pane.Browser.PostedWebMessages.Count);
     }
 }

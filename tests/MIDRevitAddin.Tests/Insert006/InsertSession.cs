@@ -1,47 +1,26 @@
-using System.Reflection;
-using System.Runtime.CompilerServices;
-using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using MID.RevitAddin.Common.DTO;
 using MID.RevitAddin.Common.IdlingEvent;
-using MIDAddins.CacheDBUtils;
 using MIDRevitAddin.IdlingEvent;
-using MIDRevitAddin.UI;
 
 namespace MIDRevitAddin.Tests.Insert006;
 
 /// <summary>
-/// Revit with a project open and the add-in started as far as it runs without WPF (OnStartup builds the ribbon, so the
-/// add-in's UI object gets only the UIControlledApplication Revit hands it); the add-in's cache in a temp folder.
+/// Revit with a project open and the add-in started as far as it runs without WPF.
 /// Requests are made with the data dictionaries of MidApplication (PlaceRevitFamilyToProject(V2),
 /// InsertRFAInstanceFromBCDAsyncV2) and the Replace window (LoadRFADataV2), whose Dispatcher/WinForms parts can't run here.
 /// </summary>
-internal sealed class InsertSession : IDisposable
+public abstract class InsertSession : RevitSession
 {
-    private static readonly PropertyInfo InstanceProperty = typeof(MidApplication).GetProperty(nameof(MidApplication.Instance))!;
-    private readonly string previousAppDataDir = Constants.AppDataDir;
-    private readonly object previousInstance = InstanceProperty.GetValue(null);
-
-    public InsertSession()
+    protected InsertSession()
     {
-        Dir = Directory.CreateTempSubdirectory("Insert006-").FullName;
-        Constants.AppDataDir = Path.Combine(Dir, "MID");
-        App = new Application();
+        StartAddin();
         Project = App.NewProjectDocument(null);
-        UIApplication = new UIApplication(App) { ActiveUIDocument = new UIDocument(Project) };
-
-        var ui = (MidApplicationUI)RuntimeHelpers.GetUninitializedObject(typeof(MidApplicationUI));
-        typeof(MidApplicationUI).GetProperty(nameof(MidApplicationUI.Application))!.SetValue(ui, new UIControlledApplication(UIApplication));
-        var midApplication = new MidApplication();
-        typeof(MidApplication).GetProperty(nameof(MidApplication.AddinUi))!.SetValue(midApplication, ui);
-        InstanceProperty.SetValue(null, midApplication);
+        Activate(Project);
     }
 
-    public string Dir { get; }
-    public Application App { get; }
     public Document Project { get; }
-    public UIApplication UIApplication { get; }
 
     public List<Family> Families => Project.AllElements.OfType<Family>().ToList();
     public List<FamilyInstance> Instances => Project.AllElements.OfType<FamilyInstance>().ToList();
@@ -56,7 +35,7 @@ internal sealed class InsertSession : IDisposable
             family.FamilyManager.NewType("Type 1");
             t.Commit();
         }
-        var path = Path.Combine(Dir, fileName);
+        var path = Path.Combine(TempDir, fileName);
         family.SaveAs(ModelPathUtils.ConvertUserVisiblePathToModelPath(path), new SaveAsOptions());
         family.Close(false);
         return path;
@@ -67,7 +46,7 @@ internal sealed class InsertSession : IDisposable
     {
         var request = new Request();
         request.Make(type, data);
-        RequestHandler.Execute(request, UIApplication);
+        RequestHandler.Execute(request, StandInHost.UIApplication);
     }
 
     /// <summary>The data of MidApplication.PlaceRevitFamilyToProject.</summary>
@@ -109,11 +88,4 @@ internal sealed class InsertSession : IDisposable
         AuthoringApp = "Inventor", AuthoringAppVersion = "2026", IsConfigurable = true, Representation = "LOD 200",
         InputsBase64Encoded = "eyJ3IjoxfQ==", FamilyName = familyName, Category = "Furniture", Behavior = "Standard",
     };
-
-    public void Dispose()
-    {
-        InstanceProperty.SetValue(null, previousInstance);
-        Constants.AppDataDir = previousAppDataDir;
-        try { Directory.Delete(Dir, true); } catch (IOException) { }
-    }
 }

@@ -52,6 +52,7 @@ public sealed class McpSession : IDisposable
     private readonly string m_shippedConfig;
     private readonly DateTime m_shippedConfigTime;
     private readonly InformedDesignApiServer m_server;
+    private readonly UIApplication m_previousHost = StandInHost.UIApplication;
     private readonly CancellationTokenSource m_stop = new();
     private readonly Task m_idleLoop;
     private int m_requestId;
@@ -133,6 +134,7 @@ public sealed class McpSession : IDisposable
     {
         m_stop.Cancel();
         m_idleLoop.Wait();
+        StandInHost.UIApplication = m_previousHost;
         m_server.Dispose();
         WriteConfig(m_shippedConfig);
         File.SetLastWriteTimeUtc(m_configFile, m_shippedConfigTime);

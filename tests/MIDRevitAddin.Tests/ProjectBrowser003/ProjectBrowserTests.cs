@@ -1,15 +1,13 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Autodesk.UI.Windows.WebOnDesktop.Controls;
 using Newtonsoft.Json.Linq;
 using ProjectBrowser;
-using RevitApp = Autodesk.Revit.ApplicationServices.Application;
 
 namespace MIDRevitAddin.Tests.ProjectBrowser003;
 
 /// <summary>003's observer and transmitter on the Revit stand-in (the WPF page and its browser can't run here).</summary>
-[Collection("ProjectBrowser003")]
-public class ProjectBrowserTests : IDisposable
+[Collection(RevitSessionCollection.Name)]
+public class ProjectBrowserTests : RevitSession
 {
     private sealed class Recorder : IEventObserver
     {
@@ -18,36 +16,29 @@ public class ProjectBrowserTests : IDisposable
         public void HandleEvent(params object[] parameters) => Events.Add(parameters);
     }
 
-    private readonly RevitApp app = new();
-    private readonly UIApplication uiApp;
-    private readonly DocumentEventObserver docObserver = new(EventDispatcher.Instance);
+    private readonly ProjectBrowserPane pane;
     private readonly Recorder recorder = new();
-    private readonly DataTransmitter transmitter = new();
-    private readonly WebBrowserControl browser = new();
     private readonly Document doc;
     private readonly View view;
     private readonly Family family;
 
     public ProjectBrowserTests()
     {
-        uiApp = new UIApplication(app);
-        var uiCtrl = new UIControlledApplication(uiApp);
-        new ProjectBrowser.Application().OnStartup(uiCtrl);
-        docObserver.RegisterEventHandlers(uiCtrl);
-        transmitter.SetBrowser(browser);
+        pane = new ProjectBrowserPane(StandInHost.UIApplication);
+        new ProjectBrowser.Application().OnStartup(pane.UIControlledApplication);
         EventDispatcher.Instance.AddObserver(recorder);
-        EventDispatcher.Instance.AddObserver(transmitter);
 
-        doc = app.NewProjectDocument("");
+        doc = App.NewProjectDocument("");
         view = doc.AddElement(new View { Name = "Level 1" });
         family = doc.AddElement(new Family { Name = "Single-Flush", FamilyCategory = Category.GetCategory(doc, BuiltInCategory.OST_Doors) });
         doc.AddElement(new FamilySymbol(family) { Name = "0915 x 2134mm" });
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
         EventDispatcher.Instance.RemoveObserver(recorder);
-        EventDispatcher.Instance.RemoveObserver(transmitter);
+        pane.Dispose();
+        base.Dispose();
     }
 
     private static JArray Items(object json) => JArray.Parse((string)json);
@@ -57,7 +48,7 @@ public class ProjectBrowserTests : IDisposable
     [Fact]
     public void ActivatingAViewOfAnotherDocumentSendsItsTreeStatusAndTabs()
     {
-        uiApp.ActivateView(view);
+        StandInHost.UIApplication.ActivateView(view);
 
         var e = Assert.Single(recorder.Events);
         Assert.Equal(EventConstants.dataChanged, e[0]);
@@ -79,36 +70,36 @@ public class ProjectBrowserTests : IDisposable
         Assert.Equal(tabs["visibleTabTypes"].Count(), tabs["firstVisIndexes"].Count());
 
         // the page is told, and pulls what was pushed
-        Assert.Equal("ProjectBrowserChanged", (string)JObject.Parse(Assert.Single(browser.PostedWebMessages))["EventType"]);
-        Assert.True((bool)JObject.Parse(browser.PostedWebMessages[0])["IsViewChange"]);
-        Assert.Equal(e[1], transmitter.getAllTreeItemData());
-        Assert.Equal(e[2], transmitter.getTreeStatusData());
-        Assert.Equal(e[4], transmitter.getTabInfo());
+        Assert.Equal("ProjectBrowserChanged", (string)JObject.Parse(Assert.Single(pane.Browser.PostedWebMessages))["EventType"]);
+        Assert.True((bool)JObject.Parse(pane.Browser.PostedWebMessages[0])["IsViewChange"]);
+        Assert.Equal(e[1], pane.Transmitter.getAllTreeItemData());
+        Assert.Equal(e[2], pane.Transmitter.getTreeStatusData());
+        Assert.Equal(e[4], pane.Transmitter.getTabInfo());
 
         // another view of the same document sends nothing new
-        uiApp.ActivateView(doc.AddElement(new View { Name = "Level 2" }));
+        StandInHost.UIApplication.ActivateView(doc.AddElement(new View { Name = "Level 2" }));
         Assert.Single(recorder.Events);
     }
 
     [Fact]
     public void ChangesToTheDocumentSendNewItemsAndStatusChangesOnlyTheStatus()
     {
-        uiApp.ActivateView(view);
+        StandInHost.UIApplication.ActivateView(view);
         var added = doc.AddElement(new FamilySymbol(family) { Name = "0813 x 2134mm" });
-        app.RaiseDocumentChanged(doc, new[] { added.Id }, null, null);
+        App.RaiseDocumentChanged(doc, new[] { added.Id }, null, null);
 
         var changed = recorder.Events.Last();
         Assert.Equal(EventConstants.dataChanged, changed[0]);
         Assert.False((bool)changed[3]);
         Assert.Contains(Items(changed[1]), i => (string)i["title"] == "0813 x 2134mm");
         Assert.Equal(-1, (int)JObject.Parse((string)changed[2])["FirstVisibleIndex"]);
-        Assert.Equal(changed[1], transmitter.getAllTreeItemData());
+        Assert.Equal(changed[1], pane.Transmitter.getAllTreeItemData());
 
-        app.RaiseProjectBrowserDataChanged(true, true);
+        App.RaiseProjectBrowserDataChanged(true, true);
         var status = recorder.Events.Last();
         Assert.Equal(new object[] { EventConstants.statusChanged, status[1], status[2] }, status);
         Assert.True((bool)JObject.Parse((string)status[1])["ShouldScroll"]);
-        Assert.Equal(changed[1], transmitter.getAllTreeItemData());
-        Assert.Equal(status[1], transmitter.getTreeStatusData());
+        Assert.Equal(changed[1], pane.Transmitter.getAllTreeItemData());
+        Assert.Equal(status[1], pane.Transmitter.getTreeStatusData());
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Windows.Forms;
 using Autodesk.Revit.UI;
 using MID.AddIn.Common;
@@ -93,56 +92,31 @@ namespace MIDRevitAddin.WebView
 
         public Result<SaveToFileDto> SaveToFileDialog(string content, string fileName, string fileLocation, string filter, string title)
         {
-            try
+            using var dialog = new SaveFileDialog
             {
-                using var dialog = new SaveFileDialog
-                {
-                    FileName = fileName,
-                    InitialDirectory = fileLocation,
-                    Filter = filter,
-                    Title = title
-                };
-                if (dialog.ShowDialog(this) != DialogResult.OK)
-                {
-                    return new Result<SaveToFileDto>(new SaveToFileDto { Status = DialogStatus.Cancel });
-                }
-
-                File.WriteAllText(dialog.FileName, content);
-                return new Result<SaveToFileDto>(new SaveToFileDto { Status = DialogStatus.Success });
-            }
-            catch (Exception e)
-            {
-                return new Result<SaveToFileDto>(new SaveToFileDto { Status = DialogStatus.Error }, e.Message);
-            }
+                FileName = fileName,
+                InitialDirectory = fileLocation,
+                Filter = filter,
+                Title = title
+            };
+            return dialog.ShowDialog(this) == DialogResult.OK
+                ? RevitAddinCore.WriteFile(dialog.FileName, content)
+                : new Result<SaveToFileDto>(new SaveToFileDto { Status = DialogStatus.Cancel });
         }
 
         public Result<ReadFromFileDto> ReadFromFileDialog(string fileName, string fileLocation, string filter, string title)
         {
-            try
+            using var dialog = new OpenFileDialog
             {
-                using var dialog = new OpenFileDialog
-                {
-                    FileName = fileName,
-                    InitialDirectory = fileLocation,
-                    Filter = filter,
-                    Title = title,
-                    CheckFileExists = true
-                };
-                if (dialog.ShowDialog(this) != DialogResult.OK)
-                {
-                    return new Result<ReadFromFileDto>(new ReadFromFileDto { Status = DialogStatus.Cancel });
-                }
-
-                return new Result<ReadFromFileDto>(new ReadFromFileDto
-                {
-                    Status = DialogStatus.Success,
-                    Content = File.ReadAllText(dialog.FileName)
-                });
-            }
-            catch (Exception e)
-            {
-                return new Result<ReadFromFileDto>(new ReadFromFileDto { Status = DialogStatus.Error }, e.Message);
-            }
+                FileName = fileName,
+                InitialDirectory = fileLocation,
+                Filter = filter,
+                Title = title,
+                CheckFileExists = true
+            };
+            return dialog.ShowDialog(this) == DialogResult.OK
+                ? RevitAddinCore.ReadFile(dialog.FileName)
+                : new Result<ReadFromFileDto>(new ReadFromFileDto { Status = DialogStatus.Cancel });
         }
 
         private sealed class WindowHandle : IWin32Window

@@ -140,14 +140,26 @@ namespace MIDRevitAddin.WebView
         public Result<SaveToFileDto> SaveToFileUsingDialog(string content, string fileName, string fileLocation,
             string filter, string title, bool skipDialog)
         {
-            if (!skipDialog)
-            {
-                return HostWindow.SaveToFileDialog(content, fileName, fileLocation, filter, title);
-            }
+            return skipDialog
+                ? WriteFile(Path.Combine(fileLocation ?? string.Empty, fileName), content)
+                : HostWindow.SaveToFileDialog(content, fileName, fileLocation, filter, title);
+        }
 
+        /// <summary>Reads a file chosen in the host's open dialog, or fileLocation/fileName when skipDialog.</summary>
+        public Result<ReadFromFileDto> ReadFromFileUsingDialog(string fileName, string fileLocation, string filter,
+            string title, bool skipDialog)
+        {
+            return skipDialog
+                ? ReadFile(Path.Combine(fileLocation ?? string.Empty, fileName))
+                : HostWindow.ReadFromFileDialog(fileName, fileLocation, filter, title);
+        }
+
+        /// <summary>Writes the content to the file; a failure is an Error status with its message.</summary>
+        internal static Result<SaveToFileDto> WriteFile(string path, string content)
+        {
             try
             {
-                File.WriteAllText(Path.Combine(fileLocation ?? string.Empty, fileName), content);
+                File.WriteAllText(path, content);
                 return new Result<SaveToFileDto>(new SaveToFileDto { Status = DialogStatus.Success });
             }
             catch (Exception e)
@@ -156,19 +168,12 @@ namespace MIDRevitAddin.WebView
             }
         }
 
-        /// <summary>Reads a file chosen in the host's open dialog, or fileLocation/fileName when skipDialog.</summary>
-        public Result<ReadFromFileDto> ReadFromFileUsingDialog(string fileName, string fileLocation, string filter,
-            string title, bool skipDialog)
+        /// <summary>Reads the file's content; a failure is an Error status with its message.</summary>
+        internal static Result<ReadFromFileDto> ReadFile(string path)
         {
-            if (!skipDialog)
-            {
-                return HostWindow.ReadFromFileDialog(fileName, fileLocation, filter, title);
-            }
-
             try
             {
-                var content = File.ReadAllText(Path.Combine(fileLocation ?? string.Empty, fileName));
-                return new Result<ReadFromFileDto>(new ReadFromFileDto { Status = DialogStatus.Success, Content = content });
+                return new Result<ReadFromFileDto>(new ReadFromFileDto { Status = DialogStatus.Success, Content = File.ReadAllText(path) });
             }
             catch (Exception e)
             {

@@ -17,14 +17,9 @@ namespace MIDRevitAddin.Utils
         private const string FieldRulesJson = "FamilyRulesJson";
         private const string DataStorageName = "MID_FamilyRules";
 
-        /// <summary>Writes (or replaces) the rules JSON; the caller has a transaction open on the document.</summary>
+        /// <summary>Writes (or replaces) the rules JSON; the caller has a transaction open on the family document.</summary>
         public static void WriteFamilyRulesData(Document document, string familyRulesJson)
         {
-            if (document == null)
-                throw new ArgumentNullException(nameof(document));
-            if (!document.IsFamilyDocument)
-                throw new InvalidOperationException("Family rules can only be stored in a family document.");
-
             var schema = GetOrCreateSchema();
             var dataStorage = FindRulesStorage(document, schema);
             if (dataStorage == null)

@@ -79,7 +79,7 @@ namespace Autodesk.BIMContent.Revit.Core.Utils
                 if (angleCells.Contains(i))
                 {
                     if (value > 1 || value < -1)
-                        value = MathUtils.Clamp(value, -1, 1);
+                        value = Clamp(value, -1, 1);
                 }
 
                 array[i] = value;
@@ -111,6 +111,13 @@ namespace Autodesk.BIMContent.Revit.Core.Utils
 
         #region Private Methods
 
+        private static double Clamp(double val, double min, double max)
+        {
+            if (val.CompareTo(min) < 0) return min;
+            else if (val.CompareTo(max) > 0) return max;
+            else return val;
+        }
+
         private static double[] NormalizeArray(double[] array)
         {
             double[] src = array.ToArray();
@@ -120,7 +127,7 @@ namespace Autodesk.BIMContent.Revit.Core.Utils
                 if (angleCells.Contains(i))
                 {
                     if (src[i] > 1 || src[i] < -1)
-                        src[i] = MathUtils.Clamp(src[i], -1, 1);
+                        src[i] = Clamp(src[i], -1, 1);
                 }
             }
 

@@ -21,7 +21,7 @@ public abstract class OAuth2ClientFactoryBase<TClient> : IOAuth2ClientFactory<TC
 	public abstract TClient CreateBare(RestClientOptions options, IRestClientPipelineBuilder builder);
 
 	public TClient Create(ClientDefaultsOptions defaults)
-		=> CreateBare(defaults.RestClientOptions, new RestClientPipelineBuilder(defaults));
+		=> CreateBare(defaults.RestClientOptions, new RestClientPipelineBuilder());
 }
 
 public static class OAuth2ServiceCollectionExtensions

@@ -1,6 +1,4 @@
 // Replacement for Autodesk.Http.Pipeline: the builder of the HTTP handler a fluent client sends through.
-using Autodesk.Http.DevPortal;
-
 namespace Autodesk.Http.Pipeline;
 
 public interface IRestClientPipelineBuilder
@@ -8,15 +6,8 @@ public interface IRestClientPipelineBuilder
 	HttpMessageHandler Build();
 }
 
-/// <summary>The default pipeline: carries the client defaults (retry, circuit breaker, Retry-After) as given and sends plainly.</summary>
+/// <summary>The default pipeline: sends plainly (no retry, circuit breaker or Retry-After handling).</summary>
 public class RestClientPipelineBuilder : IRestClientPipelineBuilder
 {
-	public RestClientPipelineBuilder(ClientDefaultsOptions defaults)
-	{
-		Defaults = defaults;
-	}
-
-	public ClientDefaultsOptions Defaults { get; }
-
 	public HttpMessageHandler Build() => new HttpClientHandler();
 }

@@ -8,7 +8,5 @@ namespace ElvoDor.Util
     public interface IExternalEventWorker
     {
         void Execute(UIApplication app);
-
-        string GetName();
     }
 }

@@ -1,17 +1,21 @@
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.UI;
+using MIDAddins.CacheDBUtils;
+using MIDRevitAddin.UI;
 using MIDRevitAddin.WebView;
 using Newtonsoft.Json.Linq;
 using RevitApp = Autodesk.Revit.ApplicationServices.Application;
 
-namespace MIDRevitAddin.Tests.Family006;
+namespace MIDRevitAddin.Tests;
 
 /// <summary>
 /// A Revit session on the stand-in: the host's UIApplication runs raised external events in its idle turn, and
-/// (with <see cref="StartAddin"/>) the add-in is started as far as it runs without its WPF ribbon, so the web app's
-/// JavaScript API (<see cref="RevitAddinCore"/>) reaches MidApplication. Shared fixtures: a cabinet family and a project.
+/// (with <see cref="StartAddin"/>) the add-in is started as far as it runs without its WPF ribbon (its UI object gets
+/// only the UIControlledApplication Revit hands it), so the web app's JavaScript API (<see cref="RevitAddinCore"/>)
+/// reaches MidApplication. The add-in's cache is in a temp folder. Shared fixtures: a cabinet family and a project.
 /// Subclasses go in [Collection(RevitSessionCollection.Name)]: the session, the idle queue and MidApplication.Instance are global.
 /// </summary>
 public abstract class RevitSession : IDisposable
@@ -19,15 +23,21 @@ public abstract class RevitSession : IDisposable
     private static readonly PropertyInfo InstanceProperty = typeof(MidApplication).GetProperty(nameof(MidApplication.Instance))!;
     private readonly object previousInstance = InstanceProperty.GetValue(null);
     private readonly UIApplication previousHost = StandInHost.UIApplication;
-    protected readonly string TempDir = Directory.CreateTempSubdirectory("Family006-").FullName;
+    private readonly string previousAppDataDir = Constants.AppDataDir;
+    protected readonly string TempDir = Directory.CreateTempSubdirectory("RevitSession-").FullName;
     protected readonly RevitApp App = new();
     protected readonly RevitAddinCore Core = new(hostWindow: null);
 
-    protected RevitSession() => StandInHost.UIApplication = new UIApplication(App);
+    protected RevitSession()
+    {
+        StandInHost.UIApplication = new UIApplication(App);
+        Constants.AppDataDir = Path.Combine(TempDir, "MID");
+    }
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         InstanceProperty.SetValue(null, previousInstance);
+        Constants.AppDataDir = previousAppDataDir;
         StandInHost.Reset();
         StandInHost.UIApplication = previousHost;
         Directory.Delete(TempDir, true);
@@ -35,7 +45,10 @@ public abstract class RevitSession : IDisposable
 
     protected void StartAddin()
     {
+        var ui = (MidApplicationUI)RuntimeHelpers.GetUninitializedObject(typeof(MidApplicationUI));
+        typeof(MidApplicationUI).GetProperty(nameof(MidApplicationUI.Application))!.SetValue(ui, new UIControlledApplication(StandInHost.UIApplication));
         var midApplication = new MidApplication();
+        typeof(MidApplication).GetProperty(nameof(MidApplication.AddinUi))!.SetValue(midApplication, ui);
         InstanceProperty.SetValue(null, midApplication);
         typeof(MidApplication).GetMethod("ControlledApplication_ApplicationInitialized", BindingFlags.Instance | BindingFlags.NonPublic)!
             .Invoke(midApplication, new object[] { App, new ApplicationInitializedEventArgs() });

@@ -1,7 +1,0 @@
-namespace MIDRevitAddin.Tests;
-
-public class SmokeTests
-{
-    [Fact]
-    public void Runs() => Assert.True(true);
-}
