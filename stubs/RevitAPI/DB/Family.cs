@@ -5,11 +5,11 @@ namespace Autodesk.Revit.DB
     {
         private Category m_familyCategory;
 
-        /// <summary>The family's category (the Category property gives the same).</summary>
+        /// <summary>The family's category (the Category property gives the same), taken by its id in the family's document.</summary>
         public Category FamilyCategory
         {
             get => m_familyCategory;
-            set { CheckModifiable(); m_familyCategory = value; }
+            set { CheckModifiable(); m_familyCategory = Document == null ? value : Category.GetCategory(Document, value?.Id); }
         }
 
         public ElementId FamilyCategoryId

@@ -65,8 +65,11 @@ public class InsertRequestTests : InsertSession
             { "family": { "familyName": "Bench", "familyTypeName": "Type A", "familyTemplateName": "Generic Model.rft",
                           "categoryName": "Furniture", "unitSystem": "Metric",
                           "parameters": [ { "typeId": "autodesk.revit.parameter:allModelManufacturer-1.0.0", "parameterValue": { "value": "Acme", "dataType": "Text" } } ] },
-              "geometries": [], "geometryAssets": {} }
-            """)));
+              "subcategories": { "legs": { "userDefined": true, "name": "Legs" }, "top": { "userDefined": true, "name": "Table Top" } },
+              "geometries": [ { "displayName": "Legs", "transformation": [1,0,0,0, 0,1,0,0, 0,0,1,0, 0,0,0,1], "geometryAssetId": "legs", "subcategoryId": "legs" },
+                              { "displayName": "Top", "transformation": [1,0,0,0, 0,1,0,0, 0,0,1,0, 0,0,0,1], "geometryAssetId": "top", "subcategoryId": "top" } ],
+              "geometryAssets": { "legs": { "sourceFilePath": "legs.stp" }, "top": { "sourceFilePath": "top.stp" } } }
+            """), ("legs.stp", "ISO-10303-21;"), ("top.stp", "ISO-10303-21;")));
         var metadata = Metadata("Bench", "variant-4");
         metadata.SignedUrl = server.BaseUrl + "/bcd/variant-4.zip";
 
@@ -78,6 +81,9 @@ public class InsertRequestTests : InsertSession
         Assert.Equal(("Type A", "Acme", "variant-4", "LOD 200"),
             (symbol.Name, symbol.LookupParameter("Manufacturer").AsString(), Mid(symbol, "variantId"), Mid(symbol, "representation")));
         Assert.Single(Instances, i => i.Symbol == symbol);
+        // the geometry keeps the family's own subcategories
+        var forms = new FilteredElementCollector(Project.EditFamily(family)).OfClass(typeof(FreeFormElement));
+        Assert.Equal(new[] { "Legs", "Table Top" }, forms.Select(f => f.Category.Name).Order());
         var cached = CacheFactory.CreateRevitCacheDB("2026").Get("variant-4").Single(e => e.Type == "RFA");
         Assert.Equal((family.Name, "LOD 200"), (Path.GetFileNameWithoutExtension(cached.FilePath), cached.Modelstate));
     }
