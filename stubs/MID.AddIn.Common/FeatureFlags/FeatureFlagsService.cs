@@ -2,6 +2,7 @@
 // the signed-in user. Plain stand-in: every flag has its caller's default unless the local JSON file named by the
 // environment variable MID_FEATURE_FLAGS_FILE ({"flagKey": value, ...}) sets it; when that file changes, the flags whose
 // values changed are reported through OnFeatureFlagValueChanged.
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace MID.AddIn.Common.FeatureFlags
@@ -130,7 +131,7 @@ namespace MID.AddIn.Common.FeatureFlags
             {
                 newFlags = Read(path);
             }
-            catch (IOException)
+            catch (Exception e) when (e is IOException || e is JsonReaderException)
             {
                 return; // still being written; the next change event reads it
             }

@@ -28,6 +28,13 @@ public class FeatureFlagsStartTests
             Assert.True(midApplication.WrapFamilyParametersInFormula);
             Assert.True(midApplication.EnableRefPlaneCreation);
             Assert.False(midApplication.ConvertAllGeometryToFreeForm); // not in the file: the add-in's default
+
+            // An edit read while the file is still empty is picked up by the next change event.
+            File.WriteAllText(flagsFile, "");
+            Thread.Sleep(500);
+            File.WriteAllText(flagsFile, """{ "wrapFamilyParametersInFormula": true, "enableRefPlaneCreation": false }""");
+            for (var i = 0; i < 50 && midApplication.EnableRefPlaneCreation; i++) Thread.Sleep(100);
+            Assert.False(midApplication.EnableRefPlaneCreation);
         }
         finally
         {
