@@ -5,6 +5,7 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
 using MID.AddIn.Common.FeatureFlags;
 using MIDRevitAddin.Analytics;
+using MIDRevitAddin.Utils;
 using MIDRevitAddinCore.Common.Utils;
 using MIDRevitAddinCore.Common.WebMessage;
 using System;
@@ -350,7 +351,7 @@ namespace MIDRevitAddin
             {
                 _allMidInstances[docKey] = GetMidInstancesDataFromDocumentCore();
             }
-            _midInstances = isFamilyDocument ? null : _allMidInstances[docKey];
+            _midInstances = isFamilyDocument ? new List<MidInstanceData>() : _allMidInstances[docKey];
             BroadcastDocumentViewActivedEventToMessengers(docPath, isFamilyDocument, isCloudThirdParty);
         }
 
