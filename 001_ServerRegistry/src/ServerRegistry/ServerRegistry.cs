@@ -55,7 +55,15 @@ namespace Autodesk.Assistant.ServerRegistry
                 throw new ArgumentException($"A server with the id '{id}' is already registered.", nameof(id));
             }
 
-            RegisterServersWithAssistant();
+            try
+            {
+                RegisterServersWithAssistant();
+            }
+            catch
+            {
+                s_customServers.TryRemove(id, out _);
+                throw;
+            }
         }
 
         private void RegisterServersWithAssistant()
