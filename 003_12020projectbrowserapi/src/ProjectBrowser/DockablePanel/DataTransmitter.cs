@@ -315,7 +315,7 @@ namespace ProjectBrowser
         public void setFirstVisibleItemIndex(int index, int webTabType = 0)
         {
             Document document = getDocument();
-            if (false == document.IsLinked)
+            if (false == document?.IsLinked)
             {
                 HandleOnMainThread(() =>
                 {

@@ -59,6 +59,12 @@ namespace ProjectBrowser
                 uiApplication.ViewActivated -= ViewActivated;
                 uiApplication.DockableFrameFocusChanged -= DockableFrameFocusChanged;
             }
+
+            if (uiApplication.ControlledApplication != null)
+            {
+                uiApplication.ControlledApplication.DocumentSavedAs -= DocumentSavedAs;
+                uiApplication.ControlledApplication.ProjectBrowserDataChanged -= ProjectBrowserDataChanged;
+            }
         }
 
         private string GetAllBrowserItemData(Document document)
