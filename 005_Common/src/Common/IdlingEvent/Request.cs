@@ -16,15 +16,15 @@ namespace MID.RevitAddin.Common.IdlingEvent
 
         public void Make(RequestType requestType, Dictionary<string, object> requestData)
         {
-            Interlocked.Exchange(ref this.requestType, (int)requestType);
             this.requestData = new ConcurrentDictionary<string, object>(requestData);
+            Interlocked.Exchange(ref this.requestType, (int)requestType);
         }
 
         public T GetRequestDataItem<T>(string key)
         {
-            if (requestData.ContainsKey(key))
+            if (requestData.TryGetValue(key, out object value))
             {
-                return (T)requestData[key];
+                return (T)value;
             }
             else
             {
