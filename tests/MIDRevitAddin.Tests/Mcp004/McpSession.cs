@@ -149,7 +149,7 @@ public sealed class McpSession : IDisposable
         File.Move(temp, m_configFile, true);
     }
 
-    private static FamilySymbol AddIndType(Document document, string productName, string productId, string variantId, int releaseNumber, string inputs)
+    internal static FamilySymbol AddIndType(Document document, string productName, string productId, string variantId, int releaseNumber, string inputs)
     {
         var family = document.AddElement(new Family { Name = productName });
         var symbol = document.AddElement(new FamilySymbol(family) { Name = productName + " Type" });
@@ -163,6 +163,6 @@ public sealed class McpSession : IDisposable
         return symbol;
     }
 
-    private static ElementId Place(Document document, FamilySymbol symbol, Level level) =>
+    internal static ElementId Place(Document document, FamilySymbol symbol, Level level) =>
         document.AddElement(new FamilyInstance(symbol, XYZ.Zero) { LevelId = level.Id }).Id;
 }

@@ -77,6 +77,24 @@ public class McpToolsTests(McpSession session)
     }
 
     [Fact]
+    public void SelectionTools_PassOverAnInstanceWhoseProductIdAndNameHaveNoValue()
+    {
+        var document = session.UIDocument.Document;
+        var unnamed = McpSession.Place(document, McpSession.AddIndType(document, null, null, "var-x", 1, "[]"), session.Level1);
+        try
+        {
+            session.CallTool("selectProducts_InformedDesign", new { product = McpSession.DoorProductId });
+            Assert.Equal(Ids(new[] { session.DoorOnLevel1, session.DoorOnLevel2 }), Ids(session.Selection));
+            session.CallTool("selectIndInstancesInTheLevel_InformedDesign", new { level = "L1", productName = "Window" });
+            Assert.Equal(Ids(new[] { session.WindowOnLevel1 }), Ids(session.Selection));
+        }
+        finally
+        {
+            document.Delete(unnamed);
+        }
+    }
+
+    [Fact]
     public void UpdateSelectedInstances_WritesTheInputsOfTheSelectedInstances()
     {
         session.Selection = new List<ElementId> { session.DoorOnLevel2, session.PlainOnLevel1 };

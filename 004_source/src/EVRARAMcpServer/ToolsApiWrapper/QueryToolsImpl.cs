@@ -32,7 +32,7 @@ namespace ElvoDor.ToolsApiWrapper
                     new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
 
 
-                HttpResponseMessage response = httpClient.GetAsync(url).GetAwaiter().GetResult();
+                HttpResponseMessage response = httpClient.GetAsync(url).GetAwaiter().GetResult().EnsureSuccessStatusCode();
 
                 // Read the response content and store it in a string.
                 var content = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();

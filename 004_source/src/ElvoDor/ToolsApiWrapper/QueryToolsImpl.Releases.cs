@@ -23,7 +23,7 @@ namespace ElvoDor.ToolsApiWrapper
             using (var client = new HttpClient())
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-                var body = client.GetAsync(url).GetAwaiter().GetResult().Content.ReadAsStringAsync().GetAwaiter().GetResult() ?? throw new Exception("can't get releases");
+                var body = client.GetAsync(url).GetAwaiter().GetResult().EnsureSuccessStatusCode().Content.ReadAsStringAsync().GetAwaiter().GetResult() ?? throw new Exception("can't get releases");
                 dynamic responseContent = JsonConvert.DeserializeObject<dynamic>(body) ?? throw new Exception("Failed to deserialize response");
 
                 foreach (var item in responseContent.results)

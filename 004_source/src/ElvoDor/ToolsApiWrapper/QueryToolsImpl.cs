@@ -26,7 +26,7 @@ namespace ElvoDor.ToolsApiWrapper
             using (var http = new System.Net.Http.HttpClient())
             {
                 http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-                var response = http.GetAsync(url).GetAwaiter().GetResult();
+                var response = http.GetAsync(url).GetAwaiter().GetResult().EnsureSuccessStatusCode();
                 var body = response.Content.ReadAsStringAsync().GetAwaiter().GetResult() ?? throw new Exception("can't get products");
                 dynamic result = JsonConvert.DeserializeObject(body) ?? throw new Exception("Failed to deserialize response");
                 foreach (var r in result.results)

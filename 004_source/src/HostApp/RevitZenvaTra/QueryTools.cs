@@ -37,7 +37,7 @@ namespace ElvoDor.ToolsApiWrapper
             using (var client = new HttpClient())
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-                dynamic responseContent = JsonConvert.DeserializeObject<dynamic>(client.GetAsync(url).GetAwaiter().GetResult().Content.ReadAsStringAsync().GetAwaiter().GetResult() ?? throw new Exception("can't get variants"));
+                dynamic responseContent = JsonConvert.DeserializeObject<dynamic>(client.GetAsync(url).GetAwaiter().GetResult().EnsureSuccessStatusCode().Content.ReadAsStringAsync().GetAwaiter().GetResult() ?? throw new Exception("can't get variants"));
                 if (responseContent == null)
                 {
                     throw new Exception("Failed to deserialize response");

@@ -23,7 +23,7 @@ namespace ElvoDor.ToolsApiWrapper
             using (var httpClient = new System.Net.Http.HttpClient())
             {
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", access_token);
-                var response = httpClient.GetAsync(publishers_api_call_url).GetAwaiter().GetResult();
+                var response = httpClient.GetAsync(publishers_api_call_url).GetAwaiter().GetResult().EnsureSuccessStatusCode();
                 string json = response.Content.ReadAsStringAsync().GetAwaiter().GetResult() ?? throw new Exception("can't get publishers");
                 dynamic Servers_list = JsonConvert.DeserializeObject<dynamic>(json) ?? throw new Exception("Failed to deserialize response");
                 publishers_result_dynamic = Servers_list?.results;
@@ -37,7 +37,7 @@ namespace ElvoDor.ToolsApiWrapper
                 using (var httpClient = new System.Net.Http.HttpClient())
                 {
                     httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", access_token);
-                    var response = httpClient.GetAsync(products_api_call_url).GetAwaiter().GetResult();
+                    var response = httpClient.GetAsync(products_api_call_url).GetAwaiter().GetResult().EnsureSuccessStatusCode();
                     string json = response.Content.ReadAsStringAsync().GetAwaiter().GetResult() ?? throw new Exception("can't get products");
                     dynamic releases_list = JsonConvert.DeserializeObject<object>(json) ?? throw new Exception("Failed to deserialize response");
                     foreach (var temp_result in releases_list.results)

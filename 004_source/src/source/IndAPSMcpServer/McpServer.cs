@@ -122,6 +122,7 @@ namespace ElvoDor
             catch (Exception ex)
             {
                 var test = ex.InnerException;
+                m_CustomTransportServer?.StopServer();
                 return false;
             }
         }

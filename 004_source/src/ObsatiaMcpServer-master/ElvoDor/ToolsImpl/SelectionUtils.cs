@@ -155,7 +155,7 @@ namespace ElvoDor.ToolsImpl
                 var parameterName = isProductGuid ? "MID/productId" : "MID/productName";
                 var parameters = familyInstance?.Symbol?.GetParameters(parameterName);
 
-                if (parameters != null && parameters.Count == 1 && parameters.First().AsString().Contains(productId))
+                if (parameters != null && parameters.Count == 1 && parameters.First().AsString()?.Contains(productId) == true)
                 {
 
                     selectedIndElements.Add(instance.Id); // Add the ElementId of the matching Informed Design element
@@ -247,7 +247,7 @@ namespace ElvoDor.ToolsImpl
                     var param = familyInstance.Symbol.GetParameters("MID/isMIDElement");
                     if (param.Count == 1 && param.First().AsInteger() == 1)
                     {
-                        if (!string.IsNullOrEmpty(productName) && !familyInstance.Symbol.GetParameters("MID/productName").Any(p => p.AsString().Contains(productName)))
+                        if (!string.IsNullOrEmpty(productName) && !familyInstance.Symbol.GetParameters("MID/productName").Any(p => p.AsString()?.Contains(productName) == true))
                             continue; // If productName parameter exists but does not match the provided productName, skip this element
 
                         selectedElements.Add(element.Id);

@@ -63,8 +63,14 @@ namespace ElvoDor.Util
         /// <param name="app"></param>
         public void Execute(UIApplication app)
         {
-            Worker?.Execute(app);
-            Worker = null;
+            try
+            {
+                Worker?.Execute(app);
+            }
+            finally
+            {
+                Worker = null;
+            }
         }
 
         /// <summary>

@@ -59,6 +59,7 @@ namespace ElvoDor.Util
                     }
                     catch (Exception ex)
                     {
+                        m_serverToClientPipe.Writer.Complete(ex);
                     }
                 });
 

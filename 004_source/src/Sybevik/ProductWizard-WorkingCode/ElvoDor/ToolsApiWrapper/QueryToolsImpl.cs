@@ -27,7 +27,7 @@ namespace ElvoDor.ToolsApiWrapper
             using (HttpClient client = new HttpClient())
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-                var response = client.GetAsync(url).Result;
+                var response = client.GetAsync(url).Result.EnsureSuccessStatusCode();
                 json = response.Content.ReadAsStringAsync().Result ?? throw new Exception("can't get products");
             }
             dynamic dynObj =

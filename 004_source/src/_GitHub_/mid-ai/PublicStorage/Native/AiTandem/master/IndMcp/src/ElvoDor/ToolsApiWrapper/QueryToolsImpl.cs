@@ -29,7 +29,7 @@ namespace ElvoDor.ToolsApiWrapper
                 new AuthenticationHeaderValue("Bearer", token);
 
             var json = client.GetAsync(url).GetAwaiter()
-                   .GetResult().Content.ReadAsStringAsync().GetAwaiter().GetResult()
+                   .GetResult().EnsureSuccessStatusCode().Content.ReadAsStringAsync().GetAwaiter().GetResult()
                    ?? throw new Exception("can't get publishers");
             dynamic jsonResults = JsonConvert.DeserializeObject<object>(json)
 
