@@ -60,10 +60,6 @@ public class FamilyGeneratorTests : IDisposable
         return path;
     }
 
-    /// <summary>The generator extracts the zip into a new temp folder and, disposed, deletes only the extracted folder.</summary>
-    private void AddExtractionFolder(string zip) => leftovers.Add(Directory.GetDirectories(Path.GetTempPath())
-        .Single(d => Directory.Exists(Path.Combine(d, Path.GetFileNameWithoutExtension(zip)))));
-
     public void Dispose()
     {
         foreach (var path in leftovers)
@@ -88,7 +84,6 @@ public class FamilyGeneratorTests : IDisposable
         string rfa;
         using (var generator = new FamilyGenerator(app, zip, false, true))
         {
-            AddExtractionFolder(zip);
             rfa = generator.CreateFamily(mid);
         }
         leftovers.Add(rfa);
@@ -144,7 +139,6 @@ public class FamilyGeneratorTests : IDisposable
     {
         var zip = MakeZip(("model.json", "{}"));
         var error = Assert.Throws<FileNotFoundException>(() => new FamilyGenerator(new Application(), zip, false, false));
-        AddExtractionFolder(zip);
         Assert.StartsWith("No bcd.json file found", error.Message);
     }
 

@@ -20,6 +20,7 @@ namespace Autodesk.BIMContent.Revit.Core
         private readonly Application _application;
         private readonly Autodesk.BIMContent.BCD.Model.Document _bcdDocument;
         private readonly string _geometryDataDir;
+        private readonly string _tempDirectory;
         private readonly bool _wrapFamilyParametersInFormula;
         private readonly bool _enableRefPlaneCreation;
 
@@ -32,17 +33,26 @@ namespace Autodesk.BIMContent.Revit.Core
 
             var family = Path.GetFileNameWithoutExtension(bcdFilePath);
 
-            var destTempDirName = Path.Combine(FileUtils.CreateTempDirectory(), family);
-            ZipFile.ExtractToDirectory(bcdFilePath, destTempDirName);
+            _tempDirectory = FileUtils.CreateTempDirectory();
+            var destTempDirName = Path.Combine(_tempDirectory, family);
+            try
+            {
+                ZipFile.ExtractToDirectory(bcdFilePath, destTempDirName);
 
-            var jsonFile = Directory.GetFiles(destTempDirName, "*.json", SearchOption.AllDirectories).FirstOrDefault();
-            if (string.IsNullOrEmpty(jsonFile) || !jsonFile.Contains("bcd.json"))
-                throw new FileNotFoundException("No bcd.json file found in '" + destTempDirName + "'");
+                var jsonFile = Directory.GetFiles(destTempDirName, "bcd.json", SearchOption.AllDirectories).FirstOrDefault();
+                if (string.IsNullOrEmpty(jsonFile) || !jsonFile.Contains("bcd.json"))
+                    throw new FileNotFoundException("No bcd.json file found in '" + destTempDirName + "'");
 
-            _geometryDataDir = Path.GetDirectoryName(jsonFile);
+                _geometryDataDir = Path.GetDirectoryName(jsonFile);
 
-            var jsonContent = File.ReadAllText(jsonFile);
-            _bcdDocument = JsonConvert.DeserializeObject<Autodesk.BIMContent.BCD.Model.Document>(jsonContent);
+                var jsonContent = File.ReadAllText(jsonFile);
+                _bcdDocument = JsonConvert.DeserializeObject<Autodesk.BIMContent.BCD.Model.Document>(jsonContent);
+            }
+            catch
+            {
+                FileUtils.DeleteDirectory(_tempDirectory);
+                throw;
+            }
         }
 
         public string CreateFamily(IEnumerable<MIDParameter> midParameters)
@@ -232,7 +242,7 @@ namespace Autodesk.BIMContent.Revit.Core
 
         public void Dispose()
         {
-            FileUtils.DeleteDirectory(_geometryDataDir);
+            FileUtils.DeleteDirectory(_tempDirectory);
         }
 
         #endregion IDisposable
