@@ -129,6 +129,7 @@ namespace Autodesk.Revit.DB
                       .FirstOrDefault(b => GetParameterTypeId(b).SameTypeIdsExceptVersion(parameterTypeId), BuiltInParameter.INVALID);
 
         public static bool IsBuiltInParameter(ForgeTypeId parameterTypeId) => GetBuiltInParameter(parameterTypeId) != BuiltInParameter.INVALID;
+        public static bool IsBuiltInParameter(ElementId parameterId) => parameterId != null && parameterId.Value != (long)BuiltInParameter.INVALID && Enum.IsDefined(typeof(BuiltInParameter), parameterId.Value);
     }
 
     public partial class Document

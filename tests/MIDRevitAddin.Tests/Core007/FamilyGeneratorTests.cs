@@ -135,6 +135,17 @@ public class FamilyGeneratorTests : IDisposable
     }
 
     [Fact]
+    public void ParameterTypeId_IsNullForParametersThatAreNotBuiltIn()
+    {
+        var app = new Application();
+        var familyDoc = app.NewFamilyDocument(Path.Combine(app.FamilyTemplatePath, "Metric Generic Model.rft"));
+        using var t = new Transaction(familyDoc, "Add");
+        t.Start();
+        Assert.Null(CoreUtils.GetParameterTypeId(familyDoc.FamilyManager.AddParameter("Seat Width", GroupTypeId.General, SpecTypeId.Length, false)));
+        Assert.Null(CoreUtils.GetParameterTypeId(new Parameter(new InternalDefinition("Finish", SpecTypeId.String.Text), StorageType.String)));
+    }
+
+    [Fact]
     public void ABcdWithoutBcdJson_IsRefused()
     {
         var zip = MakeZip(("model.json", "{}"));

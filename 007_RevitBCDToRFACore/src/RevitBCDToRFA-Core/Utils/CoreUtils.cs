@@ -31,7 +31,7 @@ namespace Autodesk.BIMContent.Revit.Core.Utils
         /// <returns>The ParameterTypeId as a string, or null if it cannot be determined</returns>
         public static string GetParameterTypeId(Parameter parameter)
         {
-            if (parameter == null)
+            if (parameter == null || !ParameterUtils.IsBuiltInParameter(parameter.Id))
                 return null;
 
             return ParameterUtils.GetParameterTypeId((BuiltInParameter)Enum.ToObject(typeof(BuiltInParameter), parameter.Id.Value)).TypeId;
@@ -44,7 +44,7 @@ namespace Autodesk.BIMContent.Revit.Core.Utils
         /// <returns>The ParameterTypeId as a string, or null if it cannot be determined</returns>
         public static string GetParameterTypeId(FamilyParameter parameter)
         {
-            if (parameter == null)
+            if (parameter == null || !ParameterUtils.IsBuiltInParameter(parameter.Id))
                 return null;
 
             return ParameterUtils.GetParameterTypeId((BuiltInParameter)Enum.ToObject(typeof(BuiltInParameter), parameter.Id.Value)).TypeId;
