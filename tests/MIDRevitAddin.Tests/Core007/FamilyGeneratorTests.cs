@@ -146,6 +146,16 @@ public class FamilyGeneratorTests : IDisposable
     }
 
     [Fact]
+    public void TransformationMatrix_RoundTripsThroughItsArray()
+    {
+        var matrix = new TransformationMatrix(new double[] { 0, -1, 0, 2, 1, 0, 0, 3, 0, 0, 1, 4, 0, 0, 0, 1 });
+        double[] array = matrix;
+        TransformationMatrix back = array;
+        Assert.Equal(matrix.ToArray(), back.ToArray());
+        Assert.Equal(matrix.ZAngle, back.ZAngle);
+    }
+
+    [Fact]
     public void ABcdWithoutBcdJson_IsRefused()
     {
         var zip = MakeZip(("model.json", "{}"));

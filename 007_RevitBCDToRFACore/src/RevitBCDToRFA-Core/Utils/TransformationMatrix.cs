@@ -95,7 +95,7 @@ namespace Autodesk.BIMContent.Revit.Core.Utils
 
         public static implicit operator TransformationMatrix(double[] b)
         {
-            return new TransformationMatrix(NormalizeArray(b ?? new double[16]));
+            return new TransformationMatrix(Transpose(NormalizeArray(b ?? new double[16])));
         }
         public IEnumerator<double> GetEnumerator()
         {
