@@ -449,7 +449,7 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
 
 							if (param.CanAssignFormula && wrapParametersIntoFormula)
 							{
-								doc.FamilyManager.SetFormula(param, doubleValue.ToString());
+								doc.FamilyManager.SetFormula(param, UnitUtils.ConvertFromInternalUnits(doubleValue, param.GetUnitTypeId()).ToString());
 							}
 							else
 							{

@@ -160,6 +160,9 @@ namespace Autodesk.Revit.DB
             if (!parameter.CanAssignFormula)
                 throw new Autodesk.Revit.Exceptions.InvalidOperationException($"The parameter '{parameter.Definition.Name}' cannot have a formula.");
             var value = FormulaEvaluator.Evaluate(formula, parameter.StorageType, name => get_Parameter(name), m_currentType);
+            // A number written as the formula is read in the parameter's display unit.
+            if (value is double number && double.TryParse(formula, NumberStyles.Float, CultureInfo.InvariantCulture, out _) && UnitUtils.IsMeasurableSpec(parameter.Definition.GetDataType()))
+                value = UnitUtils.ConvertToInternalUnits(number, parameter.GetUnitTypeId());
             parameter.Formula = formula;
             foreach (var type in TypeList)
                 type.Values[parameter] = value;

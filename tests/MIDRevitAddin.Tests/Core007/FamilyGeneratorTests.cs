@@ -134,6 +134,56 @@ public class FamilyGeneratorTests : IDisposable
              analytics.SketchGeometryWithSubcategoryCount));
     }
 
+    private static string Box(string name, string matrix) =>
+        $$"""{ "displayName": "{{name}}", "transformation": {{matrix}}, "geometryAssetId": "box" }""";
+
+    private static string SmallBcdJson(string familyName, string parameters, string geometries, string connectors) => $$"""
+        { "family": { "familyName": "{{familyName}}", "familyTypeName": "Type A", "familyTemplateName": "Generic Model.rft",
+                      "categoryName": "Furniture", "unitSystem": "Metric", "parameters": [{{parameters}}] },
+          "geometries": [{{geometries}}], "geometryAssets": { "box": { "sourceFilePath": "box.stp" } }, "connectors": [{{connectors}}] }
+        """;
+
+    /// <summary>Generates the family of <paramref name="bcdJson"/> and opens it for editing in a new project.</summary>
+    private (Document Project, Family Family) Generate(Application app, string bcdJson, bool wrapIntoFormula = false)
+    {
+        var zip = MakeZip(("bcd.json", bcdJson), ("box.stp", "ISO-10303-21;"));
+        string rfa;
+        using (var generator = new FamilyGenerator(app, zip, wrapIntoFormula, false))
+            rfa = generator.CreateFamily(null);
+        Assert.NotEmpty(rfa);
+        leftovers.Add(rfa);
+        var project = app.NewProjectDocument(string.Empty);
+        using var t = new Transaction(project, "Load");
+        t.Start();
+        Assert.True(project.LoadFamily(rfa, out var family));
+        t.Commit();
+        return (project, family);
+    }
+
+    [Fact]
+    public void ALengthWrappedIntoAFormula_KeepsItsValue()
+    {
+        // A template with the built-in length family parameter "Default Elevation".
+        var app = new Application();
+        var templates = Path.Combine(Path.GetTempPath(), $"templates-{Guid.NewGuid():N}");
+        leftovers.Add(templates);
+        var template = JObject.Parse(File.ReadAllText(Path.Combine(app.FamilyTemplatePath, "Metric Generic Model.rft")));
+        ((JArray)template["FamilyParameters"]).Add(new JObject { ["Id"] = -1001041, ["Name"] = "Default Elevation",
+            ["BuiltIn"] = "FAMILY_FREEINST_DEFAULT_ELEVATION", ["Spec"] = SpecTypeId.Length.TypeId, ["Storage"] = "Double" });
+        Directory.CreateDirectory(Path.Combine(templates, "Family Templates"));
+        File.WriteAllText(Path.Combine(templates, "Family Templates", "Metric Generic Model.rft"), template.ToString());
+        app.FamilyTemplatePath = Path.Combine(templates, "Family Templates");
+
+        var json = SmallBcdJson($"Elevated {Guid.NewGuid():N}", """
+            { "typeId": "autodesk.revit.parameter:familyFreeinstDefaultElevation-1.0.0",
+              "parameterValue": { "value": 450, "unit": "autodesk.unit.unit:millimeters-1.0.1", "dataType": "Double" } }
+            """, Box("Seat", Identity), "");
+        var (project, family) = Generate(app, json, wrapIntoFormula: true);
+
+        var symbol = (FamilySymbol)project.GetElement(Assert.Single(family.GetFamilySymbolIds()));
+        Assert.Equal(450, UnitUtils.ConvertFromInternalUnits(symbol.LookupParameter("Default Elevation").AsDouble(), UnitTypeId.Millimeters), 6);
+    }
+
     [Fact]
     public void ParameterTypeId_IsNullForParametersThatAreNotBuiltIn()
     {
