@@ -387,7 +387,6 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
 
             Dictionary<GeometryElement, double> elementDistances = new Dictionary<GeometryElement, double>();
             var bestMatch = elements
-                .AsParallel()
                 .Select(de =>
                 {
                     double nearestElementDistance = double.MaxValue;
@@ -433,6 +432,10 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
                             }
                         }
                     }
+                    if (bestMatch != null)
+                    {
+                        elementDistances[bestMatch] = nearestElementDistance;
+                    }
                     return (bestMatch, nearestElementDistance);
                 })
                 .OrderBy(result => result.nearestElementDistance)
@@ -441,7 +444,7 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
             double prevMinDistance = double.MaxValue;
             var groups = elementDistances
                 .GroupBy(x => x.Value)
-                .Where(x => x.Count() > 1);
+                .Where(x => x.Count() > 1 && x.Key == elementDistances.Values.Min());
 
             if (!groups.Any())
             {
@@ -467,7 +470,7 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
             double nearestElementDistance = Double.MaxValue;          
             foreach (var geomObject in destinationElement)
             {
-                List<Solid> solids = (geomObject as GeometryInstance).GetInstanceGeometry().OfType<Solid>().ToList();
+                List<Solid> solids = geomObject is Solid geomSolid ? new List<Solid> { geomSolid } : (geomObject as GeometryInstance).GetInstanceGeometry().OfType<Solid>().ToList();
                 foreach (var solid in solids)
                 {
                     foreach (Face face in solid.Faces)
