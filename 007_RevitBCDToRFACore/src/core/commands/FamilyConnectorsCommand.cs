@@ -503,22 +503,23 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
             nearestFace = null;
             nearestEdge = null;
             positionSolids = null;
+            List<Solid> edgeSolids = null;
             Dictionary<Face, Edge> nearestInfo = new Dictionary<Face, Edge>();
 
             foreach (var geomObject in destinationElement)
             {
-                List<Solid> solids;
+                List<Solid> solids, objectSolids;
                 if (geomObject is Solid solid)
                 {
                     solids = new List<Solid> { geomObject as Solid };
-                    positionSolids = solids;
+                    objectSolids = solids;
                 }
                 else
                 {
                     var gemInstance = geomObject as GeometryInstance;
                     var gemSymInstance = gemInstance.GetSymbolGeometry();
                     solids = gemInstance.GetInstanceGeometry().OfType<Solid>().ToList();
-                    positionSolids = gemSymInstance.OfType<Solid>().ToList();
+                    objectSolids = gemSymInstance.OfType<Solid>().ToList();
                 }
 
                 foreach (var s in solids)
@@ -537,6 +538,7 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
                             {
                                 distanceToNearestFace = dist;
                                 nearestFace = face;
+                                positionSolids = objectSolids;
                             }
                             foreach (EdgeArray edgeLoop in face.EdgeLoops)
                             {
@@ -556,6 +558,7 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
                                     nearestEdge = edge;
                                     nearestInfo.Clear();
                                     nearestInfo.Add(face, edge);
+                                    edgeSolids = objectSolids;
                                 }
                             }
                         }
@@ -569,6 +572,7 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
             }
             nearestEdge = distanceToNearestFace <= distanceToNearestEdge ? null : nearestEdge;
             nearestFace = distanceToNearestFace <= distanceToNearestEdge ? nearestFace : nearestInfo.Keys.First();
+            positionSolids = distanceToNearestFace <= distanceToNearestEdge ? positionSolids : edgeSolids;
         }
 
         private Face GetSolidFaceById(List<Solid> solids, int id)
