@@ -202,8 +202,15 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
                 var revitParameter = connector.get_Parameter(builtInParameter);
                 if (revitParameter != null && !revitParameter.IsReadOnly)
                 {
-                    var value = GetEnumValue(parameter.ParameterValue.Value, revitParameter.Id.Value);
-                    revitParameter.Set(value);
+                    try
+                    {
+                        var value = GetEnumValue(parameter.ParameterValue.Value, revitParameter.Id.Value);
+                        revitParameter.Set(value);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Instance.Warning($"Failed to set parameter value for parameter '{parameter.TypeId}'. Exception: {ex.Message}");
+                    }
                 }
             }
 
