@@ -41,7 +41,7 @@ namespace Autodesk.Revit.DB
         OST_Sprinklers = -2008099,
     }
 
-    /// <summary>Values are the stand-in's own, except those the project casts from numbers (-1005430, -1005431, -1005500).</summary>
+    /// <summary>Values are the stand-in's own, except those the project casts from numbers or compares with (-1005430, -1005431, -1005500, -1140014).</summary>
     public enum BuiltInParameter : long
     {
         INVALID = -1,
@@ -75,5 +75,6 @@ namespace Autodesk.Revit.DB
         ANALYTICAL_HEAT_TRANSFER_COEFFICIENT = -1005430,
         ANALYTICAL_HEAT_TRANSFER_U_VALUE = -1005431,
         STRUCTURAL_MATERIAL_USAGE = -1005500,
+        RBS_ELEC_LOAD_CLASSIFICATION = -1140014,
     }
 }

@@ -61,6 +61,8 @@ namespace Autodesk.Revit.DB
                 connector.AddParameter(BuiltInParameter.CONNECTOR_DIAMETER, "Diameter", StorageType.Double, 0.0, domain == Domain.DomainPiping ? SpecTypeId.PipeSize : SpecTypeId.DuctSize);
                 connector.AddParameter(BuiltInParameter.CONNECTOR_RADIUS, "Radius", StorageType.Double, 0.0, domain == Domain.DomainPiping ? SpecTypeId.PipeSize : SpecTypeId.DuctSize);
             }
+            if (domain == Domain.DomainElectrical)
+                connector.AddParameter(BuiltInParameter.RBS_ELEC_LOAD_CLASSIFICATION, "Load Classification", StorageType.ElementId, ElementId.InvalidElementId, SpecTypeId.Reference.LoadClassification);
             if (domain == Domain.DomainPiping)
                 connector.AddParameter(BuiltInParameter.RBS_PIPE_FLOW_DIRECTION_PARAM, "Flow Direction", StorageType.Integer, 0);
             return document.AddElement(connector);

@@ -137,6 +137,9 @@ public class FamilyGeneratorTests : IDisposable
     private static string Box(string name, string matrix) =>
         $$"""{ "displayName": "{{name}}", "transformation": {{matrix}}, "geometryAssetId": "box" }""";
 
+    private static string Connector(string type, string name, string reference, string matrix, string parameters = "") =>
+        $$"""{ "connectorType": "{{type}}", "connectorName": "{{name}}", {{reference}} "transformation": {{matrix}}, "parameters": [{{parameters}}] }""";
+
     private static string SmallBcdJson(string familyName, string parameters, string geometries, string connectors) => $$"""
         { "family": { "familyName": "{{familyName}}", "familyTypeName": "Type A", "familyTemplateName": "Generic Model.rft",
                       "categoryName": "Furniture", "unitSystem": "Metric", "parameters": [{{parameters}}] },
@@ -158,6 +161,32 @@ public class FamilyGeneratorTests : IDisposable
         Assert.True(project.LoadFamily(rfa, out var family));
         t.Commit();
         return (project, family);
+    }
+
+    [Fact]
+    public void Connectors_SkipOneWithoutReference_TakeTheNearerFaceOnATie_AndKeepAnUnmappedLoadClassification()
+    {
+        // Seat B (2 ft wide, from x = 1.5) and Seat A (unit box at the origin) have their centres 1 ft from the drain;
+        // B's face is nearer. The power connector's load classification is not one the generator maps.
+        var json = SmallBcdJson($"Connectors {Guid.NewGuid():N}", "",
+            Box("Seat A", Identity) + "," + Box("Seat B", "[2,0,0,1.5, 0,1,0,0, 0,0,1,0, 0,0,0,1]"),
+            Connector("PipeConnector", "Loose", "", Identity) + "," +
+            Connector("PipeConnector", "Drain", "\"connectorReferenceName\": \"Seat\",", "[1,0,0,1.5, 0,1,0,0.5, 0,0,1,0.5, 0,0,0,1]") + "," +
+            Connector("ElectricalConnector", "Power", "\"connectorReferenceName\": \"Seat A\",", "[1,0,0,0, 0,1,0,0.5, 0,0,1,0.5, 0,0,0,1]",
+                """
+                { "typeId": "autodesk.revit.parameter:rbsElecLoadClassification-1.0.0", "parameterValue": { "value": 5, "dataType": "Enum" } },
+                { "typeId": "autodesk.revit.parameter:rbsConnectorDescription-1.0.0", "parameterValue": { "value": "Power", "dataType": "String" } }
+                """));
+        var (project, family) = Generate(new Application(), json);
+
+        var familyDoc = project.EditFamily(family);
+        var seatB = Assert.Single(new FilteredElementCollector(familyDoc).OfClass(typeof(FreeFormElement)), f => f.get_BoundingBox(null).Min.X > 1);
+        var connectors = new FilteredElementCollector(familyDoc).OfClass(typeof(ConnectorElement)).Cast<ConnectorElement>().ToList();
+        Assert.Equal(2, connectors.Count);
+        Assert.Equal(seatB.Id, connectors.Single(c => c.Domain == Domain.DomainPiping).HostReference.ElementId);
+        var power = connectors.Single(c => c.Domain == Domain.DomainElectrical);
+        Assert.Equal(5, power.get_Parameter(BuiltInParameter.RBS_ELEC_LOAD_CLASSIFICATION).AsElementId().Value);
+        Assert.Equal("Power", power.get_Parameter(BuiltInParameter.RBS_CONNECTOR_DESCRIPTION).AsString());
     }
 
     [Fact]

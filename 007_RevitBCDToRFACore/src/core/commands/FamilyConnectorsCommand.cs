@@ -82,7 +82,7 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
                     // Get list of elements (physical geometry) with the same name as referenced geometry
                     var correspondedElements = addedElements.Where(x => ContainsOrEqual(connector.ConnectorReferenceName, x.Value) || ContainsOrEqual(x.Value, connector.ConnectorReferenceName)).ToList();
                     var elements = correspondedElements.Select(x => x.Key).ToList();
-                    var correspondedVoidElements = voidGeometry.Where(x => x.Value.Contains(connector.ConnectorReferenceName)).ToList();
+                    var correspondedVoidElements = voidGeometry.Where(x => ContainsOrEqual(x.Value, connector.ConnectorReferenceName)).ToList();
 
                     // Try to find element (physical or void geometry) that corresponds to defined connector reference name. If reference name is not defined for the connector, skip creating it.
                     if (correspondedElements.Count == 0 || string.IsNullOrEmpty(connector.ConnectorReferenceName) || correspondedVoidElements.Any())
@@ -378,7 +378,7 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
                     };
                 }
                 int enumValue = fileValues[defaultInBCD].IndexOf(Convert.ToInt64(value));
-                value = fileValues[familyElement.FamilyTemplateName].ElementAt(enumValue);
+                value = enumValue >= 0 && fileValues.TryGetValue(familyElement.FamilyTemplateName, out var templateValues) ? templateValues.ElementAt(enumValue) : Convert.ToInt64(value);
                 return new ElementId(value);
             }
             else
@@ -615,7 +615,7 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
 
         private bool ContainsOrEqual(string s1, string s2)
         {
-            return s1.Contains(s2);
+            return s1 != null && s2 != null && s1.Contains(s2);
         }
 
         private double ClampParameterToRange(string paramTypeId, double paramValue)
