@@ -254,9 +254,9 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
 					transaction.Commit();
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
-				// Ignore
+				Logger.Instance.Warning($"Could not add user-defined parameter '{userDefinedParameter.TypeId}': {ex.Message}");
 			}
 
 			if (famParam != null)
@@ -400,7 +400,7 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
 			}
 			catch
 			{
-				// ignore
+				throw;
 			}
 		}
 
@@ -477,7 +477,7 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
 			}
 			catch
 			{
-				// ignore
+				throw;
 			}
 		}
 
