@@ -66,9 +66,9 @@ namespace Autodesk.BIMContent.Revit.Core.Subcategories
                 return validatedName;
             }
 
-            count++;
+            do count++; while (_usageCounts.ContainsKey($"{validatedName} ({count})"));
             _usageCounts[validatedName] = count;
-            return $"{validatedName} ({count})";
+            return GetUnique($"{validatedName} ({count})");
         }
     }
 }
