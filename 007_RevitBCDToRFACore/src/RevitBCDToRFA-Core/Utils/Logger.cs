@@ -99,7 +99,7 @@ namespace Autodesk.BIMContent.Revit.Core.Utils
         /// </summary>
         private static string FormatMessage(LogLevel level, string message)
         {
-            var formattedString = DateTime.Now.ToString(DateTimeFormat) + " " + MessagePrefix + " ";
+            var formattedString = DateTime.UtcNow.ToString(DateTimeFormat) + " " + MessagePrefix + " ";
 
             switch (level)
             {
