@@ -23,6 +23,9 @@ public class ProjectTests : RevitSession
     [Fact]
     public void MidInstanceData_ListsOnlyTheMidInstancesWithTheirReleaseFamilyName()
     {
+        var unmarked = p.Doc.AddElement(new FamilySymbol(p.Doc.AddElement(new Family { Name = "Lamp" })) { Name = "Lamp" });
+        unmarked.AddParameter("MID/isMIDElement", StorageType.Integer, 0);
+        p.Doc.AddElement(new FamilyInstance(unmarked, XYZ.Zero));
         StartAddin();
 
         var instances = JArray.Parse(Core.GetAllMIDInstancesData());

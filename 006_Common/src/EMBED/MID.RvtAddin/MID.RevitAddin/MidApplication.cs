@@ -73,7 +73,7 @@ namespace MIDRevitAddin
     .ToElements();
 
             var midInstanceDatas = new List<MidInstanceData>();
-            foreach (var revitElement in elementIterator)
+            foreach (var revitElement in elementIterator.Where(IsMidElement))
             {
                 MidInstanceData info = new MidInstanceData(revitElement);
                 midInstanceDatas.Add(info);
