@@ -56,6 +56,8 @@ public class ProjectTests : RevitSession
 
         Assert.Throws<ArgumentException>(() => SelectedMidInstance.SelectMidInstance(p.Chair.Id.ToString(), uiDoc));
         Assert.Equal(new[] { p.ShelfA.Id, p.Cupboard.Id }, uiDoc.Selection.GetElementIds());
+        uiDoc.Selection.SetElementIds(new[] { p.Chair.Id, p.ShelfA.Id, p.ShelfB.Id }); // a plain instance first
+        Assert.Equal(new[] { p.Chair.Id, p.ShelfA.Id, p.ShelfB.Id }, SelectedMidInstance.GetIds(uiDoc, false));
     }
 
     [Fact]

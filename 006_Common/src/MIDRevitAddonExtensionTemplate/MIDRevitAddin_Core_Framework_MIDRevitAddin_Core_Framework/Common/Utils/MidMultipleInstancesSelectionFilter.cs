@@ -42,7 +42,7 @@ namespace MIDRevitAddinCore.Common.Utils
 
         public static bool AllowElements(IEnumerable<Element> elements)
         {
-            string tempVariantId = string.Empty;
+            string tempVariantId = null;
             string tempRepresentation = null;
 
             var elementsList = elements.ToList();
@@ -60,7 +60,7 @@ namespace MIDRevitAddinCore.Common.Utils
 
                 if (variantIdParameter != null)
                 {
-                    if (i == 0)
+                    if (tempVariantId == null)
                     {
                         tempVariantId = variantIdParameter;
                         tempRepresentation = representationParameter;
