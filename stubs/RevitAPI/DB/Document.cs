@@ -19,6 +19,8 @@ namespace Autodesk.Revit.DB
         public bool IsModifiable => ActiveTransactions > 0;
         public bool IsReadOnly => false;
         internal int ActiveTransactions { get; set; }
+        /// <summary>Set by the host: regenerating the document raises an error (e.g. unsatisfied constraints) that nobody resolves.</summary>
+        public bool RegenerationFails { get; set; }
 
         /// <summary>Adds an element to the document, giving it the next id.</summary>
         public T AddElement<T>(T element) where T : Element

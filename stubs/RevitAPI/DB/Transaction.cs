@@ -23,7 +23,8 @@ namespace Autodesk.Revit.DB
 
         public TransactionStatus Start(string name) => Start();
 
-        public TransactionStatus Commit() => End(TransactionStatus.Committed);
+        /// <summary>Rolled back, as Revit does, when the document's regeneration raises an error nobody resolves.</summary>
+        public TransactionStatus Commit() => End(m_document.RegenerationFails ? TransactionStatus.RolledBack : TransactionStatus.Committed);
         public TransactionStatus RollBack() => End(TransactionStatus.RolledBack);
         public bool HasStarted() => m_status != TransactionStatus.Uninitialized;
         public bool HasEnded() => m_status == TransactionStatus.Committed || m_status == TransactionStatus.RolledBack;

@@ -77,6 +77,17 @@ public class FamilyDocumentTests : RevitSession
     }
 
     [Fact]
+    public async Task ChangesRevitRollsBackAtCommit_FailTheTask()
+    {
+        family.RegenerationFails = true;
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() =>
+            Run(new UpdateFamilyParametersExternalEventHandler(), (h, done) => h.SetParameters(Json(("Width", "750")), null, done)));
+        await Assert.ThrowsAsync<InvalidOperationException>(() =>
+            Run(new CreateNewFamilyTypeExternalEventHandler(), (h, done) => h.SetParameters("Tall", Json(("Width", "450")), done)));
+    }
+
+    [Fact]
     public async Task CreateNewFamilyType_AddsTheTypeWithItsValues()
     {
         Assert.True(await Run(new CreateNewFamilyTypeExternalEventHandler(),

@@ -54,9 +54,11 @@ namespace MIDRevitAddin.ExternalEventHandlers
                         // Create new family type using the Core service
                         FamilyDocumentService.CreateNewType(document, m_typeName, parameters);
 
-                        transaction.Commit();
-
-                        m_taskCompletionSource?.TrySetResult(true);
+                        // Revit rolls the changes back when their regeneration raises errors
+                        if (transaction.Commit() == TransactionStatus.Committed)
+                            m_taskCompletionSource?.TrySetResult(true);
+                        else
+                            m_taskCompletionSource?.TrySetException(new InvalidOperationException("The new family type was rolled back."));
                     }
                     catch
                     {

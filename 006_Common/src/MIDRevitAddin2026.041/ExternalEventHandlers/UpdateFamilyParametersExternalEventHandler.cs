@@ -61,9 +61,11 @@ namespace MIDRevitAddin.ExternalEventHandlers
                         // Update parameters using the Core service        
                         FamilyParameterService.UpdateParameters(document, parameters, m_typeName);
 
-                        transaction.Commit();
-
-                        m_taskCompletionSource?.TrySetResult(true);
+                        // Revit rolls the changes back when their regeneration raises errors
+                        if (transaction.Commit() == TransactionStatus.Committed)
+                            m_taskCompletionSource?.TrySetResult(true);
+                        else
+                            m_taskCompletionSource?.TrySetException(new InvalidOperationException("The family parameter changes were rolled back."));
                     }
                     catch
                     {
