@@ -1,3 +1,4 @@
+using System.Globalization;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using MIDRevitAddin.ExternalEventHandlers;
@@ -74,6 +75,22 @@ public class FamilyDocumentTests : RevitSession
         Assert.Equal("Cannot parse int value 'many'.", error.InnerException!.Message);
         Assert.Equal(5, large.AsInteger(P("Shelves")));
         Assert.False(family.IsModifiable);
+    }
+
+    [Fact]
+    public async Task UpdateFamilyParameters_OnACommaDecimalLocale_TakesTheCommaAsTheDecimalSeparator()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.True(await Run(new UpdateFamilyParametersExternalEventHandler(), (h, done) => h.SetParameters(Json(("Width", "612,5")), null, done)));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        Assert.Equal(Mm(612.5), Fm.CurrentType.AsDouble(P("Width"))!.Value, 9);
     }
 
     [Fact]

@@ -623,11 +623,11 @@ namespace MIDRevitAddinCore.Common.Utils
         // Helper: locale-agnostic double parse (keeps Revit API happy)
         private static bool TryParseDouble(string s, out double value)
         {
-            // Culture-invariant first (period decimal), then current culture fallback
+            // Culture-invariant first (period decimal, no grouping: a current-culture decimal comma is no thousands separator), then current culture fallback
             return double.TryParse(s,
                 NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite |
                 NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint |
-                NumberStyles.AllowThousands | NumberStyles.AllowExponent,
+                NumberStyles.AllowExponent,
                 CultureInfo.InvariantCulture, out value)
                 || double.TryParse(s,
                 NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite |
