@@ -66,7 +66,8 @@ public abstract class RevitSession : IDisposable
     protected static double Mm(double millimeters) => millimeters / 304.8;
 
     /// <summary>
-    /// Cabinet.rfa (metric Generic Model, opened as a file so it has the built-in enum parameter Part Type) with types
+    /// Cabinet.rfa (metric Generic Model, opened as a file so it has the built-in enum parameter Part Type and the
+    /// built-in element parameter Material, which has no spec and no value) with types
     /// Small (current) and Large; Depth is driven by a formula; the template's text parameters have no values.
     /// </summary>
     protected Document NewCabinetFamily()
@@ -74,6 +75,8 @@ public abstract class RevitSession : IDisposable
         var file = JObject.Parse(File.ReadAllText(Path.Combine(App.FamilyTemplatePath, "Metric Generic Model.rft")));
         ((JArray)file["FamilyParameters"]).Add(new JObject
             { ["Id"] = -1001040, ["Name"] = "Part Type", ["BuiltIn"] = "FAMILY_CONTENT_PART_TYPE", ["Storage"] = "Integer" });
+        ((JArray)file["FamilyParameters"]).Add(new JObject
+            { ["Id"] = -1001025, ["Name"] = "Material", ["BuiltIn"] = "MATERIAL_ID_PARAM", ["Storage"] = "ElementId" });
         var path = Path.Combine(TempDir, "Cabinet.rfa");
         File.WriteAllText(path, file.ToString());
         var doc = App.OpenDocumentFile(path);

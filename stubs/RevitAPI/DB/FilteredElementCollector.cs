@@ -15,6 +15,8 @@ namespace Autodesk.Revit.DB
 
         public FilteredElementCollector OfClass(Type type) => Where(type.IsInstanceOfType);
 
+        public FilteredElementCollector WhereElementIsNotElementType() => Where(e => !(e is ElementType));
+
         public FilteredElementCollector Excluding(ICollection<ElementId> ids)
         {
             var excluded = new HashSet<ElementId>(ids);

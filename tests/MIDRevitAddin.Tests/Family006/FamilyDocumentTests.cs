@@ -59,7 +59,7 @@ public class FamilyDocumentTests : RevitSession
     {
         Assert.True(await Run(new UpdateFamilyParametersExternalEventHandler(), (h, done) => h.SetParameters(
             Json(("Width", "750"), ("Has Door", "false"), ("Shelves", "5"), ("Finish", "Lacquered"),
-                 ("Body Material", "walnut"), ("Part Type", "Elbow")), "Large", done)));
+                 ("Body Material", "walnut"), ("Part Type", "Elbow"), ("Material", "oak")), "Large", done)));
 
         var large = Fm.CurrentType;
         Assert.Equal("Large", large.Name);
@@ -67,7 +67,10 @@ public class FamilyDocumentTests : RevitSession
         Assert.Equal((0, 5, 6), (large.AsInteger(P("Has Door")), large.AsInteger(P("Shelves")), large.AsInteger(P("Part Type"))));
         Assert.Equal("Lacquered", large.AsString(P("Finish")));
         Assert.Equal("Walnut", family.GetElement(large.AsElementId(P("Body Material"))).Name);
+        Assert.Equal("Oak", family.GetElement(large.AsElementId(P("Material"))).Name);
         Assert.False(family.IsModifiable);
+        Assert.True(await Run(new UpdateFamilyParametersExternalEventHandler(), (h, done) => h.SetParameters(Json(("Material", "")), null, done)));
+        Assert.Equal(ElementId.InvalidElementId, large.AsElementId(P("Material")));
 
         var failed = Run(new UpdateFamilyParametersExternalEventHandler(), (h, done) => h.SetParameters(Json(("Shelves", "many")), null, done));
         var error = await Assert.ThrowsAsync<InvalidOperationException>(() => failed);

@@ -609,6 +609,13 @@ namespace MIDRevitAddinCore.Common.Utils
                 }
                 else if (param.StorageType == StorageType.ElementId)
                 {
+                    // Clear value if input empty
+                    if (string.IsNullOrWhiteSpace(valueStr))
+                    {
+                        familyManager.Set(param, ElementId.InvalidElementId);
+                        return;
+                    }
+
                     var elementId = ResolveReferenceElementIdByName(spec, valueStr, document);
                     if (elementId == ElementId.InvalidElementId)
                         throw new InvalidOperationException($"Could not resolve '{valueStr}' for reference spec '{spec.TypeId}'.");
@@ -676,6 +683,15 @@ namespace MIDRevitAddinCore.Common.Utils
                     .Cast<ElectricalLoadClassification>()
                     .FirstOrDefault(x => string.Equals(x.Name, name, cmp));
                 return lc?.Id ?? ElementId.InvalidElementId;
+            }
+
+            // A built-in parameter has no spec: its element is read out by name, so resolve it by name
+            if (specTypeId.Empty())
+            {
+                var el = new FilteredElementCollector(document)
+                    .WhereElementIsNotElementType()
+                    .FirstOrDefault(x => string.Equals(x.Name, name, cmp));
+                return el?.Id ?? ElementId.InvalidElementId;
             }
 
             return ElementId.InvalidElementId;
