@@ -14,8 +14,8 @@ namespace Autodesk.Revit.DB
         private ProjectInfo m_projectInformation;
         private EventHandler<DocumentClosingEventArgs> m_documentClosing;
 
-        /// <summary>Given when the document is created; kept by its copies in Revit, new for each stand-in document.</summary>
-        public Guid CreationGUID => m_creationGuid;
+        /// <summary>Given when the document is created; kept by its copies in Revit, new for each stand-in document. Not readable once closed.</summary>
+        public Guid CreationGUID => IsClosed ? throw new Autodesk.Revit.Exceptions.InvalidOperationException("The document is closed.") : m_creationGuid;
 
         public bool IsModelInCloud => m_cloudModelGuid != Guid.Empty;
 

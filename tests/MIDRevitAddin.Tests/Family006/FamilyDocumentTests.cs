@@ -1,6 +1,10 @@
 using System.Globalization;
+using System.Reflection;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.DB.ExtensibleStorage;
+using MID.AddIn.Common.Analytics;
+using MIDRevitAddin.Analytics;
 using MIDRevitAddin.ExternalEventHandlers;
 using MIDRevitAddin.Utils;
 using Newtonsoft.Json;
@@ -161,5 +165,31 @@ public class FamilyDocumentTests : RevitSession
         Activate(App.NewProjectDocument(null));
         var error = await Assert.ThrowsAsync<InvalidOperationException>(() => Write(rules));
         Assert.Equal("Active document is not a family document.", error.Message);
+    }
+
+    [Fact]
+    public async Task FamilyWithRulesLoadedFromItsFile_IsTrackedAndTheFileClosedAgain()
+    {
+        Assert.True(await Run(new WriteFamilyRulesDataExternalEventHandler(), (h, done) => h.SetParameters("""{"indrfaId":"rfa-7"}""", done)));
+        family.Close(true);
+        var project = Activate(App.NewProjectDocument(null)).Document;
+        AnalyticsManager.Initialize("user", null, null, null, null, false, AnalyticsEvents.CreateConfiguration());
+        try
+        {
+            var open = App.OpenDocuments.ToList();
+            typeof(MidApplication).GetMethod("ControlledApplication_FamilyLoadedIntoDocument", BindingFlags.Instance | BindingFlags.NonPublic)!
+                .Invoke(MidApplication.Instance, new object[] { App, new FamilyLoadedIntoDocumentEventArgs(project, "Cabinet", TempDir, RevitAPIEventStatus.Succeeded) });
+
+            Assert.Equal(open, App.OpenDocuments);
+            AnalyticsEvent load = null;
+            for (var i = 0; i < 50 && (load = AnalyticsManager.Instance().Events.FirstOrDefault(e => e.Name == AnalyticsEvents.INDRFALoad)) == null; i++)
+                Thread.Sleep(100); // signed in, the designer's company name is asked for first
+            Assert.Equal("Generic Models|rfa-7|project|2",
+                string.Join("|", new[] { "category", "indrfaId", "loadTo", "indrfaTypeCount" }.Select(n => load?.Properties[n])));
+        }
+        finally
+        {
+            AnalyticsManager.Shutdown();
+        }
     }
 }

@@ -430,6 +430,7 @@ namespace MIDRevitAddin
                 var projectDoc = e.Document;
                 var familyDoc = m_UIApplication.Application.OpenDocumentFile(Path.Combine(e.FamilyPath, e.FamilyName + ".rfa"));
                 AnalyticsEvents.TrackINDRFALoad(projectDoc, familyDoc);
+                familyDoc.Close(false);
             }
         }
         #endregion

@@ -151,13 +151,13 @@ namespace MIDRevitAddin.Analytics
             if (!FamilyRulesStorage.HasFamilyRulesData(familyDoc))
                 return;
 
-            _ = Task.Run(async () =>
+            // Runs on the caller's (Revit's) thread up to its first await: the documents are read before the caller closes the family
+            _ = ((Func<Task>)(async () =>
             {
                 try
                 {
                     Logger.Info($"Tracking INDRFALoad event for document: {familyDoc.Title}");
 
-                    var designerCompanyName = await GetDesignerCompanyNameAsync();
                     var category = familyDoc.OwnerFamily?.FamilyCategory?.Name;
                     var loadFromCreationGuid = familyDoc.CreationGUID.ToString();
                     var loadFromCloudModelUrn = familyDoc.GetCloudModelUrn();
@@ -166,6 +166,7 @@ namespace MIDRevitAddin.Analytics
                     var loadToCloudModelUrn = targetDoc.GetCloudModelUrn();
                     var indrfaId = GetINDRFA_Id(familyDoc);
                     int indrfaTypeCount = familyDoc.FamilyManager?.Types?.Size ?? 0;
+                    var designerCompanyName = await GetDesignerCompanyNameAsync();
 
                     AnalyticsManager.Instance()?
                         .BuildEvent(INDRFALoad)
@@ -185,7 +186,7 @@ namespace MIDRevitAddin.Analytics
                 {
                     Logger.Error($"Error tracking INDRFALoad analytics event", ex);
                 }
-            });
+            }))();
         }
 
         /// <summary>
