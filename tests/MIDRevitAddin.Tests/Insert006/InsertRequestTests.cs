@@ -43,7 +43,9 @@ public class InsertRequestTests : InsertSession
     [Fact]
     public void InsertV2_WritesTheV2Metadata_ASecondPublicInsertReusesTheFamilyAndUpdatesItsAccess()
     {
-        Run(RequestType.PlaceRFAFamilyInstance, V2(MakeRfa("download.rfa"), Metadata("Desk", "variant-2")));
+        var first = Metadata("Desk", "variant-2");
+        first.ProductName = "Chair 24\"";
+        Run(RequestType.PlaceRFAFamilyInstance, V2(MakeRfa("download.rfa"), first));
         var again = Metadata("Desk", "variant-2", "PUBLIC");
         again.AccessId = "public-1";
         Run(RequestType.PlaceRFAFamilyInstance, V2(Path.Combine(TempDir, "Desk.rfa"), again));
@@ -51,7 +53,7 @@ public class InsertRequestTests : InsertSession
         var family = Assert.Single(Families);
         Assert.Equal(("Desk", "Furniture"), (family.Name, family.FamilyCategory.Name));
         var symbol = Symbol(family);
-        Assert.Equal(new[] { "1", "2", "PUBLIC", "public-1", "Acme", null, "product-1", "release-1", "variant-2", "Chair", "5", "2026", "1", "LOD 200", "eyJ3IjoxfQ==" },
+        Assert.Equal(new[] { "1", "2", "PUBLIC", "public-1", "Acme", null, "product-1", "release-1", "variant-2", "Chair 24''", "5", "2026", "1", "LOD 200", "eyJ3IjoxfQ==" },
             new[] { "isMIDElement", "metadataVersion", "accessType", "accessId", "publisherName", "publisherAccessType", "productId", "releaseId",
                     "variantId", "productName", "releaseNumber", "revitVersion", "isConfigurable", "representation", "inputsBase64Encoded" }
                 .Select(n => Mid(symbol, n)));

@@ -702,7 +702,8 @@ namespace MIDRevitAddin
                     if (!string.IsNullOrEmpty(publisherName))
                     {
                         FamilyParameter familyParam06 = familyManager.AddParameter("MID/publisherName", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                        familyManager.SetFormula(familyParam06, "\"" + publisherName + "\"");
+                        // A formula's text can't hold a double quote: write it as two single quotes, as Revit users do
+                        familyManager.SetFormula(familyParam06, "\"" + publisherName.Replace("\"", "''") + "\"");
                     }
 
                     FamilyParameter familyParam07 = familyManager.AddParameter("MID/productId", GroupTypeId.Data, SpecTypeId.String.Text, false);
@@ -713,7 +714,7 @@ namespace MIDRevitAddin
                     familyManager.SetFormula(familyParam09, "\"" + variantId + "\"");
 
                     FamilyParameter familyParam010 = familyManager.AddParameter("MID/productName", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                    familyManager.SetFormula(familyParam010, "\"" + productName + "\"");
+                    familyManager.SetFormula(familyParam010, "\"" + productName?.Replace("\"", "''") + "\"");
                     FamilyParameter familyParam011 = familyManager.AddParameter("MID/releaseNumber", GroupTypeId.Data, SpecTypeId.Int.Integer, false);
                     familyManager.SetFormula(familyParam011, Convert.ToString(releaseNumber));
                     if (!string.IsNullOrEmpty(releaseCreationDate))
@@ -727,7 +728,7 @@ namespace MIDRevitAddin
                         familyManager.SetFormula(familyParam013, "\"" + variantCreationDate + "\"");
                     }
                     FamilyParameter familyParam014 = familyManager.AddParameter("MID/assemblyName", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                    familyManager.SetFormula(familyParam014, "\"" + assemblyName + "\"");
+                    familyManager.SetFormula(familyParam014, "\"" + assemblyName?.Replace("\"", "''") + "\"");
                     FamilyParameter familyParam015 = familyManager.AddParameter("MID/authoringApp", GroupTypeId.Data, SpecTypeId.String.Text, false);
                     familyManager.SetFormula(familyParam015, "\"" + authoringApp + "\"");
                     FamilyParameter familyParam016 = familyManager.AddParameter("MID/authoringAppVersion", GroupTypeId.Data, SpecTypeId.String.Text, false);
