@@ -375,6 +375,7 @@ namespace MIDRevitAddin
 
                 familyDoc.Save();
                 family = familyDoc.LoadFamily(uiapp.ActiveUIDocument.Document, new FamilyOption());
+                familyDoc.Close(false);
 
                 Logger.Info("End AddMetaDataToFamily");
                 return family;
@@ -463,9 +464,11 @@ namespace MIDRevitAddin
                     if (familyDoc != null)
                     {
                         FamilyManager familyManager = familyDoc.FamilyManager;
-                        if (familyManager.GetParameters().Any(param => param.Definition.Name == "MID/variantId" && param.Formula == "\"" + variantId + "\"")
+                        bool isSameVariant = familyManager.GetParameters().Any(param => param.Definition.Name == "MID/variantId" && param.Formula == "\"" + variantId + "\"")
                             && (familyManager.GetParameters().Any(param => param.Definition.Name == "MID/modelState" && param.Formula == "\"" + modelState + "\"")
-                            || familyManager.GetParameters().Any(param => param.Definition.Name == "MID/representation" && param.Formula == "\"" + modelState + "\"")))
+                            || familyManager.GetParameters().Any(param => param.Definition.Name == "MID/representation" && param.Formula == "\"" + modelState + "\""));
+                        familyDoc.Close(false);
+                        if (isSameVariant)
                         {
                             return family;
                         }
@@ -523,6 +526,7 @@ namespace MIDRevitAddin
                             Logger.Warn($"Could not find category '{category}'.");
                         }
                         family = familyDoc.LoadFamily(uiapp.ActiveUIDocument.Document, new FamilyOption());
+                        familyDoc.Close(false);
                         return family;
                     }
                 }
@@ -606,6 +610,7 @@ namespace MIDRevitAddin
 
                 familyDoc.Save();
                 family = familyDoc.LoadFamily(uiapp.ActiveUIDocument.Document, new FamilyOption());
+                familyDoc.Close(false);
 
                 Logger.Info("End AddMetaDataToFamily");
                 return family;
@@ -642,6 +647,7 @@ namespace MIDRevitAddin
                         Logger.Warn($"Could not find category '{category}'.");
                     }
                     family = familyDoc.LoadFamily(uiapp.ActiveUIDocument.Document, new FamilyOption());
+                    familyDoc.Close(false);
                     if (string.Compare(accessType, "PUBLIC", true) == 0 || string.Compare(accessType, "BRIDGE", true) == 0)
                     {
                         Logger.Info("Update meta data for public and bridge access type");
@@ -770,6 +776,7 @@ namespace MIDRevitAddin
 
                 familyDoc.Save();
                 family = familyDoc.LoadFamily(uiapp.ActiveUIDocument.Document, new FamilyOption());
+                familyDoc.Close(false);
 
                 Logger.Info("End AddMetaDataToFamily");
                 return family;
