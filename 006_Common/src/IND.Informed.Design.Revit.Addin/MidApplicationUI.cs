@@ -518,18 +518,25 @@ string tooltip
         return data;
     }
 
+    [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+    private static extern bool DeleteObject(IntPtr hObject);
+
     private static BitmapSource ToBitmapSource
         (
             Bitmap image
         )
     {
-        return Imaging.CreateBitmapSourceFromHBitmap
+        var hBitmap = image.GetHbitmap();
+        var source = Imaging.CreateBitmapSourceFromHBitmap
         (
-            image.GetHbitmap(),
+            hBitmap,
             IntPtr.Zero,
             Int32Rect.Empty,
             BitmapSizeOptions.FromEmptyOptions()
         );
+        // The bitmap source holds its own copy; the GDI bitmap is ours to free
+        DeleteObject(hBitmap);
+        return source;
     }
 
     private void AddKeyTips()
