@@ -669,6 +669,8 @@ namespace MIDRevitAddin
             m_WriteFamilyRulesDataExternalEvent = null;
             m_UpdateFamilyParametersExternalEvent?.Dispose();
             m_UpdateFamilyParametersExternalEvent = null;
+            m_GetAllFamilyTypesWithParametersExternalEvent?.Dispose();
+            m_GetAllFamilyTypesWithParametersExternalEvent = null;
 
             ExternalEventsService.DisposeAllEvents();
             DisconnectFeatureFlagsService();
