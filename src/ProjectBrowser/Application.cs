@@ -91,7 +91,7 @@ namespace ProjectBrowser
             browserFrame.Refresh();
         }
 
-        private void AppInitializedHandler(Object send, Autodesk.Revit.DB.Events.ApplicationInitializedEventArgs evtArgs)
+        private void AppInitializedHandler(Object sender, Autodesk.Revit.DB.Events.ApplicationInitializedEventArgs evtArgs)
         {
             if (UIApp == null)
             {
