@@ -7,11 +7,11 @@ namespace MID.RevitAddin.Common.IdlingEvent
     public class Request : IRequest
     {
         private ConcurrentDictionary<string, object> requestData = new ConcurrentDictionary<string, object>();
-        private int requestType = 0;
+        private int requestType = (int)RequestType.None;
 
         public RequestType Take()
         {
-            return (RequestType)Interlocked.Exchange(ref requestType, 0);
+            return (RequestType)Interlocked.Exchange(ref requestType, (int)RequestType.None);
         }
 
         public void Make(RequestType requestType, Dictionary<string, object> requestData)
