@@ -17,12 +17,12 @@ namespace Autodesk.InformedDesign.Client.ExceptionHandling;
 public abstract class BaseInformedDesignException : FluentRestException
 {
 	/// <inheritdoc />
-	protected BaseInformedDesignException(HttpResponseMessage input, string message) : base(input, message)
+	protected BaseInformedDesignException(HttpResponseMessage response, string message) : base(response, message)
 	{
 	}
 
 	/// <inheritdoc />
-	protected BaseInformedDesignException(HttpResponseMessage input, string message, Exception innerException) : base(input, message, innerException)
+	protected BaseInformedDesignException(HttpResponseMessage response, string message, Exception innerException) : base(response, message, innerException)
 	{
 	}
 
@@ -33,7 +33,7 @@ public abstract class BaseInformedDesignException : FluentRestException
 	}
 
 	/// <inheritdoc />
-	protected BaseInformedDesignException(HttpResponseMessage input, string message, string errorSummary) : base(input, message, errorSummary)
+	protected BaseInformedDesignException(HttpResponseMessage response, string message, string errorSummary) : base(response, message, errorSummary)
 	{
 	}
 
@@ -56,20 +56,20 @@ public class InformedDesignException : BaseInformedDesignException
 	/// Creates the exception from a typed error.
 	/// </summary>
 	/// <param name="error">The error returned by the service.</param>
-	/// <param name="input">The http response.</param>
-	public InformedDesignException(InformedDesignError? error, HttpResponseMessage input) : base(input, error?.ToString(), error?.Error)
+	/// <param name="response">The http response.</param>
+	public InformedDesignException(InformedDesignError? error, HttpResponseMessage response) : base(response, error?.ToString(), error?.Error)
 	{
 		InformedDesignError = error;
 	}
 
 	/// <inheritdoc />
-	public InformedDesignException(HttpResponseMessage input, string message) : base(input, message)
+	public InformedDesignException(HttpResponseMessage response, string message) : base(response, message)
 	{
 		InformedDesignError = null;
 	}
 
 	/// <inheritdoc />
-	public InformedDesignException(HttpResponseMessage input, string message, Exception innerException) : base(input, message, innerException)
+	public InformedDesignException(HttpResponseMessage response, string message, Exception innerException) : base(response, message, innerException)
 	{
 		InformedDesignError = null;
 	}
