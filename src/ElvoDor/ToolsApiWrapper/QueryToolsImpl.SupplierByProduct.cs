@@ -25,8 +25,8 @@ namespace ElvoDor.ToolsApiWrapper
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", access_token);
                 var response = httpClient.GetAsync(publishers_api_call_url).GetAwaiter().GetResult().EnsureSuccessStatusCode();
                 string json = response.Content.ReadAsStringAsync().GetAwaiter().GetResult() ?? throw new Exception("can't get publishers");
-                dynamic Servers_list = JsonConvert.DeserializeObject<dynamic>(json) ?? throw new Exception("Failed to deserialize response");
-                publishers_result_dynamic = Servers_list?.results;
+                dynamic publishersResponse = JsonConvert.DeserializeObject<dynamic>(json) ?? throw new Exception("Failed to deserialize response");
+                publishers_result_dynamic = publishersResponse?.results;
             }
 
             var result = new List<Product>();
@@ -39,27 +39,27 @@ namespace ElvoDor.ToolsApiWrapper
                     httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", access_token);
                     var response = httpClient.GetAsync(products_api_call_url).GetAwaiter().GetResult().EnsureSuccessStatusCode();
                     string json = response.Content.ReadAsStringAsync().GetAwaiter().GetResult() ?? throw new Exception("can't get products");
-                    dynamic releases_list = JsonConvert.DeserializeObject<object>(json) ?? throw new Exception("Failed to deserialize response");
-                    foreach (var temp_result in releases_list.results)
+                    dynamic productsResponse = JsonConvert.DeserializeObject<object>(json) ?? throw new Exception("Failed to deserialize response");
+                    foreach (var productItem in productsResponse.results)
                     {
                         // Save <product_id, supplier_id>.
-                        if (!ProductAccessIdDict.ContainsKey(temp_result.id.ToString())) {
-                            ProductAccessIdDict.Add(temp_result.id.ToString(), publisher.id.ToString());
+                        if (!ProductAccessIdDict.ContainsKey(productItem.id.ToString())) {
+                            ProductAccessIdDict.Add(productItem.id.ToString(), publisher.id.ToString());
                         }
 
                         // Save <default_release, supplier_id>.
-                        if (!ReleaseAccesssIdDict.ContainsKey(temp_result.defaultRelease.ToString()))
+                        if (!ReleaseAccesssIdDict.ContainsKey(productItem.defaultRelease.ToString()))
                         {
-                            ReleaseAccesssIdDict.Add(temp_result.defaultRelease.ToString(), publisher.id.ToString());
+                            ReleaseAccesssIdDict.Add(productItem.defaultRelease.ToString(), publisher.id.ToString());
                         }
 
-                        var temp = new Product();
-                        temp.Id = temp_result.id.ToString();
-                        temp.Name = temp_result.name.ToString();
-                        temp.DefaultReleaseId = temp_result.defaultRelease.ToString();
-                        temp.PublisherName = publisher.name.ToString();
-                        temp.PublisherId = publisher.id.ToString();
-                        result.Add(temp);
+                        var product = new Product();
+                        product.Id = productItem.id.ToString();
+                        product.Name = productItem.name.ToString();
+                        product.DefaultReleaseId = productItem.defaultRelease.ToString();
+                        product.PublisherName = publisher.name.ToString();
+                        product.PublisherId = publisher.id.ToString();
+                        result.Add(product);
                     }
                 }
             }
