@@ -45,9 +45,9 @@ namespace ElvoDor.ToolsApiWrapper
                     {
                         ProductAccessIdDict.Add(item.id.ToString(), publisherId);
                     }
-                    if (!ReleaseAccesssIdDict.ContainsKey(item.defaultRelease.ToString()))
+                    if (!ReleaseAccessIdDict.ContainsKey(item.defaultRelease.ToString()))
                     {
-                        ReleaseAccesssIdDict.Add(item.defaultRelease.ToString(), publisherId);
+                        ReleaseAccessIdDict.Add(item.defaultRelease.ToString(), publisherId);
                     }
                     if (!ProductIdNameDict.ContainsKey(item.id.ToString()))
                     {

@@ -48,9 +48,9 @@ namespace ElvoDor.ToolsApiWrapper
                         ProductAccessIdDict.Add(r.id.ToString(), r.accessId.ToString());
                     }
 
-                    if (ReleaseAccesssIdDict.ContainsKey(r.defaultRelease.ToString()) == false)
+                    if (ReleaseAccessIdDict.ContainsKey(r.defaultRelease.ToString()) == false)
                     {
-                        ReleaseAccesssIdDict.Add(r.defaultRelease.ToString(), r.accessId.ToString());
+                        ReleaseAccessIdDict.Add(r.defaultRelease.ToString(), r.accessId.ToString());
                     }
 
                     if (ProductIdNameDict.ContainsKey(r.id.ToString()) == false)

@@ -29,7 +29,7 @@ namespace ElvoDor.ToolsApiWrapper
                 foreach (var item in responseContent.results)
                 {
                     // remember the release's access id for GetVariants
-                    ReleaseAccesssIdDict[item.id.ToString()] = AccessId;
+                    ReleaseAccessIdDict[item.id.ToString()] = AccessId;
 
                     JObject objOutput = new JObject();
                     objOutput.Add(new JProperty("Id", item.id.ToString()));

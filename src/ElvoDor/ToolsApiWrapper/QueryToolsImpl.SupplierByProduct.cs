@@ -11,7 +11,7 @@ namespace ElvoDor.ToolsApiWrapper
 {
     public static partial class QueryToolsImpl
     {
-        public static string FindsupplierByProduct(UIApplication app, string productName)
+        public static string FindSupplierByProduct(UIApplication app, string productName)
         {
             if (app.ActiveUIDocument == null)
                 throw new InvalidOperationException("No active document!");
@@ -48,9 +48,9 @@ namespace ElvoDor.ToolsApiWrapper
                         }
 
                         // Save <default_release, supplier_id>.
-                        if (!ReleaseAccesssIdDict.ContainsKey(productItem.defaultRelease.ToString()))
+                        if (!ReleaseAccessIdDict.ContainsKey(productItem.defaultRelease.ToString()))
                         {
-                            ReleaseAccesssIdDict.Add(productItem.defaultRelease.ToString(), publisher.id.ToString());
+                            ReleaseAccessIdDict.Add(productItem.defaultRelease.ToString(), publisher.id.ToString());
                         }
 
                         var product = new Product();

@@ -20,7 +20,7 @@ namespace ElvoDor.ToolsApiWrapper
         public static string OutputType { get; set; } = "RFA";
         public static string Category { get; set; } = "Generic Models";
         public static Dictionary<string, string> ProductAccessIdDict = new Dictionary<string, string>();
-        public static Dictionary<string, string> ReleaseAccesssIdDict = new Dictionary<string, string>();
+        public static Dictionary<string, string> ReleaseAccessIdDict = new Dictionary<string, string>();
         public static Dictionary<string, string> ProductIdNameDict = new Dictionary<string, string>();
 
         public static string GetVariants(UIApplication app, string selectedReleaseId)
@@ -31,7 +31,7 @@ namespace ElvoDor.ToolsApiWrapper
             JArray outputArr = new JArray();
 
             string releaseId = selectedReleaseId;
-            AccessId = ReleaseAccesssIdDict.ContainsKey(releaseId)? ReleaseAccesssIdDict[releaseId] : AccessId;
+            AccessId = ReleaseAccessIdDict.ContainsKey(releaseId)? ReleaseAccessIdDict[releaseId] : AccessId;
             var accessToken = Utils.GetAccessToken();
             var url = Utils.DcApiURL + $"variants?accessType={AccessType}&accessId={AccessId}&releaseId={releaseId}";
             using (var client = new HttpClient())
