@@ -119,9 +119,8 @@ namespace ElvoDor
                 
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var test = ex.InnerException;
                 m_CustomTransportServer?.StopServer();
                 return false;
             }

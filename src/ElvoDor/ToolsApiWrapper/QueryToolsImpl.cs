@@ -23,14 +23,13 @@ namespace ElvoDor.ToolsApiWrapper
         public static Dictionary<string, string> ReleaseAccessIdDict = new Dictionary<string, string>();
         public static Dictionary<string, string> ProductIdNameDict = new Dictionary<string, string>();
 
-        public static string GetVariants(UIApplication app, string selectedReleaseId)
+        public static string GetVariants(UIApplication app, string releaseId)
         {
             if (app.ActiveUIDocument == null)
                 throw new InvalidOperationException("No active document!");
 
             JArray outputArr = new JArray();
 
-            string releaseId = selectedReleaseId;
             AccessId = ReleaseAccessIdDict.ContainsKey(releaseId)? ReleaseAccessIdDict[releaseId] : AccessId;
             var accessToken = Utils.GetAccessToken();
             var url = Utils.DcApiURL + $"variants?accessType={AccessType}&accessId={AccessId}&releaseId={releaseId}";
