@@ -15,7 +15,7 @@ namespace Autodesk.Assistant.ServerRegistry
 
         public static ServerRegistry Instance => s_instance.Value;
 
-        private ConcurrentDictionary<string, ServerRegistryRecord> s_customServers = new ConcurrentDictionary<string, ServerRegistryRecord>();
+        private ConcurrentDictionary<string, ServerRegistryRecord> m_customServers = new ConcurrentDictionary<string, ServerRegistryRecord>();
 
         private class ServerRegistryRecord : Tuple<string, ICustomTransportServer>
         {
@@ -48,7 +48,7 @@ namespace Autodesk.Assistant.ServerRegistry
             {
                 throw new ArgumentNullException(nameof(server));
             }
-            bool added = s_customServers.TryAdd(id, new ServerRegistryRecord(name, server));
+            bool added = m_customServers.TryAdd(id, new ServerRegistryRecord(name, server));
 
             if (!added)
             {
@@ -61,7 +61,7 @@ namespace Autodesk.Assistant.ServerRegistry
             }
             catch
             {
-                s_customServers.TryRemove(id, out _);
+                m_customServers.TryRemove(id, out _);
                 throw;
             }
         }
@@ -78,7 +78,7 @@ namespace Autodesk.Assistant.ServerRegistry
             // }
             JsonValue request = new JsonValue();
             JsonValue servers = new JsonValue();
-            foreach (KeyValuePair<string, ServerRegistryRecord> item in s_customServers)
+            foreach (KeyValuePair<string, ServerRegistryRecord> item in m_customServers)
             {
                 JsonValue serverValue = new JsonValue();
                 serverValue["title"] = item.Value.Name;
@@ -114,7 +114,7 @@ namespace Autodesk.Assistant.ServerRegistry
             }
 
             string serverId = servers.Keys.First();
-            if (!s_customServers.TryGetValue(serverId, out ServerRegistryRecord? serverRecord))
+            if (!m_customServers.TryGetValue(serverId, out ServerRegistryRecord? serverRecord))
             {
                 throw new ArgumentException("Request to a server with name that is not registered.", nameof(request));
             }
