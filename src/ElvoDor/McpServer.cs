@@ -23,7 +23,7 @@ namespace ElvoDor
         private bool m_IsADPInitialized;
         private bool m_ShouldReleaseSessionOnShutdown;
         private bool m_IsMcpServerRegistered;
-        private bool m_UserADPDirectly;
+        private bool m_UseADPDirectly;
         private IndCustomTransportServer m_CustomTransportServer;
         private readonly bool m_UseCustomTransport = true; 
 
@@ -88,10 +88,10 @@ namespace ElvoDor
 
                 if (!m_UseCustomTransport)
                 {
-                    m_UserADPDirectly = true;
+                    m_UseADPDirectly = true;
                 }
                 
-                if (m_UserADPDirectly)
+                if (m_UseADPDirectly)
                 {
                     // Initialize ADP SDK with Revit's session
                     InitializeADPSDK();
