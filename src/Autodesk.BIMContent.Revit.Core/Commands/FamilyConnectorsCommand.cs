@@ -518,7 +518,7 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
                 List<Solid> solids, objectSolids;
                 if (geomObject is Solid solid)
                 {
-                    solids = new List<Solid> { geomObject as Solid };
+                    solids = new List<Solid> { solid };
                     objectSolids = solids;
                 }
                 else

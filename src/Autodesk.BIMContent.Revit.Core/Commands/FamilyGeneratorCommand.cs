@@ -494,11 +494,11 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
 						value == (BuiltInCategory)(-2000123))
 						continue;
 
-					Category category = Category.GetCategory(doc, (BuiltInCategory)value);
+					Category category = Category.GetCategory(doc, value);
 					if (category != null &&
 						string.Equals(category.Name, categoryName, StringComparison.OrdinalIgnoreCase))
 					{
-						return (BuiltInCategory)value;
+						return value;
 					}
 				}
 				catch 
