@@ -394,12 +394,12 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
 
             Dictionary<GeometryElement, double> elementDistances = new Dictionary<GeometryElement, double>();
             var bestMatch = elements
-                .Select(de =>
+                .Select(elementId =>
                 {
                     double nearestElementDistance = double.MaxValue;
                     GeometryElement bestMatch = null;
 
-                    Autodesk.Revit.DB.Element element = familyDoc.GetElement(de);
+                    Autodesk.Revit.DB.Element element = familyDoc.GetElement(elementId);
                     if (element is null)
                     {
                         return (bestMatch, nearestElementDistance);

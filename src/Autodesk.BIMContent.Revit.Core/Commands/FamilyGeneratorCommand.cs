@@ -509,9 +509,9 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
 			return BuiltInCategory.INVALID;
 		}
 
-		private static string GetTemplatePath(Application App, FamilyElement familyElement)
+		private static string GetTemplatePath(Application app, FamilyElement familyElement)
 		{
-			var templatesDir = App.FamilyTemplatePath.TrimEnd(Path.DirectorySeparatorChar);
+			var templatesDir = app.FamilyTemplatePath.TrimEnd(Path.DirectorySeparatorChar);
             Logger.Instance.Info($"Revit Family Templates are located at '{templatesDir}'.");
 			if (!templatesDir.Split(Path.DirectorySeparatorChar).Last().EndsWith("Family Templates"))
 			{
@@ -648,18 +648,18 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
 
 		private static bool UpdateParameterPairIfExists(Document doc, List<Autodesk.BIMContent.BCD.Model.Parameter> allParameters, string oldTypeId, string newTypeId, bool wrapParametersIntoFormula = false)
 		{
-			var p = allParameters.FirstOrDefault(p => p.TypeId.Equals(oldTypeId));
-			if (p == null) return false;
+			var oldParameter = allParameters.FirstOrDefault(p => p.TypeId.Equals(oldTypeId));
+			if (oldParameter == null) return false;
 
 			try
 			{
-				dynamic value = p.ParameterValue.Value;
+				dynamic value = oldParameter.ParameterValue.Value;
 				BuiltInParameter builtInParam = ParameterUtils.GetBuiltInParameter(new ForgeTypeId(newTypeId));
 
 				var docParam = doc.OwnerFamily.get_Parameter(builtInParam);
 				if (docParam != null && !docParam.IsReadOnly)
 				{
-					var preparedValue = PrepareValueBySpec(docParam, value, p);
+					var preparedValue = PrepareValueBySpec(docParam, value, oldParameter);
 					ChangeValueByTransaction(docParam, preparedValue, doc);
 					return true;
 				}
@@ -667,14 +667,14 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
 				var docFamilyParam = doc.FamilyManager.get_Parameter(builtInParam);
 				if (docFamilyParam != null && !docFamilyParam.IsReadOnly)
 				{
-					var preparedManagerValue = PrepareValueBySpec(docFamilyParam, value, p);
+					var preparedManagerValue = PrepareValueBySpec(docFamilyParam, value, oldParameter);
 					ChangeValueByTransaction(docFamilyParam, preparedManagerValue, doc, wrapParametersIntoFormula);
 					return true;
 				}
 			}
 			catch (Exception ex)
 			{
-				Logger.Instance.Warning($"Unexpected exception while setting value for parameter '{p.TypeId ?? string.Empty}': {ex.Message}");
+				Logger.Instance.Warning($"Unexpected exception while setting value for parameter '{oldParameter.TypeId ?? string.Empty}': {ex.Message}");
 			}
 
 			return false;

@@ -138,8 +138,8 @@ namespace Autodesk.BIMContent.Revit.Core.Utils
 
                 lock (fileLock)
                 {
-                    using (StreamWriter sW = new StreamWriter(LogFilePath, true, System.Text.Encoding.UTF8))
-                        sW.WriteLine(message);
+                    using (StreamWriter writer = new StreamWriter(LogFilePath, true, System.Text.Encoding.UTF8))
+                        writer.WriteLine(message);
                 }
             }
             catch { }

@@ -93,9 +93,9 @@ namespace Autodesk.BIMContent.Revit.Core.Utils
             return matrix.array.ToArray();
         }
 
-        public static implicit operator TransformationMatrix(double[] b)
+        public static implicit operator TransformationMatrix(double[] array)
         {
-            return new TransformationMatrix(Transpose(NormalizeArray(b ?? new double[16])));
+            return new TransformationMatrix(Transpose(NormalizeArray(array ?? new double[16])));
         }
         public IEnumerator<double> GetEnumerator()
         {
