@@ -406,11 +406,11 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
                     }
                     GeometryElement geometryElement = element.get_Geometry(opts);
 
-                    foreach (var gemObject in geometryElement)
+                    foreach (var geomObject in geometryElement)
                     {
-                        if (gemObject is GeometryInstance gemInstance)
+                        if (geomObject is GeometryInstance geomInstance)
                         {
-                            var instGeom = gemInstance.GetInstanceGeometry();
+                            var instGeom = geomInstance.GetInstanceGeometry();
                             List<Solid> solids = instGeom.OfType<Solid>().ToList();
                             List<Mesh> meshes = instGeom.OfType<Mesh>().ToList();
                             if (!solids.Any() && meshes.Any())
@@ -429,7 +429,7 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
                                 }
                             }
                         }
-                        else if (gemObject is Solid solid)
+                        else if (geomObject is Solid solid)
                         {
                             var dist = solid.GetBoundingBox().Transform.Origin.DistanceTo(connectorLocation);
                             if (dist < nearestElementDistance)
@@ -523,10 +523,10 @@ namespace Autodesk.BIMContent.Revit.Core.Commands
                 }
                 else
                 {
-                    var gemInstance = geomObject as GeometryInstance;
-                    var gemSymInstance = gemInstance.GetSymbolGeometry();
-                    solids = gemInstance.GetInstanceGeometry().OfType<Solid>().ToList();
-                    objectSolids = gemSymInstance.OfType<Solid>().ToList();
+                    var geomInstance = geomObject as GeometryInstance;
+                    var symbolGeometry = geomInstance.GetSymbolGeometry();
+                    solids = geomInstance.GetInstanceGeometry().OfType<Solid>().ToList();
+                    objectSolids = symbolGeometry.OfType<Solid>().ToList();
                 }
 
                 foreach (var s in solids)
