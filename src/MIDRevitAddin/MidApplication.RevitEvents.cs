@@ -236,23 +236,23 @@ namespace MIDRevitAddin
         /// </summary>
         private void Application_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var disableInformedDesign = false;
+            var enableInformedDesign = false;
             var selection = e.GetSelectedElements();
             if (!IsEditDialogOpen())
             {
                 if (selection.Count == 0)
                 {
-                    disableInformedDesign = true;
+                    enableInformedDesign = true;
                 }
                 else
                 {
-                    disableInformedDesign = MidMultipleInstancesSelectionFilter.AllowElements(
+                    enableInformedDesign = MidMultipleInstancesSelectionFilter.AllowElements(
                                selection.Select(id => e.GetDocument().GetElement(id)));
                 }
             }
 
             string informedDesignTooltip = string.Empty;
-            if (disableInformedDesign)
+            if (enableInformedDesign)
             {
                 informedDesignTooltip = AddinUi.InformedDesignProductBrowserButton.Visible ? Properties.Resources.RibbonButtonInformedDesignEditTooltip :
                     Properties.Resources.RibbonButtonInformedDesignEditOldTooltip;
@@ -263,7 +263,7 @@ namespace MIDRevitAddin
                     Properties.Resources.RibbonButtonInformedDesignEditDisableOldTooltip;
             }
 
-            AddinUi.SetInformedDesignEditButtonState(disableInformedDesign, informedDesignTooltip);
+            AddinUi.SetInformedDesignEditButtonState(enableInformedDesign, informedDesignTooltip);
 
             var elementIds = selection.ToList();
             foreach (ElementId elementId in selection)
@@ -308,15 +308,15 @@ namespace MIDRevitAddin
 
             RefreshRibbonPanelsVisibilityForDocumentType();
 
-            bool isNotFamilyToFamily =
+            bool isProjectToProject =
                 oldDoc != null && !oldDoc.IsFamilyDocument && !doc.IsFamilyDocument;
 
-            bool isNotProjecToProject =
+            bool isFamilyToFamily =
                 oldDoc != null && oldDoc.IsFamilyDocument && doc.IsFamilyDocument;
 
             // Close all host windows when there was no previous document or when
             // switching between a project document and a family document.
-            if (isNewDocument && !isNotFamilyToFamily && !isNotProjecToProject)
+            if (isNewDocument && !isProjectToProject && !isFamilyToFamily)
             {
                 CloseAllHostWindows();
             }
@@ -343,16 +343,16 @@ namespace MIDRevitAddin
                     FamilyRulesHostWindow?.Reload();
                 }
             }
-            bool isCloudThirdParty = doc.IsModelInCloud;
-            string docPath = isCloudThirdParty ? GetCloudModelUniquePath(doc) : doc.PathName;
-            string docKey = isCloudThirdParty ? docPath : doc.CreationGUID.ToString();
+            bool isCloudModel = doc.IsModelInCloud;
+            string docPath = isCloudModel ? GetCloudModelUniquePath(doc) : doc.PathName;
+            string docKey = isCloudModel ? docPath : doc.CreationGUID.ToString();
             bool isFamilyDocument = doc.IsFamilyDocument;
             if (!isFamilyDocument && !_allMidInstances.ContainsKey(docKey))
             {
                 _allMidInstances[docKey] = GetMidInstancesDataFromDocumentCore();
             }
             _midInstances = isFamilyDocument ? new List<MidInstanceData>() : _allMidInstances[docKey];
-            BroadcastDocumentViewActivedEventToMessengers(docPath, isFamilyDocument, isCloudThirdParty);
+            BroadcastDocumentViewActivedEventToMessengers(docPath, isFamilyDocument, isCloudModel);
         }
 
         private void UIApplication_DockableFrameVisibilityChanged(object sender, DockableFrameVisibilityChangedEventArgs e)
@@ -405,9 +405,9 @@ namespace MIDRevitAddin
 
         private void ControlledApplication_DocumentClosed(object sender, DocumentClosedEventArgs e)
         {
-            bool _isAppEmpty = (m_RevitApplication != null && m_RevitApplication.Documents.IsEmpty) ||
+            bool isAppEmpty = (m_RevitApplication != null && m_RevitApplication.Documents.IsEmpty) ||
                                (m_UIApplication != null && m_UIApplication.ActiveUIDocument == null);
-            if (_isAppEmpty)
+            if (isAppEmpty)
             {
                 CloseAllHostWindows();
             }
