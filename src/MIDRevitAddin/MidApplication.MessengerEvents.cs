@@ -48,7 +48,7 @@ namespace MIDRevitAddin
         /// Opens the generate outputs window with the given payload
         /// </summary>
         /// <param name="webMessage">The WebMessage object.</param>
-        private void OpenGenerateOutputsWidowWithPayload(WebMessage webMessage)
+        private void OpenGenerateOutputsWindowWithPayload(WebMessage webMessage)
         {
             ShowGenerateOutputsHostWindow();
 

@@ -86,7 +86,7 @@ namespace MIDRevitAddin
                 },
             ["OPEN_GENERATE_OUTPUTS_WINDOW_WITH_PAYLOAD"] = (messengerName, webMessage) =>
                 {
-                    OpenGenerateOutputsWidowWithPayload(webMessage);
+                    OpenGenerateOutputsWindowWithPayload(webMessage);
                     return Task.CompletedTask;
                 },
             };
@@ -198,7 +198,7 @@ namespace MIDRevitAddin
             AddinUi.Application.SelectionChanged += Application_SelectionChanged;
 
             AddinUi.ProductBrowserToggleButton.CheckStateChanged += ProductBrowserToggleButton_CheckStateChanged;
-            AddinUi.SelectedItemDetalToggleButton.CheckStateChanged += SelectedItemDetalToggleButton_CheckStateChanged;
+            AddinUi.SelectedItemDetailToggleButton.CheckStateChanged += SelectedItemDetalToggleButton_CheckStateChanged;
         }
 
         private void UnsubscribeRevitEvents()
@@ -214,7 +214,7 @@ namespace MIDRevitAddin
             AddinUi.Application.SelectionChanged -= Application_SelectionChanged;
 
             AddinUi.ProductBrowserToggleButton.CheckStateChanged -= ProductBrowserToggleButton_CheckStateChanged;
-            AddinUi.SelectedItemDetalToggleButton.CheckStateChanged -= SelectedItemDetalToggleButton_CheckStateChanged;
+            AddinUi.SelectedItemDetailToggleButton.CheckStateChanged -= SelectedItemDetalToggleButton_CheckStateChanged;
         }
 
 
@@ -438,7 +438,7 @@ namespace MIDRevitAddin
         #region UI Event handler
         private void SelectedItemDetalToggleButton_CheckStateChanged(object sender, EventArgs e)
         {
-            if (AddinUi.SelectedItemDetalToggleButton.IsChecked)
+            if (AddinUi.SelectedItemDetailToggleButton.IsChecked)
             {
                 detailsDockPane?.Show();
             }

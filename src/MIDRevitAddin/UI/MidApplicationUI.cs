@@ -71,7 +71,7 @@ internal class MidApplicationUI
 
     public RibbonToggleButton ProductBrowserToggleButton { get; private set; }
 
-    public RibbonToggleButton SelectedItemDetalToggleButton { get; private set; }
+    public RibbonToggleButton SelectedItemDetailToggleButton { get; private set; }
 
     public void CreateUI()
     {
@@ -313,7 +313,7 @@ bool isVisible
         {
             InformedDesignSelectedItemDetailButton.Visible = isVisible;
 
-            SelectedItemDetalToggleButton.IsVisible = isVisible;
+            SelectedItemDetailToggleButton.IsVisible = isVisible;
         });
     }
 
@@ -588,14 +588,14 @@ string tooltip
 
             ApplicationListButton.Items.Insert(index, ProductBrowserToggleButton);
 
-            SelectedItemDetalToggleButton = new RibbonToggleButton
+            SelectedItemDetailToggleButton = new RibbonToggleButton
             {
                 Text = Properties.Resources.RibbonToggleButtonInformedDesignSelectedItemDetailText,
 
                 ToolTip = CreateToolTip(Properties.Resources.RibbonToggleButtonInformedDesignSelectedItemDetailText, Properties.Resources.RibbonButtonInformedDesignSelectedItemDetailTooltip)
             };
 
-            ApplicationListButton.Items.Insert(index + 1, SelectedItemDetalToggleButton);
+            ApplicationListButton.Items.Insert(index + 1, SelectedItemDetailToggleButton);
         }
     }
 
@@ -643,6 +643,6 @@ string content
     {
         ProductBrowserToggleButton.IsChecked = MidApplication.Instance.productBrowserDockPane.IsShown();
 
-        SelectedItemDetalToggleButton.IsChecked = MidApplication.Instance.detailsDockPane.IsShown();
+        SelectedItemDetailToggleButton.IsChecked = MidApplication.Instance.detailsDockPane.IsShown();
     }
 }
