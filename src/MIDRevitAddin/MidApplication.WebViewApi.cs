@@ -301,10 +301,10 @@ namespace MIDRevitAddin
             Logger.Info($"Start EditInstanceInTheProject, rfaFilePath: {rfaFilePath}, category: {category}");
 
            
-                FamilyTypeInfoScanner utility = new FamilyTypeInfoScanner();
-                var paramter = utility.getFamilyParameterValues(m_UIApplication.ActiveUIDocument.Document, familyName);
+                FamilyTypeInfoScanner scanner = new FamilyTypeInfoScanner();
+                var familyTypeInfo = scanner.getFamilyParameterValues(m_UIApplication.ActiveUIDocument.Document, familyName);
 
-                EditInPlaceHostWindow.LoadRFAData(rfaFilePath, familyName, category, tenancyId, contentId, variantId, paramter.parameter, productReleaseNumber, modelState, inputParameters, folderUrn, targetTenancyId, engineVersion);
+                EditInPlaceHostWindow.LoadRFAData(rfaFilePath, familyName, category, tenancyId, contentId, variantId, familyTypeInfo.parameter, productReleaseNumber, modelState, inputParameters, folderUrn, targetTenancyId, engineVersion);
                 Logger.Info("Load data into edit hosting window");
 
             EditInPlaceHostWindow.Activate();
@@ -343,8 +343,8 @@ namespace MIDRevitAddin
             Logger.Info($"Start EditInstanceInTheProjectV2, rfaFilePath: {rfaFilePath}, category: {category}");
 
             
-            FamilyTypeInfoScanner utility  = new FamilyTypeInfoScanner();
-            var paramter= utility.getFamilyParameterValues(m_UIApplication.ActiveUIDocument.Document,familyName);
+            FamilyTypeInfoScanner scanner  = new FamilyTypeInfoScanner();
+            var familyTypeInfo= scanner.getFamilyParameterValues(m_UIApplication.ActiveUIDocument.Document,familyName);
 
             EditInPlaceHostWindow.LoadRFADataV2(
                 rfaFilePath,
@@ -372,7 +372,7 @@ namespace MIDRevitAddin
                 inputsBase64Encoded,
                 thumbnail,
                 behavior,
-                parameter: paramter.parameter);
+                parameter: familyTypeInfo.parameter);
             Logger.Info($"Load data into edit hosting window");
 
             EditInPlaceHostWindow.Activate();
@@ -465,7 +465,7 @@ namespace MIDRevitAddin
                 return releaseFamilyName;
             } else if(familyNames.Count == 1)
             {
-                return Regex.Replace(familyNames[0], @"_\d+$", ""); ;
+                return Regex.Replace(familyNames[0], @"_\d+$", "");
             } else
             {
                 return "";
@@ -535,12 +535,10 @@ namespace MIDRevitAddin
             }
 
             var datas = new { path = doc.PathName, title = doc.Title };
-            var result = JsonConvert.SerializeObject(datas, new JsonSerializerSettings
+            return JsonConvert.SerializeObject(datas, new JsonSerializerSettings
             {
                 ContractResolver = new Newtonsoft.Json.Serialization.CamelCasePropertyNamesContractResolver()
             });
-
-            return result;
         }
 
         public bool IsEditDialogOpen()
@@ -579,11 +577,10 @@ namespace MIDRevitAddin
         public string GetRevitFamilyData()
         {
             var family = FamilyDocumentService.GetFamilyDocumentData(m_UIApplication?.ActiveUIDocument?.Document);
-            var result = JsonConvert.SerializeObject(family, new JsonSerializerSettings
+            return JsonConvert.SerializeObject(family, new JsonSerializerSettings
             {
                 ContractResolver = new Newtonsoft.Json.Serialization.CamelCasePropertyNamesContractResolver()
             });
-            return result;
         }
         public async Task WriteFamilyRulesData(string familyRulesJson)
         {
@@ -610,8 +607,7 @@ namespace MIDRevitAddin
         {
             var document = m_UIApplication?.ActiveUIDocument?.Document;
             
-            var result = FamilyRulesStorage.ReadFamilyRulesData(document);
-            return result;
+            return FamilyRulesStorage.ReadFamilyRulesData(document);
         }
 
         public async Task UpdateFamilyParameters(string parametersJson, string typeName = null)

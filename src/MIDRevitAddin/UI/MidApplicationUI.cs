@@ -503,7 +503,7 @@ string tooltip
     {
         var commandClassName = command is null ? string.Empty : command.FullName;
 
-        var data =
+        return
         new PushButtonData
         (
             name,
@@ -514,8 +514,6 @@ string tooltip
         {
             ToolTip = tooltip
         };
-
-        return data;
     }
 
     [System.Runtime.InteropServices.DllImport("gdi32.dll")]
