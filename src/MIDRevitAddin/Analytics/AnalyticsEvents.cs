@@ -214,51 +214,51 @@ namespace MIDRevitAddin.Analytics
                     return;
                 }
 
-                var eventAggregator = AnalyticsManager.Instance();
+                var analyticsManager = AnalyticsManager.Instance();
                 var eventName = VariantsInsert;
 
-                eventAggregator.EventAgregator.StartNewEvent(eventName);
+                analyticsManager.EventAgregator.StartNewEvent(eventName);
 
                 // API metadata
-                eventAggregator.EventAgregator.AddProperty(eventName, "productId", apiMetadata.ProductId);
-                eventAggregator.EventAgregator.AddProperty(eventName, "releaseId", apiMetadata.ReleaseId);
-                eventAggregator.EventAgregator.AddProperty(eventName, "variantId", apiMetadata.VariantId);
-                eventAggregator.EventAgregator.AddProperty(eventName, "productName", apiMetadata.ProductName);
-                eventAggregator.EventAgregator.AddProperty(eventName, "releaseNumber", apiMetadata.ReleaseNumber);
-                eventAggregator.EventAgregator.AddProperty(eventName, "selectedRepresentation", apiMetadata.Representation);
-                eventAggregator.EventAgregator.AddProperty(eventName, "session_id", apiMetadata.SessionId);
-                eventAggregator.EventAgregator.AddProperty(eventName, "selectedAccountId", apiMetadata.SelectedAccountId);
-                eventAggregator.EventAgregator.AddProperty(eventName, "accRegion", apiMetadata.AccRegion);
-                eventAggregator.EventAgregator.AddProperty(eventName, "variantName", apiMetadata.VariantName);
-                eventAggregator.EventAgregator.AddProperty(eventName, "numberOfInputs", apiMetadata.NumberOfInputs);
-                eventAggregator.EventAgregator.AddProperty(eventName, "category", apiMetadata.Category);
-                eventAggregator.EventAgregator.AddProperty(eventName, "useLocalRfaGeneration", apiMetadata.UseLocalRfaGeneration);
-                eventAggregator.EventAgregator.AddProperty(eventName, "hasRules", apiMetadata.HasRules);
-                eventAggregator.EventAgregator.AddProperty(eventName, "hasInputRules", apiMetadata.HasInputRules);
-                eventAggregator.EventAgregator.AddProperty(eventName, "designerCompanyName", apiMetadata.DesignerCompanyName);
-                eventAggregator.EventAgregator.AddProperty(eventName, "isModelInCloud", apiMetadata.IsModelInCloud);
-                eventAggregator.EventAgregator.AddProperty(eventName, "cloudModelUrn", apiMetadata.CloudModelUrn);
-                eventAggregator.EventAgregator.AddProperty(eventName, "revitProjectId", apiMetadata.RevitProjectId);
-                eventAggregator.EventAgregator.AddProperty(eventName, "isSampleProject", apiMetadata.IsSampleProject);
-                eventAggregator.EventAgregator.AddProperty(eventName, "behaviorType", apiMetadata.BehaviorType);
-                eventAggregator.EventAgregator.AddProperty(eventName, "publishDestinationType", apiMetadata.PublishDestinationType);
-                eventAggregator.EventAgregator.AddProperty(eventName, "supplierId", apiMetadata.SupplierId);
-                eventAggregator.EventAgregator.AddProperty(eventName, "supplierName", apiMetadata.SupplierName);
-                eventAggregator.EventAgregator.AddProperty(eventName, "accessKey", apiMetadata.AccessKey);
-                eventAggregator.EventAgregator.AddProperty(eventName, "accessValue", apiMetadata.AccessValue);
+                analyticsManager.EventAgregator.AddProperty(eventName, "productId", apiMetadata.ProductId);
+                analyticsManager.EventAgregator.AddProperty(eventName, "releaseId", apiMetadata.ReleaseId);
+                analyticsManager.EventAgregator.AddProperty(eventName, "variantId", apiMetadata.VariantId);
+                analyticsManager.EventAgregator.AddProperty(eventName, "productName", apiMetadata.ProductName);
+                analyticsManager.EventAgregator.AddProperty(eventName, "releaseNumber", apiMetadata.ReleaseNumber);
+                analyticsManager.EventAgregator.AddProperty(eventName, "selectedRepresentation", apiMetadata.Representation);
+                analyticsManager.EventAgregator.AddProperty(eventName, "session_id", apiMetadata.SessionId);
+                analyticsManager.EventAgregator.AddProperty(eventName, "selectedAccountId", apiMetadata.SelectedAccountId);
+                analyticsManager.EventAgregator.AddProperty(eventName, "accRegion", apiMetadata.AccRegion);
+                analyticsManager.EventAgregator.AddProperty(eventName, "variantName", apiMetadata.VariantName);
+                analyticsManager.EventAgregator.AddProperty(eventName, "numberOfInputs", apiMetadata.NumberOfInputs);
+                analyticsManager.EventAgregator.AddProperty(eventName, "category", apiMetadata.Category);
+                analyticsManager.EventAgregator.AddProperty(eventName, "useLocalRfaGeneration", apiMetadata.UseLocalRfaGeneration);
+                analyticsManager.EventAgregator.AddProperty(eventName, "hasRules", apiMetadata.HasRules);
+                analyticsManager.EventAgregator.AddProperty(eventName, "hasInputRules", apiMetadata.HasInputRules);
+                analyticsManager.EventAgregator.AddProperty(eventName, "designerCompanyName", apiMetadata.DesignerCompanyName);
+                analyticsManager.EventAgregator.AddProperty(eventName, "isModelInCloud", apiMetadata.IsModelInCloud);
+                analyticsManager.EventAgregator.AddProperty(eventName, "cloudModelUrn", apiMetadata.CloudModelUrn);
+                analyticsManager.EventAgregator.AddProperty(eventName, "revitProjectId", apiMetadata.RevitProjectId);
+                analyticsManager.EventAgregator.AddProperty(eventName, "isSampleProject", apiMetadata.IsSampleProject);
+                analyticsManager.EventAgregator.AddProperty(eventName, "behaviorType", apiMetadata.BehaviorType);
+                analyticsManager.EventAgregator.AddProperty(eventName, "publishDestinationType", apiMetadata.PublishDestinationType);
+                analyticsManager.EventAgregator.AddProperty(eventName, "supplierId", apiMetadata.SupplierId);
+                analyticsManager.EventAgregator.AddProperty(eventName, "supplierName", apiMetadata.SupplierName);
+                analyticsManager.EventAgregator.AddProperty(eventName, "accessKey", apiMetadata.AccessKey);
+                analyticsManager.EventAgregator.AddProperty(eventName, "accessValue", apiMetadata.AccessValue);
 
                 // RFA analytics extensible storage metadata (optional - older RFAs may not have this)
                 if (rfaMetadata != null)
                 {
-                    eventAggregator.EventAgregator.AddProperty(eventName, "hasSubcategory", rfaMetadata.HasSubcategory);
-                    eventAggregator.EventAgregator.AddProperty(eventName, "builtInSubcategoriesUsed", rfaMetadata.BuiltInSubcategoriesUsed);
-                    eventAggregator.EventAgregator.AddProperty(eventName, "customSubcategoriesUsed", rfaMetadata.CustomSubcategoriesUsed);
-                    eventAggregator.EventAgregator.AddProperty(eventName, "partElementCount", rfaMetadata.SolidGeometryWithSubcategoryCount);
-                    eventAggregator.EventAgregator.AddProperty(eventName, "planarSketchElementCount", rfaMetadata.SketchGeometryWithSubcategoryCount);
+                    analyticsManager.EventAgregator.AddProperty(eventName, "hasSubcategory", rfaMetadata.HasSubcategory);
+                    analyticsManager.EventAgregator.AddProperty(eventName, "builtInSubcategoriesUsed", rfaMetadata.BuiltInSubcategoriesUsed);
+                    analyticsManager.EventAgregator.AddProperty(eventName, "customSubcategoriesUsed", rfaMetadata.CustomSubcategoriesUsed);
+                    analyticsManager.EventAgregator.AddProperty(eventName, "partElementCount", rfaMetadata.SolidGeometryWithSubcategoryCount);
+                    analyticsManager.EventAgregator.AddProperty(eventName, "planarSketchElementCount", rfaMetadata.SketchGeometryWithSubcategoryCount);
 
                     var subcategoryElements = BuildSubcategoryElementsUsed(rfaMetadata);
                     var subcategoryElementsJson = subcategoryElements != null ? JsonConvert.SerializeObject(subcategoryElements) : null;
-                    eventAggregator.EventAgregator.AddProperty(eventName, "subcategoryElementsUsed", subcategoryElementsJson);
+                    analyticsManager.EventAgregator.AddProperty(eventName, "subcategoryElementsUsed", subcategoryElementsJson);
 
                     Logger.Info($"TrackVariantsInsert: RFA metadata included - hasSubcategory: {rfaMetadata.HasSubcategory}");
                 }
@@ -268,7 +268,7 @@ namespace MIDRevitAddin.Analytics
                 }
 
                 Logger.Info($"TrackVariantsInsert: Flushing event with variantId={apiMetadata.VariantId}, category={apiMetadata.Category}");
-                eventAggregator.EventAgregator.TryFlush(eventName);
+                analyticsManager.EventAgregator.TryFlush(eventName);
 
                 Logger.Info($"TrackVariantsInsert: Analytics event sent successfully");
             }
