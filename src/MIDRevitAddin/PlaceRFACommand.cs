@@ -366,10 +366,10 @@ namespace MIDRevitAddin
                         }
                     }
 
-                    FamilyParameter familyParam3 = familyManager.AddParameter("MID/accessType", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                    familyManager.SetFormula(familyParam3, "\"" + accessType + "\"");
-                    FamilyParameter familyParam4 = familyManager.AddParameter("MID/accessId", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                    familyManager.SetFormula(familyParam4, "\"" + accessId + "\"");
+                    FamilyParameter accessTypeParam = familyManager.AddParameter("MID/accessType", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(accessTypeParam, "\"" + accessType + "\"");
+                    FamilyParameter accessIdParam = familyManager.AddParameter("MID/accessId", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(accessIdParam, "\"" + accessId + "\"");
                     tr.Commit();
                 }
 
@@ -535,19 +535,19 @@ namespace MIDRevitAddin
                 Family ownerFamily = familyDoc.OwnerFamily;
 
                 // Validate and set category
-                Category categoryObj2 = GetCategoryByName(uiapp.ActiveUIDocument.Document, category);
-                if (categoryObj2 != null && !ownerFamily.IsAppropriateCategoryId(categoryObj2.Id))
+                Category familyCategory = GetCategoryByName(uiapp.ActiveUIDocument.Document, category);
+                if (familyCategory != null && !ownerFamily.IsAppropriateCategoryId(familyCategory.Id))
                 {
                     Logger.Warn($"Category '{category}' is not appropriate for this family type");
-                    categoryObj2 = null;
+                    familyCategory = null;
                 }
 
-                if (categoryObj2 != null)
+                if (familyCategory != null)
                 {
                     using (Transaction tr = new Transaction(familyDoc))
                     {
                         tr.Start("Change Category");
-                        ownerFamily.FamilyCategory = categoryObj2;
+                        ownerFamily.FamilyCategory = familyCategory;
                         tr.Commit();
                     }
                 }
@@ -572,37 +572,37 @@ namespace MIDRevitAddin
                     }
 
                     Logger.Info("Start add Metadata Parameters");
-                    FamilyParameter familyParam = familyManager.AddParameter("MID/isMIDElement", GroupTypeId.Data, SpecTypeId.Boolean.YesNo, false);
-                    familyManager.SetFormula(familyParam, "1 > 0");
-                    FamilyParameter familyParam1 = familyManager.AddParameter("MID/tenancyId", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                    familyManager.SetFormula(familyParam1, "\"" + tenancyId + "\"");
-                    FamilyParameter familyParam2 = familyManager.AddParameter("MID/contentId", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                    familyManager.SetFormula(familyParam2, "\"" + contentId + "\"");
-                    FamilyParameter familyParam11 = familyManager.AddParameter("MID/variantId", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                    familyManager.SetFormula(familyParam11, "\"" + variantId + "\"");
-                    FamilyParameter familyParam3 = familyManager.AddParameter("MID/engineVersion", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                    familyManager.SetFormula(familyParam3, "\"" + engineVersion + "\"");
-                    FamilyParameter familyParam4 = familyManager.AddParameter("MID/revitVersion", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                    familyManager.SetFormula(familyParam4, "\"" + uiApplicationVersion + "\"");
-                    FamilyParameter familyParam5 = familyManager.AddParameter("MID/release", GroupTypeId.Data, SpecTypeId.Int.Integer, false);
-                    familyManager.SetFormula(familyParam5, Convert.ToString(productReleaseNumber));
-                    FamilyParameter familyParam6 = familyManager.AddParameter("MID/modelState", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                    familyManager.SetFormula(familyParam6, "\"" + modelState + "\"");
+                    FamilyParameter isMidElementParam = familyManager.AddParameter("MID/isMIDElement", GroupTypeId.Data, SpecTypeId.Boolean.YesNo, false);
+                    familyManager.SetFormula(isMidElementParam, "1 > 0");
+                    FamilyParameter tenancyIdParam = familyManager.AddParameter("MID/tenancyId", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(tenancyIdParam, "\"" + tenancyId + "\"");
+                    FamilyParameter contentIdParam = familyManager.AddParameter("MID/contentId", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(contentIdParam, "\"" + contentId + "\"");
+                    FamilyParameter variantIdParam = familyManager.AddParameter("MID/variantId", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(variantIdParam, "\"" + variantId + "\"");
+                    FamilyParameter engineVersionParam = familyManager.AddParameter("MID/engineVersion", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(engineVersionParam, "\"" + engineVersion + "\"");
+                    FamilyParameter revitVersionParam = familyManager.AddParameter("MID/revitVersion", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(revitVersionParam, "\"" + uiApplicationVersion + "\"");
+                    FamilyParameter releaseParam = familyManager.AddParameter("MID/release", GroupTypeId.Data, SpecTypeId.Int.Integer, false);
+                    familyManager.SetFormula(releaseParam, Convert.ToString(productReleaseNumber));
+                    FamilyParameter modelStateParam = familyManager.AddParameter("MID/modelState", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(modelStateParam, "\"" + modelState + "\"");
                     try
                     {
-                        FamilyParameter familyParam7 = familyManager.AddParameter("MID/inputParameters", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                        familyManager.SetFormula(familyParam7, "\"" + inputParameters + "\"");
+                        FamilyParameter inputParametersParam = familyManager.AddParameter("MID/inputParameters", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                        familyManager.SetFormula(inputParametersParam, "\"" + inputParameters + "\"");
                     }
                     catch (Exception ex)
                     {
                         Logger.Error("Error in Adding inputParams MetaData To Family", ex);
                     }
 
-                    FamilyParameter familyParam8 = familyManager.AddParameter("MID/folderUrn", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                    familyManager.SetFormula(familyParam8, "\"" + folderUrn + "\"");
+                    FamilyParameter folderUrnParam = familyManager.AddParameter("MID/folderUrn", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(folderUrnParam, "\"" + folderUrn + "\"");
 
-                    FamilyParameter familyParam9 = familyManager.AddParameter("MID/targetTenancyId", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                    familyManager.SetFormula(familyParam9, "\"" + targetTenancyId + "\"");
+                    FamilyParameter targetTenancyIdParam = familyManager.AddParameter("MID/targetTenancyId", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(targetTenancyIdParam, "\"" + targetTenancyId + "\"");
                     tr.Commit();
 
                     Logger.Info("End add Metadata Parameters");
@@ -659,19 +659,19 @@ namespace MIDRevitAddin
                 Family ownerFamily = familyDoc.OwnerFamily;
 
                 // Validate and set category
-                Category categoryObj2 = GetCategoryByName(uiapp.ActiveUIDocument.Document, category);
-                if (categoryObj2 != null && !ownerFamily.IsAppropriateCategoryId(categoryObj2.Id))
+                Category familyCategory = GetCategoryByName(uiapp.ActiveUIDocument.Document, category);
+                if (familyCategory != null && !ownerFamily.IsAppropriateCategoryId(familyCategory.Id))
                 {
                     Logger.Warn($"Category '{category}' is not appropriate for this family type");
-                    categoryObj2 = null;
+                    familyCategory = null;
                 }
 
-                if (categoryObj2 != null)
+                if (familyCategory != null)
                 {
                     using (Transaction tr = new Transaction(familyDoc))
                     {
                         tr.Start("Change Category");
-                        ownerFamily.FamilyCategory = categoryObj2;
+                        ownerFamily.FamilyCategory = familyCategory;
                         tr.Commit();
                     }
                 }
@@ -684,85 +684,85 @@ namespace MIDRevitAddin
                 {
                     Logger.Info("Start add Metadata Parameters");
                     tr.Start("Add Metadata Parameters");
-                    FamilyParameter familyParam = familyManager.AddParameter("MID/isMIDElement", GroupTypeId.Data, SpecTypeId.Boolean.YesNo, false);
-                    familyManager.SetFormula(familyParam, "1 > 0");
-                    FamilyParameter familyParam01 = familyManager.AddParameter("MID/metadataVersion", GroupTypeId.Data, SpecTypeId.Int.Integer, false);
-                    familyManager.SetFormula(familyParam01, Convert.ToString(metadataVersion));
-                    FamilyParameter familyParam02 = familyManager.AddParameter("MID/accessType", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                    familyManager.SetFormula(familyParam02, "\"" + accessType + "\"");
-                    FamilyParameter familyParam03 = familyManager.AddParameter("MID/accessId", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                    familyManager.SetFormula(familyParam03, "\"" + accessId + "\"");
+                    FamilyParameter isMidElementParam = familyManager.AddParameter("MID/isMIDElement", GroupTypeId.Data, SpecTypeId.Boolean.YesNo, false);
+                    familyManager.SetFormula(isMidElementParam, "1 > 0");
+                    FamilyParameter metadataVersionParam = familyManager.AddParameter("MID/metadataVersion", GroupTypeId.Data, SpecTypeId.Int.Integer, false);
+                    familyManager.SetFormula(metadataVersionParam, Convert.ToString(metadataVersion));
+                    FamilyParameter accessTypeParam = familyManager.AddParameter("MID/accessType", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(accessTypeParam, "\"" + accessType + "\"");
+                    FamilyParameter accessIdParam = familyManager.AddParameter("MID/accessId", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(accessIdParam, "\"" + accessId + "\"");
 
                     if (!string.IsNullOrEmpty(publisherAccessType))
                     {
-                        FamilyParameter familyParam04 = familyManager.AddParameter("MID/publisherAccessType", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                        familyManager.SetFormula(familyParam04, "\"" + publisherAccessType + "\"");
+                        FamilyParameter publisherAccessTypeParam = familyManager.AddParameter("MID/publisherAccessType", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                        familyManager.SetFormula(publisherAccessTypeParam, "\"" + publisherAccessType + "\"");
                     }
 
                     if (!string.IsNullOrEmpty(publisherAccessId))
                     {
-                        FamilyParameter familyParam05 = familyManager.AddParameter("MID/publisherAccessId", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                        familyManager.SetFormula(familyParam05, "\"" + publisherAccessId + "\"");
+                        FamilyParameter publisherAccessIdParam = familyManager.AddParameter("MID/publisherAccessId", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                        familyManager.SetFormula(publisherAccessIdParam, "\"" + publisherAccessId + "\"");
                     }
 
                     if (!string.IsNullOrEmpty(publisherName))
                     {
-                        FamilyParameter familyParam06 = familyManager.AddParameter("MID/publisherName", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                        FamilyParameter publisherNameParam = familyManager.AddParameter("MID/publisherName", GroupTypeId.Data, SpecTypeId.String.Text, false);
                         // A formula's text can't hold a double quote: write it as two single quotes, as Revit users do
-                        familyManager.SetFormula(familyParam06, "\"" + publisherName.Replace("\"", "''") + "\"");
+                        familyManager.SetFormula(publisherNameParam, "\"" + publisherName.Replace("\"", "''") + "\"");
                     }
 
-                    FamilyParameter familyParam07 = familyManager.AddParameter("MID/productId", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                    familyManager.SetFormula(familyParam07, "\"" + productId + "\"");
-                    FamilyParameter familyParam08 = familyManager.AddParameter("MID/releaseId", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                    familyManager.SetFormula(familyParam08, "\"" + releaseId + "\"");
-                    FamilyParameter familyParam09 = familyManager.AddParameter("MID/variantId", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                    familyManager.SetFormula(familyParam09, "\"" + variantId + "\"");
+                    FamilyParameter productIdParam = familyManager.AddParameter("MID/productId", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(productIdParam, "\"" + productId + "\"");
+                    FamilyParameter releaseIdParam = familyManager.AddParameter("MID/releaseId", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(releaseIdParam, "\"" + releaseId + "\"");
+                    FamilyParameter variantIdParam = familyManager.AddParameter("MID/variantId", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(variantIdParam, "\"" + variantId + "\"");
 
-                    FamilyParameter familyParam010 = familyManager.AddParameter("MID/productName", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                    familyManager.SetFormula(familyParam010, "\"" + productName?.Replace("\"", "''") + "\"");
-                    FamilyParameter familyParam011 = familyManager.AddParameter("MID/releaseNumber", GroupTypeId.Data, SpecTypeId.Int.Integer, false);
-                    familyManager.SetFormula(familyParam011, Convert.ToString(releaseNumber));
+                    FamilyParameter productNameParam = familyManager.AddParameter("MID/productName", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(productNameParam, "\"" + productName?.Replace("\"", "''") + "\"");
+                    FamilyParameter releaseNumberParam = familyManager.AddParameter("MID/releaseNumber", GroupTypeId.Data, SpecTypeId.Int.Integer, false);
+                    familyManager.SetFormula(releaseNumberParam, Convert.ToString(releaseNumber));
                     if (!string.IsNullOrEmpty(releaseCreationDate))
                     {
-                        FamilyParameter familyParam012 = familyManager.AddParameter("MID/releaseCreationDate", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                        familyManager.SetFormula(familyParam012, "\"" + releaseCreationDate + "\"");
+                        FamilyParameter releaseCreationDateParam = familyManager.AddParameter("MID/releaseCreationDate", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                        familyManager.SetFormula(releaseCreationDateParam, "\"" + releaseCreationDate + "\"");
                     }
                     if (!string.IsNullOrEmpty(variantCreationDate))
                     {
-                        FamilyParameter familyParam013 = familyManager.AddParameter("MID/variantCreationDate", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                        familyManager.SetFormula(familyParam013, "\"" + variantCreationDate + "\"");
+                        FamilyParameter variantCreationDateParam = familyManager.AddParameter("MID/variantCreationDate", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                        familyManager.SetFormula(variantCreationDateParam, "\"" + variantCreationDate + "\"");
                     }
-                    FamilyParameter familyParam014 = familyManager.AddParameter("MID/assemblyName", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                    familyManager.SetFormula(familyParam014, "\"" + assemblyName?.Replace("\"", "''") + "\"");
-                    FamilyParameter familyParam015 = familyManager.AddParameter("MID/authoringApp", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                    familyManager.SetFormula(familyParam015, "\"" + authoringApp + "\"");
-                    FamilyParameter familyParam016 = familyManager.AddParameter("MID/authoringAppVersion", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                    familyManager.SetFormula(familyParam016, "\"" + authoringAppVersion + "\"");
-                    FamilyParameter familyParam017 = familyManager.AddParameter("MID/revitVersion", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                    familyManager.SetFormula(familyParam017, "\"" + revitVersion + "\"");
-                    FamilyParameter familyParam018 = familyManager.AddParameter("MID/isConfigurable", GroupTypeId.Data, SpecTypeId.Boolean.YesNo, false);
-                    familyManager.SetFormula(familyParam018, isConfigurable ? "1 > 0" : "0 > 1");
+                    FamilyParameter assemblyNameParam = familyManager.AddParameter("MID/assemblyName", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(assemblyNameParam, "\"" + assemblyName?.Replace("\"", "''") + "\"");
+                    FamilyParameter authoringAppParam = familyManager.AddParameter("MID/authoringApp", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(authoringAppParam, "\"" + authoringApp + "\"");
+                    FamilyParameter authoringAppVersionParam = familyManager.AddParameter("MID/authoringAppVersion", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(authoringAppVersionParam, "\"" + authoringAppVersion + "\"");
+                    FamilyParameter revitVersionParam = familyManager.AddParameter("MID/revitVersion", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                    familyManager.SetFormula(revitVersionParam, "\"" + revitVersion + "\"");
+                    FamilyParameter isConfigurableParam = familyManager.AddParameter("MID/isConfigurable", GroupTypeId.Data, SpecTypeId.Boolean.YesNo, false);
+                    familyManager.SetFormula(isConfigurableParam, isConfigurable ? "1 > 0" : "0 > 1");
                     if (!string.IsNullOrEmpty(representation))
                     {
-                        FamilyParameter familyParam019 = familyManager.AddParameter("MID/representation", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                        familyManager.SetFormula(familyParam019, "\"" + representation + "\"");
+                        FamilyParameter representationParam = familyManager.AddParameter("MID/representation", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                        familyManager.SetFormula(representationParam, "\"" + representation + "\"");
                     }
                     if (!string.IsNullOrEmpty(thumbnail))
                     {
-                        FamilyParameter familyParam020 = familyManager.AddParameter("MID/thumbnail", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                        familyManager.SetFormula(familyParam020, "\"" + thumbnail + "\"");
+                        FamilyParameter thumbnailParam = familyManager.AddParameter("MID/thumbnail", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                        familyManager.SetFormula(thumbnailParam, "\"" + thumbnail + "\"");
                     }
                     if (!string.IsNullOrEmpty(behavior))
                     {
-                        FamilyParameter familyParam021 = familyManager.AddParameter("MID/behavior", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                        familyManager.SetFormula(familyParam021, "\"" + behavior + "\"");
+                        FamilyParameter behaviorParam = familyManager.AddParameter("MID/behavior", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                        familyManager.SetFormula(behaviorParam, "\"" + behavior + "\"");
                     }
 
                     try
                     {
-                        FamilyParameter familyParam022 = familyManager.AddParameter("MID/inputsBase64Encoded", GroupTypeId.Data, SpecTypeId.String.Text, false);
-                        familyManager.SetFormula(familyParam022, "\"" + inputsBase64Encoded + "\"");
+                        FamilyParameter inputsBase64EncodedParam = familyManager.AddParameter("MID/inputsBase64Encoded", GroupTypeId.Data, SpecTypeId.String.Text, false);
+                        familyManager.SetFormula(inputsBase64EncodedParam, "\"" + inputsBase64Encoded + "\"");
                     }
                     catch (Exception ex)
                     {
