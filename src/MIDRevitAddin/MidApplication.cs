@@ -639,8 +639,8 @@ namespace MIDRevitAddin
         /// <summary>
         /// This method is called when Revit is shutting down
         /// </summary>
-        /// <param name="a"></param>
-        public Result OnShutdown(UIControlledApplication a)
+        /// <param name="application"></param>
+        public Result OnShutdown(UIControlledApplication application)
         {
             Logger.Info("Start shutdown add-in");
             UnsubscribeRevitEvents();
