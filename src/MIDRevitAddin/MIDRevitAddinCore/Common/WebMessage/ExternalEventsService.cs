@@ -3,7 +3,7 @@ using Autodesk.Revit.UI;
 
 using MID.AddIn.Common.Logger;
 using MIDRevitAddin;
-using MIDRevitAddinCore.Common.WebMessage.EventHanlders;
+using MIDRevitAddinCore.Common.WebMessage.EventHandlers;
 using System.Collections.Generic;
 
 namespace MIDRevitAddinCore.Common.WebMessage

@@ -5,7 +5,7 @@ using MIDRevitAddin;
 using MIDRevitAddin.Properties;
 using System.Collections.Generic;
 
-namespace MIDRevitAddinCore.Common.WebMessage.EventHanlders
+namespace MIDRevitAddinCore.Common.WebMessage.EventHandlers
 {
     internal class ShowReplaceWindowEventHandler : IExternalEventHandler
     {

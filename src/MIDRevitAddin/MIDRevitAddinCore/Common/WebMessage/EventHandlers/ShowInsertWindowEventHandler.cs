@@ -2,7 +2,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using MIDRevitAddin;
 
-namespace MIDRevitAddinCore.Common.WebMessage.EventHanlders
+namespace MIDRevitAddinCore.Common.WebMessage.EventHandlers
 {
     internal class ShowInsertWindowEventHandler : IExternalEventHandler
     {
