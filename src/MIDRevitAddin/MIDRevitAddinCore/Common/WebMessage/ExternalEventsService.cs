@@ -14,53 +14,53 @@ namespace MIDRevitAddinCore.Common.WebMessage
         private static Dictionary<string, ExternalEventDetail> Events = new Dictionary<string, ExternalEventDetail>();
         public static void Initialize()
         {
-            var spDeletionEventHandler = new DeleteRevitElementsEventHandler();
-            var spDeletionEvent = ExternalEvent.Create(spDeletionEventHandler);
-            Events.Add("DELETE_INSTANCE", new ExternalEventDetail() {Handler=  spDeletionEventHandler, Event = spDeletionEvent });
+            var deleteElementsEventHandler = new DeleteRevitElementsEventHandler();
+            var deleteElementsEvent = ExternalEvent.Create(deleteElementsEventHandler);
+            Events.Add(WebMessageCommand.DELETE_INSTANCE, new ExternalEventDetail() {Handler=  deleteElementsEventHandler, Event = deleteElementsEvent });
 
-            var findInProductBrowserEventHandler = new ShowInsertWindowEventHandler();
-            var findInProductBrowserEvent = ExternalEvent.Create(findInProductBrowserEventHandler);
-            Events.Add("OPEN_INSERT_WINDOW_WITH_PAYLOAD", new ExternalEventDetail() { Handler = findInProductBrowserEventHandler, Event = findInProductBrowserEvent});
+            var showInsertWindowEventHandler = new ShowInsertWindowEventHandler();
+            var showInsertWindowEvent = ExternalEvent.Create(showInsertWindowEventHandler);
+            Events.Add(WebMessageCommand.OPEN_INSERT_WINDOW_WITH_PAYLOAD, new ExternalEventDetail() { Handler = showInsertWindowEventHandler, Event = showInsertWindowEvent});
 
             var showReplaceWindowEventHandler = new ShowReplaceWindowEventHandler();
             var showReplaceWindowEvent = ExternalEvent.Create(showReplaceWindowEventHandler);
-            Events.Add("OPEN_REPLACE_WINDOW_WITH_PAYLOAD", new ExternalEventDetail() { Handler = showReplaceWindowEventHandler, Event = showReplaceWindowEvent });
+            Events.Add(WebMessageCommand.OPEN_REPLACE_WINDOW_WITH_PAYLOAD, new ExternalEventDetail() { Handler = showReplaceWindowEventHandler, Event = showReplaceWindowEvent });
         }
 
         public static void RaiseDeleteRevitElementsEvent(List<string> elementIds)
         {
-            var content = Events["DELETE_INSTANCE"];
-            if (content.Handler is DeleteRevitElementsEventHandler eventHandler)
+            var eventDetail = Events[WebMessageCommand.DELETE_INSTANCE];
+            if (eventDetail.Handler is DeleteRevitElementsEventHandler eventHandler)
             {
                 eventHandler.DeleteElementIds.AddRange(elementIds);
-                content.Event.Raise();
+                eventDetail.Event.Raise();
             }
         }
         public static void RaiseShowInsertWindowEvent()
         {
-            Events["OPEN_INSERT_WINDOW_WITH_PAYLOAD"].Event.Raise();
+            Events[WebMessageCommand.OPEN_INSERT_WINDOW_WITH_PAYLOAD].Event.Raise();
         }
 
         public static void RaiseShowReplaceWindowEvent(List<string> elementIds, int ? pbActionLevel = null, string? pbActionScope = null, string? detailsAnchorScope = null, int? detailsAnchorLevel = null )
         {
-            var content = Events["OPEN_REPLACE_WINDOW_WITH_PAYLOAD"];
+            var eventDetail = Events[WebMessageCommand.OPEN_REPLACE_WINDOW_WITH_PAYLOAD];
 
-            if (content.Handler is ShowReplaceWindowEventHandler eventHandler)
+            if (eventDetail.Handler is ShowReplaceWindowEventHandler eventHandler)
             {
                 eventHandler.ElementIds = elementIds;
                 eventHandler.PbActionLevel = pbActionLevel;
                 eventHandler.PbActionScope = pbActionScope;
                 eventHandler.DetailsAnchorScope = detailsAnchorScope;
                 eventHandler.DetailsAnchorLevel = detailsAnchorLevel;
-                content.Event.Raise();
+                eventDetail.Event.Raise();
             }
         }
 
         public static void DisposeAllEvents()
         {
-            foreach( var content in Events.Values)
+            foreach( var eventDetail in Events.Values)
             {
-                content.Event.Dispose();
+                eventDetail.Event.Dispose();
             }
             Events.Clear();
         }
