@@ -35,10 +35,10 @@ namespace MIDRevitAddinCore.Common.Panes
 
         public void PostWebMessageAsJson(object message)
         {
-            var web2 = WebView2.CoreWebView2;
-            if (web2 != null)
+            var webView = WebView2.CoreWebView2;
+            if (webView != null)
             {
-                web2.PostWebMessageAsJson(JsonConvert.SerializeObject(message, new JsonSerializerSettings
+                webView.PostWebMessageAsJson(JsonConvert.SerializeObject(message, new JsonSerializerSettings
                 {
                     ContractResolver = new CamelCasePropertyNamesContractResolver()
                 }));
@@ -47,7 +47,7 @@ namespace MIDRevitAddinCore.Common.Panes
 
         public string GetMessageRegisterName()
         {
-            return "PRODUCT_BROWSER";
+            return WebMessageRegister.PRODUCT_BROWSER;
         }
     }
 }

@@ -48,7 +48,7 @@ namespace MIDRevitAddinCore.Common.Panes
 
         public string GetMessageRegisterName()
         {
-            return "SELECTED_ITEM_DETAIL";
+            return WebMessageRegister.SELECTED_ITEM_DETAIL;
         }
     }
 }
