@@ -16,7 +16,7 @@ namespace MIDRevitAddinCore.Common.Utils
         internal static readonly ProjectBrowserService Instance = new ProjectBrowserService();
 
         private readonly ProjectBrowser.DataTransmitter dataTransmitter;
-        private MethodInfo isAddinPBEnable;
+        private MethodInfo isAddinPBEnableMethod;
         private MethodInfo GetAllExpandedItemsIndexMethod;
 
         /// <summary>
@@ -28,11 +28,11 @@ namespace MIDRevitAddinCore.Common.Utils
         {
             try
             {
-                Type tp = Assembly.GetAssembly(typeof(ProjectBrowser.EventDispatcher)).GetType("ProjectBrowser.EventDispatcher");
-                var t = tp.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static).GetValue(null, null);
-                var e1 = (System.Collections.Generic.List<ProjectBrowser.IEventObserver>)tp.GetField("eventObservers",
-                        BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(t);
-                dataTransmitter = e1.OfType<ProjectBrowser.DataTransmitter>().FirstOrDefault();
+                Type dispatcherType = Assembly.GetAssembly(typeof(ProjectBrowser.EventDispatcher)).GetType("ProjectBrowser.EventDispatcher");
+                var dispatcher = dispatcherType.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static).GetValue(null, null);
+                var eventObservers = (System.Collections.Generic.List<ProjectBrowser.IEventObserver>)dispatcherType.GetField("eventObservers",
+                        BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(dispatcher);
+                dataTransmitter = eventObservers.OfType<ProjectBrowser.DataTransmitter>().FirstOrDefault();
             }
             catch (Exception ex)
             {
@@ -75,28 +75,28 @@ namespace MIDRevitAddinCore.Common.Utils
                 return;
             }
 
-            string data = dataTransmitter.getAllTreeItemData();
-            string ts = dataTransmitter.getTreeStatusData();
-            List<dynamic> dynamics = JsonConvert.DeserializeObject<List<dynamic>>(data);
+            string treeItemsJson = dataTransmitter.getAllTreeItemData();
+            string treeStatusJson = dataTransmitter.getTreeStatusData();
+            List<dynamic> treeItems = JsonConvert.DeserializeObject<List<dynamic>>(treeItemsJson);
 
             List<int> foundIndexes = new List<int>();
             int parentIndex = -1;
 
             foreach (var nodeName in nodeNames)
             {
-                int ac = dynamics.FirstOrDefault(item => (item.title == nodeName) &&
+                int nodeIndex = treeItems.FirstOrDefault(item => (item.title == nodeName) &&
                 (parentIndex == -1 || item.data == parentIndex))?.id ?? -1;
 
-                if (ac == -1)
+                if (nodeIndex == -1)
                 {
                     return;
                 }
 
-                foundIndexes.Add(ac);
-                parentIndex = ac;
+                foundIndexes.Add(nodeIndex);
+                parentIndex = nodeIndex;
             }
 
-            ProjectBrowser.TreeStatus treeStatus = JsonConvert.DeserializeObject<ProjectBrowser.TreeStatus>(ts);
+            ProjectBrowser.TreeStatus treeStatus = JsonConvert.DeserializeObject<ProjectBrowser.TreeStatus>(treeStatusJson);
             treeStatus.selections = new List<int>() { foundIndexes.Last() };
 
             treeStatus.ActiveItems = new List<int>() { foundIndexes.Last() };
@@ -105,10 +105,10 @@ namespace MIDRevitAddinCore.Common.Utils
             List<int> expandedItems = GetAllExpandedItemsIndex(document);
             treeStatus.ExpandedItems = expandedItems ?? new List<int>();
 
-            int iFam = dynamics.FirstOrDefault(item => item.title == "Families")?.id ?? -1;
-            if (iFam != -1 && !treeStatus.ExpandedItems.Contains(iFam))
+            int familiesIndex = treeItems.FirstOrDefault(item => item.title == "Families")?.id ?? -1;
+            if (familiesIndex != -1 && !treeStatus.ExpandedItems.Contains(familiesIndex))
             {
-                treeStatus.ExpandedItems.Add(iFam);
+                treeStatus.ExpandedItems.Add(familiesIndex);
             }
             foreach (int i in foundIndexes.Take(foundIndexes.Count - 1))
             {
@@ -117,7 +117,7 @@ namespace MIDRevitAddinCore.Common.Utils
                     treeStatus.ExpandedItems.Add(i);
                 }
             }
-            ts = JsonConvert.SerializeObject(treeStatus);
+            treeStatusJson = JsonConvert.SerializeObject(treeStatus);
 
             MethodInfo getTabInfoMethod = dataTransmitter.GetType().GetMethod("getTabInfo",
                 BindingFlags.Public | BindingFlags.Instance);
@@ -136,7 +136,7 @@ namespace MIDRevitAddinCore.Common.Utils
                 ProjectBrowser.EventDispatcher.Instance.DispatchEvent(new object[]
                 {
                     ProjectBrowser.EventConstants.dataChanged,
-                    data, ts,
+                    treeItemsJson, treeStatusJson,
                     false,
                     processInfoStr
                 });
@@ -147,7 +147,7 @@ namespace MIDRevitAddinCore.Common.Utils
                 ProjectBrowser.EventDispatcher.Instance.DispatchEvent(new object[]
                 {
                     ProjectBrowser.EventConstants.dataChanged,
-                    data, ts,
+                    treeItemsJson, treeStatusJson,
                     false,
                 });
             }
@@ -162,7 +162,7 @@ namespace MIDRevitAddinCore.Common.Utils
 
         public bool IsProjectBrowserAddinEnabled()
         {
-            if (isAddinPBEnable == null)
+            if (isAddinPBEnableMethod == null)
             {
                 Type type = Assembly.GetAssembly(typeof(UIApplication)).GetType("Autodesk.Revit.UI.ProjectBrowserDataProvider");
                 if (type != null)
@@ -170,21 +170,21 @@ namespace MIDRevitAddinCore.Common.Utils
                     MethodInfo method = type.GetMethod("IsAddinPBEnable", BindingFlags.NonPublic | BindingFlags.Static);
                     if (method != null)
                     {
-                        isAddinPBEnable = method;
+                        isAddinPBEnableMethod = method;
                     }
                 }
             }
 
-            return isAddinPBEnable != null && (bool)isAddinPBEnable.Invoke(null, null);
+            return isAddinPBEnableMethod != null && (bool)isAddinPBEnableMethod.Invoke(null, null);
         }
 
         public bool IsProjectBrowserPaneVisible()
         {
             var id = DockablePanes.BuiltInDockablePanes.ViewBrowser;
-            var pb = MidApplication.Instance.AddinUi.Application.GetDockablePane(id);
-            if (pb != null)
+            var projectBrowserPane = MidApplication.Instance.AddinUi.Application.GetDockablePane(id);
+            if (projectBrowserPane != null)
             {
-                return pb.IsShown();
+                return projectBrowserPane.IsShown();
             }
 
             Logger.Error("Project Browser Pane not found");
@@ -194,12 +194,12 @@ namespace MIDRevitAddinCore.Common.Utils
         public void ShowProjectBrowserPane()
         {
             var id = DockablePanes.BuiltInDockablePanes.ViewBrowser;
-            var pb = MidApplication.Instance.AddinUi.Application.GetDockablePane(id);
-            if (pb != null)
+            var projectBrowserPane = MidApplication.Instance.AddinUi.Application.GetDockablePane(id);
+            if (projectBrowserPane != null)
             {
-                if (!pb.IsShown())
+                if (!projectBrowserPane.IsShown())
                 {
-                    pb.Show();
+                    projectBrowserPane.Show();
                 }
             }
             else
