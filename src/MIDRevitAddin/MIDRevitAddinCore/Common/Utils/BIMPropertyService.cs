@@ -24,14 +24,12 @@ namespace MIDRevitAddinCore.Common.Utils
 
         private string GetBCDJsonFilePath(string releaseId)
         {
-            string bcdPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Autodesk", "MID", "Revit", "BCD", releaseId ?? "", "bcd.json");
-            return bcdPath;
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Autodesk", "MID", "Revit", "BCD", releaseId ?? "", "bcd.json");
         }
 
         private string GetBCDCachedZipPath(string releaseId)
         {
-            string bcdPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Autodesk", "MID", "Revit", "BCD", $"{releaseId}.zip");
-            return bcdPath;
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Autodesk", "MID", "Revit", "BCD", $"{releaseId}.zip");
         }
 
         private bool IsReleaseIdInsideBCDFolder(string releaseId)
@@ -60,8 +58,8 @@ namespace MIDRevitAddinCore.Common.Utils
                 string jsonContent = File.ReadAllText(jsonFilePath);
 
                 var bcdObject = JsonConvert.DeserializeObject<MIDRevitAddin.BCD>(jsonContent);
-                var paramWithNameAndCategory =  (bcdObject?.Family?.Parameters ?? new List<MIDRevitAddin.BIMProperty>());
-                paramWithNameAndCategory.ForEach(p =>
+                var bimProperties =  (bcdObject?.Family?.Parameters ?? new List<MIDRevitAddin.BIMProperty>());
+                bimProperties.ForEach(p =>
                 {
                     if (string.IsNullOrEmpty(p.Name))
                     {
@@ -69,7 +67,7 @@ namespace MIDRevitAddinCore.Common.Utils
                     }
                 });
 
-                return paramWithNameAndCategory;
+                return bimProperties;
             }
             Logger.Info($"BCD JSON file for releaseId {releaseId} does not exist at {jsonFilePath}.");
             return new List<BIMProperty>();
