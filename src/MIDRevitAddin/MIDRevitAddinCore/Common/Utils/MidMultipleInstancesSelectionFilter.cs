@@ -30,8 +30,8 @@ namespace MIDRevitAddinCore.Common.Utils
             if (element is not FamilyInstance fi)
                 return false;
 
-            var pMIDElement = fi?.Symbol?.GetParameters("MID/isMIDElement");
-            if (pMIDElement.Count != 1 || pMIDElement.First().AsInteger() != 1)
+            var midElementParameters = fi?.Symbol?.GetParameters("MID/isMIDElement");
+            if (midElementParameters.Count != 1 || midElementParameters.First().AsInteger() != 1)
                 return false;
 
             var variantIdParameter = fi.Symbol.LookupParameter("MID/variantId")?.AsValueString();
@@ -42,8 +42,8 @@ namespace MIDRevitAddinCore.Common.Utils
 
         public static bool AllowElements(IEnumerable<Element> elements)
         {
-            string tempVariantId = null;
-            string tempRepresentation = null;
+            string firstVariantId = null;
+            string firstRepresentation = null;
 
             var elementsList = elements.ToList();
             for (int i = 0; i < elementsList.Count; i++)
@@ -51,8 +51,8 @@ namespace MIDRevitAddinCore.Common.Utils
                 if (elementsList[i] is not FamilyInstance fi)
                     return false;
 
-                var pMIDElement = fi?.Symbol?.GetParameters("MID/isMIDElement");
-                if (pMIDElement.Count != 1 || pMIDElement.First().AsInteger() != 1)
+                var midElementParameters = fi?.Symbol?.GetParameters("MID/isMIDElement");
+                if (midElementParameters.Count != 1 || midElementParameters.First().AsInteger() != 1)
                     continue;
 
                 var variantIdParameter = fi.Symbol.LookupParameter("MID/variantId")?.AsValueString();
@@ -60,13 +60,13 @@ namespace MIDRevitAddinCore.Common.Utils
 
                 if (variantIdParameter != null)
                 {
-                    if (tempVariantId == null)
+                    if (firstVariantId == null)
                     {
-                        tempVariantId = variantIdParameter;
-                        tempRepresentation = representationParameter;
+                        firstVariantId = variantIdParameter;
+                        firstRepresentation = representationParameter;
                     }
 
-                    var isSameMID = tempVariantId == variantIdParameter && tempRepresentation == representationParameter;
+                    var isSameMID = firstVariantId == variantIdParameter && firstRepresentation == representationParameter;
                     if (!isSameMID)
                         return false;
                 }
@@ -79,8 +79,8 @@ namespace MIDRevitAddinCore.Common.Utils
 
         public static bool AllowElements(IEnumerable<MidInstanceData> instanceDatas)
         {
-            string tempVariantId = string.Empty;
-            string tempRepresentation = null;
+            string firstVariantId = string.Empty;
+            string firstRepresentation = null;
 
             var instanceDatasList = instanceDatas.ToList();
             for (int i = 0; i < instanceDatasList.Count; i++)
@@ -90,11 +90,11 @@ namespace MIDRevitAddinCore.Common.Utils
 
                 if (i == 0)
                 {
-                    tempVariantId = dataInfo.VariantId;
-                    tempRepresentation = representationParameter;
+                    firstVariantId = dataInfo.VariantId;
+                    firstRepresentation = representationParameter;
                 }
 
-                if (tempVariantId != dataInfo.VariantId || tempRepresentation != representationParameter)
+                if (firstVariantId != dataInfo.VariantId || firstRepresentation != representationParameter)
                 {
                     return false;
                 }
