@@ -92,7 +92,7 @@ namespace MIDRevitAddin
                 {
                     DocumentPath = activeDocumentPath,
                     IsFamilyDocument = isFamilyDocument,
-                    isCloudModel = isCloudModel
+                    IsCloudModel = isCloudModel
                 }
             };
 

@@ -9,7 +9,7 @@ namespace MIDRevitAddinCore.Common.WebMessage
     class DocumentViewActivatedEvent
     {
         [JsonProperty("isCloudModel")]
-        public bool isCloudModel { get; set; }
+        public bool IsCloudModel { get; set; }
 
         [JsonProperty("documentPath")]
         public string DocumentPath { get; set; }
