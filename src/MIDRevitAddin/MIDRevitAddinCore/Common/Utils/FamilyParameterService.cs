@@ -597,9 +597,9 @@ namespace MIDRevitAddinCore.Common.Utils
                 }
                 else if (param.StorageType == StorageType.Double)
                 {
-                    if (!TryParseDouble(valueStr, out var s))
+                    if (!TryParseDouble(valueStr, out var schemaDouble))
                         throw new InvalidOperationException($"Cannot parse double value '{valueStr}'.");
-                    familyManager.Set(param, s);
+                    familyManager.Set(param, schemaDouble);
                     return;
                 }
                 else if (param.StorageType == StorageType.String)
@@ -659,11 +659,11 @@ namespace MIDRevitAddinCore.Common.Utils
 
             if (specTypeId == SpecTypeId.Reference.Image)
             {
-                var it = new FilteredElementCollector(document)
+                var imageType = new FilteredElementCollector(document)
                     .OfClass(typeof(ImageType))
                     .Cast<ImageType>()
                     .FirstOrDefault(x => string.Equals(x.Name, name, cmp));
-                return it?.Id ?? ElementId.InvalidElementId;
+                return imageType?.Id ?? ElementId.InvalidElementId;
             }
 
             if (specTypeId == SpecTypeId.Reference.FillPattern)
