@@ -1,7 +1,7 @@
 using System.Reflection;
 using MID.AddIn.Common.FeatureFlags;
 
-namespace MIDRevitAddin.Tests.Start006;
+namespace MIDRevitAddin.Tests.Start;
 
 [Collection(RevitSessionCollection.Name)]
 public class FeatureFlagsStartTests

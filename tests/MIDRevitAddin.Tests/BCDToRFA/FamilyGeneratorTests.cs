@@ -6,7 +6,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using Newtonsoft.Json.Linq;
 
-namespace MIDRevitAddin.Tests.Core007;
+namespace MIDRevitAddin.Tests.BCDToRFA;
 
 public class FamilyGeneratorTests : IDisposable
 {

@@ -2,7 +2,7 @@ using Autodesk.ADPDesktopSDK;
 using Autodesk.Revit.DB;
 using Newtonsoft.Json.Linq;
 
-namespace MIDRevitAddin.Tests.Mcp004;
+namespace MIDRevitAddin.Tests.Mcp;
 
 /// <summary>The assistant drives the add-in's MCP server: JSON-RPC in through ServerRegistry, tools run in Revit's idle turn.</summary>
 [Collection(nameof(McpSession))]

@@ -10,7 +10,7 @@ using MIDRevitAddin.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-namespace MIDRevitAddin.Tests.Family006;
+namespace MIDRevitAddin.Tests.Families;
 
 /// <summary>The web app reading and writing the family in a family document: its data, parameters, types and rules.</summary>
 [Collection(RevitSessionCollection.Name)]

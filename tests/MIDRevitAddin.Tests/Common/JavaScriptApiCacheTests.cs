@@ -3,7 +3,7 @@ using MID.RevitAddin.Common.WebView;
 using MID.RevitAddin.Common.WebView.V2;
 using Newtonsoft.Json.Linq;
 
-namespace MIDRevitAddin.Tests.Common005;
+namespace MIDRevitAddin.Tests.Common;
 
 /// <summary>The V2 JavaScript API as the web page drives it: files from a local HTTP server into the local cache.</summary>
 [Collection(RevitSessionCollection.Name)]

@@ -5,7 +5,7 @@ using Autodesk.InformedDesign.Client.ExceptionHandling;
 using InformedDesignApi;
 using Microsoft.Extensions.DependencyInjection;
 
-namespace MIDRevitAddin.Tests.Client002;
+namespace MIDRevitAddin.Tests.Client;
 
 // The 002 client, built through its DI extension, against the Informed Design stand-in server on a free port.
 public sealed class InformedDesignClientTests : IDisposable

@@ -4,7 +4,7 @@ using MID.RevitAddin.Common.DTO;
 using MID.RevitAddin.Common.IdlingEvent;
 using MIDRevitAddin.IdlingEvent;
 
-namespace MIDRevitAddin.Tests.Insert006;
+namespace MIDRevitAddin.Tests.Insert;
 
 /// <summary>
 /// Revit with a project open and the add-in started as far as it runs without WPF.

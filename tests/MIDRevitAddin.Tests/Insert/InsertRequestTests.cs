@@ -5,7 +5,7 @@ using MID.RevitAddin.Common.IdlingEvent;
 using MIDAddins.CacheDBUtils;
 using MIDRevitAddin.Windows;
 
-namespace MIDRevitAddin.Tests.Insert006;
+namespace MIDRevitAddin.Tests.Insert;
 
 /// <summary>Inserting and replacing products: the window's request run by RequestHandler in Revit's idle time.</summary>
 [Collection(RevitSessionCollection.Name)]

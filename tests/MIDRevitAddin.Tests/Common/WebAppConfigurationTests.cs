@@ -2,7 +2,7 @@ using MID.RevitAddin.Common.Utils;
 using MID.RevitAddin.Common.WebView;
 using Newtonsoft.Json.Linq;
 
-namespace MIDRevitAddin.Tests.Common005;
+namespace MIDRevitAddin.Tests.Common;
 
 public class WebAppConfigurationTests
 {

@@ -9,7 +9,7 @@ using InformedDesignApi;
 using MID.RevitAddin.Common.Utils;
 using Newtonsoft.Json.Linq;
 
-namespace MIDRevitAddin.Tests.Mcp004;
+namespace MIDRevitAddin.Tests.Mcp;
 
 [CollectionDefinition(nameof(McpSession), DisableParallelization = true)]
 public class McpSessionCollection : ICollectionFixture<McpSession>

@@ -3,7 +3,7 @@ using Autodesk.Revit.UI;
 using Newtonsoft.Json.Linq;
 using ProjectBrowser;
 
-namespace MIDRevitAddin.Tests.ProjectBrowser003;
+namespace MIDRevitAddin.Tests.Browser;
 
 /// <summary>003's observer and transmitter on the Revit stand-in (the WPF page and its browser can't run here).</summary>
 [Collection(RevitSessionCollection.Name)]

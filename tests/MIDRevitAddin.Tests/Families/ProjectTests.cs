@@ -5,7 +5,7 @@ using MIDRevitAddinCore.Common.Utils;
 using MIDRevitAddinCore.Common.WebMessage;
 using Newtonsoft.Json.Linq;
 
-namespace MIDRevitAddin.Tests.Family006;
+namespace MIDRevitAddin.Tests.Families;
 
 /// <summary>The web app reading the model data of a project with MID and plain instances, deleting, finding in the browser.</summary>
 [Collection(RevitSessionCollection.Name)]

@@ -1,7 +1,7 @@
 using Autodesk.Revit.UI;
 using MIDRevitAddin.UI;
 
-namespace MIDRevitAddin.Tests.Insert006;
+namespace MIDRevitAddin.Tests.Insert;
 
 /// <summary>The dev tools' Import BCD button: the picked BCD becomes a family (007) loaded into the project.</summary>
 [Collection(RevitSessionCollection.Name)]

@@ -3,7 +3,7 @@ using System.Xml.Linq;
 using Autodesk.Revit.UI;
 using MIDRevitAddinCore.Common.Utils;
 
-namespace MIDRevitAddin.Tests.Addin006;
+namespace MIDRevitAddin.Tests.Addin;
 
 public class ResourcesTests
 {
